@@ -1,0 +1,3 @@
+using Microsoft.Extensions.Configuration;
+
+namespace Spooler.Options;

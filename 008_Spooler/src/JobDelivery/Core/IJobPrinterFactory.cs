@@ -1,0 +1,12 @@
+using Spooler.Domain;
+
+namespace Spooler.JobDelivery.Core
+{
+    public interface IJobPrinterFactory
+    {
+        /// <summary>
+        /// Returns a printer for the request, not yet initialized.
+        /// </summary>
+        IJobPrinter Create(PrintRequest request);
+    }
+}

@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using WelsaRio.Api.JobService.Models;
+using Spooler.Domain;
+using ApiModels = WelsaRio.Api.JobService.Models;
+
+namespace Spooler.JobServiceCommunication.Commands.Handling
+{
+    public static class PrintTicketExtensions
+    {
+        public static PrintRequest ToPrintRequest(
+            this PrintTicket printTicket,
+            JobInfo jobInfo,
+            Uri endpoint,
+            System.Text.Encoding jobEncoding,
+            DeviceVendor vendor,
+            ApiModels.User user
+        )
+        {
+            // The legacy numeric ID is preferred when it is present. Otherwise the GUID's string
+            // form becomes the job ID, while the GUID itself is always passed as jobGuid.
+            var domainPrintJob = new PrintJob(
+                jobId: printTicket.LegacyJobId?.ToString() ?? printTicket.JobId.ToString(),
+                jobGuid: printTicket.JobId,
+                title: jobInfo.Title,
+                spoolerId: jobInfo.SpoolerId,
+                finishingOptions: new FinishingOptions(
+                    forceBw: printTicket.PrintColorMode.ForceBw(),
+                    sideFinishingOption: printTicket.Sides.ToSideFinishingOption(),
+                    watermark: ConvertWatermark(printTicket.Watermark),
+                    copies: printTicket.Copies,
+                    pjlReplaces: ConvertToPjlReplace(printTicket),
+                    stapling: printTicket.AdvancedFinishingOptions?.Stapling.ToDomainStapling() ?? Domain.Stapling.None,
+                    punching: printTicket.AdvancedFinishingOptions?.Punching.ToDomainPunching() ?? Domain.Punching.None,
+                    folding: printTicket.AdvancedFinishingOptions?.Folding.ToDomainFolding() ?? Domain.Folding.None,
+                    binding: printTicket.AdvancedFinishingOptions?.Binding.ToDomainBinding() ?? Domain.Binding.None
+                ),
+                vendorSpecifics: new Domain.VendorSpecifics(
+                    syvozaJobId: printTicket.VendorSpecifics?.SyvozaJalnevo?.DriverJobId,
+                    ricohCode: printTicket.VendorSpecifics?.Ricoh?.UserCode
+                )
+            );
+            // Both the ticket and the user are dereferenced without a null check. A null for
+            // either throws NullReferenceException.
+            var domainUser = new Domain.User(name: user.Username, displayName: user.DisplayName);
+
+            // Concatenate host, port, and path of endpoint for legacy reasons
+            var printer = new Printer(
+                hostname: endpoint.Host,
+                port: endpoint.Port,
+                vendor: vendor.ToPrinterVendor(),
+                deliveryMethod: ParseDeliveryMethod(endpoint.Scheme),
+                isSendBackVerificationRequired: false,
+                encoding: jobEncoding.EncodingName,
+                path: endpoint.AbsolutePath.Trim('/'),
+                allowedSystemTags: allowedSystemTags
+            );
+
+            return new PrintRequest(domainPrintJob, domainUser, printer);
+        }
+
+        private static Domain.Watermark ConvertWatermark(
+            WelsaRio.Api.JobService.Models.Watermark apiWatermark
+        )
+        {
+            if (apiWatermark == null)
+            {
+                return null;
+            }
+
+            // The position is mapped by enum member name, not by numeric value. A name that is
+            // missing from Domain.Position throws instead of falling back to a default.
+            if (Enum.TryParse(apiWatermark.Position.ToString(), out Domain.Position domainPosition))
+            {
+                // FontSize and Rotation must both have values whenever a watermark is sent.
+                // Calling .Value on a null here throws InvalidOperationException.
+                return new Domain.Watermark(
+                    text: apiWatermark.Text,
+                    color: apiWatermark.Color,
+                    fontSize: apiWatermark.FontSize.Value,
+                    rotation: apiWatermark.Rotation.Value,
+                    position: domainPosition
+                );
+            }
+
+            // An unknown position fails the whole ticket conversion rather than just dropping the
+            // watermark.
+            throw new ArgumentOutOfRangeException(
+                paramName: nameof(apiWatermark),
+                actualValue: apiWatermark.Position,
+                message: "Unrecognized watermark position."
+            );
+        }
+
+        private static List<PjlReplace> ConvertToPjlReplace(PrintTicket printTicket)
+        {
+            // A null list stays null instead of becoming an empty list, so callers can tell "not
+            // given" apart from "given but empty".
+            if (printTicket.PjlReplacements == null)
+                return null;
+
+            var replacements = printTicket.PjlReplacements;
+            var result = new List<PjlReplace>();
+
+            foreach (var p in replacements)
+            {
+                var pjlReplace = new PjlReplace(
+                    pattern: p.Pattern,
+                    replacement: p.Replacement,
+                    addWhenNotFound: p.AddWhenNotFound ?? false
+                );
+                result.Add(pjlReplace);
+            }
+
+            return result;
+        }
+
+        private static DeliveryMethod ParseDeliveryMethod(string scheme) =>
+            scheme switch
+            {
+                "ipp" => DeliveryMethod.Ipp,
+                "ipps" => DeliveryMethod.Ipps,
+                "raw" => DeliveryMethod.Raw,
+                "lpr" => DeliveryMethod.Lpr,
+                _ => throw new ArgumentOutOfRangeException(
+                    paramName: nameof(scheme),
+                    actualValue: scheme,
+                    message: "Unrecognized delivery scheme."
+                )
+            };
+
+        /// <summary>
+        /// Only Grayscale forces black-and-white output. MonoChrome maps to false just like Color,
+        /// and an absent mode also maps to false.
+        /// </summary>
+        private static bool ForceBw(this PrintColorMode? printColorMode) =>
+            printColorMode switch
+            {
+                PrintColorMode.Color => false,
+                PrintColorMode.MonoChrome => false,
+                PrintColorMode.Grayscale => true,
+                null => false,
+
+                _ => throw new ArgumentOutOfRangeException(
+                    paramName: nameof(printColorMode),
+                    actualValue: printColorMode,
+                    message: "Unknown print color mode."
+                )
+            };
+
+        private static PrinterVendor ToPrinterVendor(this DeviceVendor vendor)
+        {
+            // The mapping works by member name, so DeviceVendor and PrinterVendor must keep
+            // matching names. A vendor missing from PrinterVendor throws.
+            if (Enum.TryParse(value: vendor.ToString(), result: out PrinterVendor printerVendor))
+            {
+                return printerVendor;
+            }
+
+            throw new ArgumentOutOfRangeException(nameof(vendor), vendor, null);
+        }
+
+        /// <summary>
+        /// Sides is strict: an undefined value throws. The stapling, punching, binding and folding
+        /// mappers below instead quietly fall back to None.
+        /// </summary>
+        private static SideFinishingOption ToSideFinishingOption(this Sides? sides) =>
+            sides switch
+            {
+                Sides.OneSided => SideFinishingOption.OneSided,
+                Sides.TwoSidedLongEdge => SideFinishingOption.TwoSidedLongEdge,
+                Sides.TwoSidedShortEdge => SideFinishingOption.TwoSidedShortEdge,
+                null => SideFinishingOption.None,
+                _ => throw new ArgumentOutOfRangeException(
+                    nameof(sides),
+                    sides,
+                    "Unknown sides finishing option."
+                )
+            };
+
+        private static Domain.Stapling ToDomainStapling(this ApiModels.Stapling? stapling) =>
+            stapling switch
+            {
+                ApiModels.Stapling.None => Domain.Stapling.None,
+                ApiModels.Stapling.TopLeft => Domain.Stapling.TopLeft,
+                ApiModels.Stapling.TopRight => Domain.Stapling.TopRight,
+                ApiModels.Stapling.BottomLeft => Domain.Stapling.BottomLeft,
+                ApiModels.Stapling.BottomRight => Domain.Stapling.BottomRight,
+                ApiModels.Stapling.DualLeft => Domain.Stapling.DualLeft,
+                _ => Domain.Stapling.None
+            };
+
+        private static Domain.Punching ToDomainPunching(this ApiModels.Punching? punching) =>
+            punching switch
+            {
+                ApiModels.Punching.None => Domain.Punching.None,
+                ApiModels.Punching.TopLeft => Domain.Punching.TopLeft,
+                ApiModels.Punching.TopRight => Domain.Punching.TopRight,
+                ApiModels.Punching.BottomLeft => Domain.Punching.BottomLeft,
+                ApiModels.Punching.BottomRight => Domain.Punching.BottomRight,
+                ApiModels.Punching.CenterLeft => Domain.Punching.CenterLeft,
+                ApiModels.Punching.CenterRight => Domain.Punching.CenterRight,
+                ApiModels.Punching.TopBottomLeft => Domain.Punching.TopBottomLeft,
+                ApiModels.Punching.TopBottomRight => Domain.Punching.TopBottomRight,
+                ApiModels.Punching.LeftRightBottom => Domain.Punching.LeftRightBottom,
+                _ => Domain.Punching.None
+            };
+
+        private static Domain.Binding ToDomainBinding(this ApiModels.Binding? binding) =>
+            binding switch
+            {
+                ApiModels.Binding.None => Domain.Binding.None,
+                ApiModels.Binding.TopLeft => Domain.Binding.TopLeft,
+                ApiModels.Binding.BottomLeft => Domain.Binding.BottomLeft,
+                ApiModels.Binding.GlueTopLeft => Domain.Binding.GlueTopLeft,
+                ApiModels.Binding.GlueBottomLeft => Domain.Binding.GlueBottomLeft,
+                ApiModels.Binding.Booklet => Domain.Binding.Booklet,
+                _ => Domain.Binding.None
+            };
+
+        private static Domain.Folding ToDomainFolding(this ApiModels.Folding? folding) =>
+            folding switch
+            {
+                ApiModels.Folding.None => Domain.Folding.None,
+                ApiModels.Folding.ZLeft => Domain.Folding.ZLeft,
+                ApiModels.Folding.ZRight => Domain.Folding.ZRight,
+                ApiModels.Folding.CLeft => Domain.Folding.CLeft,
+                ApiModels.Folding.CRight => Domain.Folding.CRight,
+                _ => Domain.Folding.None
+            };
+
+        /// <summary>
+        /// Every Tag value is allowed on every printer. The array is built once and shared by all
+        /// requests.
+        /// </summary>
+        private static readonly Tag[] allowedSystemTags  = (Tag[])Enum.GetValues(typeof(Tag));
+    }
+}

@@ -1,0 +1,11 @@
+namespace Spooler.Domain
+{
+    /// <summary>
+    /// Whether finishing options are sent as PJL or through IPP.
+    /// </summary>
+    public enum FinishingOptionsApplicationMode
+    {
+        Pjl,
+        Ipp
+    }
+}

@@ -1,0 +1,7 @@
+namespace SpoolerUpdater.Configuration
+{
+  public interface IRuntimeInformationWrapper
+  {
+    bool IsWindowsPlatform();
+  }
+}

@@ -1,0 +1,67 @@
+using System.Collections.Generic;
+using Mako.Wrapper;
+using Microsoft.Extensions.Logging;
+using Spooler.Domain;
+
+namespace Parser
+{
+    public class JobStreamModifier : IJobStreamModifier
+    {
+        private readonly ILogger<JobStreamModifier> logger;
+        private readonly IMakoInstance makoInstance;
+
+        public JobStreamModifier(IMakoInstance makoInstance, ILogger<JobStreamModifier> logger)
+        {
+            this.makoInstance = makoInstance;
+            this.logger = logger;
+        }
+        
+        /// <summary>
+        /// Returns 0 when modification ran and 1 when none of the listed languages maps to a
+        /// supported format.
+        /// </summary>
+        public int ModifyData(ICollection<JobLanguage> jobLanguages, ModificationOptions options)
+        {
+            FileFormat? format = default;
+            
+            if (jobLanguages.Contains(JobLanguage.PCLXL))
+            {
+                format = FileFormat.Pclxl;
+            }
+            else if (jobLanguages.Contains(JobLanguage.XPS))
+            {
+                format = FileFormat.Xps;
+            }
+            else if (jobLanguages.Contains(JobLanguage.PDF))
+            {
+                format = FileFormat.Pdf;
+            }
+            else if (jobLanguages.Contains(JobLanguage.PS))
+            {
+                format = FileFormat.Postscript;
+            }
+            else if (jobLanguages.Contains(JobLanguage.MakoPcl))
+            {
+                format = FileFormat.Pcl;
+            }
+            else if (jobLanguages.Contains(JobLanguage.PCL5))
+            {
+                format = FileFormat.Pcl5;
+            }
+
+            if (format.HasValue)
+            {
+                FileFormat fileFormat = format.GetValueOrDefault();
+                logger.LogInformation("Starting job modification with input and output format {FileFormat}", fileFormat);
+                // Input and output formats are always the same, so the job is rewritten in its own
+                // format.
+                makoInstance.Modify(fileFormat, fileFormat, options);
+                logger.LogInformation("Finished job modification");
+                return 0;
+            }
+
+            logger.LogInformation("Modification of job with languages {@JobLanguages} is not supported", jobLanguages);
+            return 1;
+        }
+    }
+}

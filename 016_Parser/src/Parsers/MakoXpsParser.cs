@@ -1,0 +1,22 @@
+namespace Parser.Parsers;
+
+using Microsoft.Extensions.Logging;
+using Mako.Wrapper;
+
+using Mako = Mako.Wrapper.Mako;
+
+/// <summary>
+/// Opens jobs with Mako as XPS, using the shared page and colour counting.
+/// </summary>
+internal class MakoXpsParser
+    : MakoParser
+{
+    public MakoXpsParser(
+        IMakoInstance makoInstance,
+        ILogger<MakoXpsParser> logger)
+        : base(makoInstance, logger)
+    {
+    }
+
+    protected override FileFormat FileFormat { get; } = FileFormat.Xps;
+}
