@@ -35,7 +35,13 @@ namespace Spooler.Domain
         Jdf, 
         Spl, 
         Ejl, 
-        Other
+        Other,
+        Pcl5,
+        Pcl3,
+        Xcpt,
+        MakoPcl,
+        GenericText,
+        LavaFlow
     }
 
     /// <summary>

@@ -24,29 +24,29 @@ namespace Parser
         {
             FileFormat? format = default;
             
-            if (jobLanguages.Contains(JobLanguage.PCLXL))
+            if (jobLanguages.Contains(JobLanguage.PclXl))
             {
-                format = FileFormat.Pclxl;
+                format = FileFormat.PCLXL;
             }
-            else if (jobLanguages.Contains(JobLanguage.XPS))
+            else if (jobLanguages.Contains(JobLanguage.Xps))
             {
-                format = FileFormat.Xps;
+                format = FileFormat.XPS;
             }
-            else if (jobLanguages.Contains(JobLanguage.PDF))
+            else if (jobLanguages.Contains(JobLanguage.Pdf))
             {
-                format = FileFormat.Pdf;
+                format = FileFormat.PDF;
             }
-            else if (jobLanguages.Contains(JobLanguage.PS))
+            else if (jobLanguages.Contains(JobLanguage.PostScript))
             {
-                format = FileFormat.Postscript;
+                format = FileFormat.PS;
             }
             else if (jobLanguages.Contains(JobLanguage.MakoPcl))
             {
-                format = FileFormat.Pcl;
+                format = FileFormat.PCL5;
             }
-            else if (jobLanguages.Contains(JobLanguage.PCL5))
+            else if (jobLanguages.Contains(JobLanguage.Pcl5))
             {
-                format = FileFormat.Pcl5;
+                format = FileFormat.PCL5;
             }
 
             if (format.HasValue)

@@ -30,7 +30,7 @@ internal class ParserFactory
         {
             // Check order matters when a job reports several languages, so reordering these
             // branches changes which parser is chosen.
-            if (jobLanguages.Contains(JobLanguage.PCLXL))
+            if (jobLanguages.Contains(JobLanguage.PclXl))
             {
                 parser = this.serviceProvider.GetService<MakoPclXlParser>()!;
             }
@@ -38,7 +38,7 @@ internal class ParserFactory
             {
                 parser = this.serviceProvider.GetService<MakoXpsParser>()!;
             }
-            else if (jobLanguages.Contains(JobLanguage.PDF))
+            else if (jobLanguages.Contains(JobLanguage.Pdf))
             {
                 parser = this.serviceProvider.GetService<MakoPdfParser>()!;
             }

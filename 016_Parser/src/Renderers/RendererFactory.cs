@@ -30,21 +30,21 @@ namespace Parser.Renderers
 
             try
             {
-                if (jobLanguages.Contains(JobLanguage.PCLXL))
+                if (jobLanguages.Contains(JobLanguage.PclXl))
                 {
                     // GetService returns null for an unregistered type, which would fail later at
                     // renderer.GetType() rather than hitting the fallback.
                     renderer = serviceProvider.GetService<MakoPclXlRenderer>();
                 }
-                else if (jobLanguages.Contains(JobLanguage.XPS))
+                else if (jobLanguages.Contains(JobLanguage.Xps))
                 {
                     renderer = serviceProvider.GetService<MakoXpsRenderer>();
                 }
-                else if (jobLanguages.Contains(JobLanguage.PDF))
+                else if (jobLanguages.Contains(JobLanguage.Pdf))
                 {
                     renderer = serviceProvider.GetService<MakoPdfRenderer>();
                 }
-                else if (jobLanguages.Contains(JobLanguage.PS))
+                else if (jobLanguages.Contains(JobLanguage.PostScript))
                 {
                     // GetRequiredService throws if unregistered, which the catch turns into the
                     // NullRenderer fallback.

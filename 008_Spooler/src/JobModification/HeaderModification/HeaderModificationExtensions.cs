@@ -57,7 +57,7 @@ internal static class HeaderModificationExtensions
     /// </summary>
     public static void AddPostScriptModification(this List<IHeaderModificationGroup> modifications, PrintRequest request, IHeaderModificationGroup modificationGroup)
     {
-        if(request.PrintJob.JobLanguages.Contains(JobLanguage.POSTSCRIPT))
+        if(request.PrintJob.JobLanguages.Contains(JobLanguage.PostScript))
         {
             modifications.Add(modificationGroup);
         }

@@ -38,7 +38,7 @@ internal class JobHeaderAnalyzer : IJobHeaderAnalyzer
 
         if (buffer.IsCpcaJob())
         {
-            languages.Add(JobLanguage.CPCA);
+            languages.Add(JobLanguage.Cpca);
         }
         else if (buffer.IsJobPlainText())
         {
@@ -49,11 +49,11 @@ internal class JobHeaderAnalyzer : IJobHeaderAnalyzer
             }
             else if (plainText.StartsWith("%PDF-"))
             {
-                languages.Add(JobLanguage.PDF);
+                languages.Add(JobLanguage.Pdf);
             }
             else if (plainText.StartsWith("\u001B%-12345X\u001BE") || plainText.StartsWith("\u001BE"))
             {
-                languages.Add(JobLanguage.PCL5);
+                languages.Add(JobLanguage.Pcl5);
             }
             else if (plainText.Contains("\u001B%-12345X"))
             {
@@ -74,7 +74,7 @@ internal class JobHeaderAnalyzer : IJobHeaderAnalyzer
                 xpsZipCentralDirectoryEnd or
                 xpsZipCentralDirectoryRecord)
             {
-                languages.Add(JobLanguage.XPS);
+                languages.Add(JobLanguage.Xps);
             }
         }
 
@@ -92,8 +92,8 @@ internal class JobHeaderAnalyzer : IJobHeaderAnalyzer
         Encoding headerEncoding)
     {
         var buffer = header.Span;
-        var xcptSource = jobLanguages.Contains(JobLanguage.XCPT) ? buffer.ExtractXcpt() : null;
-        var pjlSource = jobLanguages.Contains(JobLanguage.PJL)
+        var xcptSource = jobLanguages.Contains(JobLanguage.Xcpt) ? buffer.ExtractXcpt() : null;
+        var pjlSource = jobLanguages.Contains(JobLanguage.Pjl)
             ? buffer.ExtractLines("\u001B%-12345X", "@PJL ENTER LANGUAGE", headerEncoding)
             : null;
         var psSource = jobLanguages.Contains(JobLanguage.PostScript) ? buffer.ExtractLines("%!PS", null, headerEncoding) : null;
@@ -111,7 +111,7 @@ internal class JobHeaderAnalyzer : IJobHeaderAnalyzer
 
     private void DetectPjlLanguages(ICollection<JobLanguage> languages, string jobData, JobLanguage defaultLanguage)
     {
-        languages.Add(JobLanguage.PJL);
+        languages.Add(JobLanguage.Pjl);
 
         var enterLanguageMatch = Regex.Match(jobData, @"@PJL\s+ENTER\s+LANGUAGE\s*=\s*(?<enterLanguage>\w+)", RegexOptions.Compiled);
         if (enterLanguageMatch.Success == false)
@@ -127,33 +127,33 @@ internal class JobHeaderAnalyzer : IJobHeaderAnalyzer
                 languages.Add(JobLanguage.PostScript);
                 break;
             case "PDF":
-                languages.Add(JobLanguage.PDF);
+                languages.Add(JobLanguage.Pdf);
                 break;
             case "PCL":
             case "PCL5":
             case "PCL5E":
             case "PCL5C":
-                languages.Add(JobLanguage.PCL5);
+                languages.Add(JobLanguage.Pcl5);
                 break;
             case "PCL6":
             case "PCLXL":
-                languages.Add(JobLanguage.PCLXL);
+                languages.Add(JobLanguage.PclXl);
                 break;
             case "PCL3GUI":
-                languages.Add(JobLanguage.PCL3GUI);
+                languages.Add(JobLanguage.Pcl3Gui);
                 break;
             case "HPGL":
             case "HPGL2":
-                languages.Add(JobLanguage.PLOTHPGL);
+                languages.Add(JobLanguage.HpGl);
                 break;
             case "RPCS":
-                languages.Add(JobLanguage.RPCS);
+                languages.Add(JobLanguage.Rpcs);
                 break;
             case "QPDL":
-                languages.Add(JobLanguage.QPDL);
+                languages.Add(JobLanguage.Qpdl);
                 break;
             case "LAVAFLOW":
-                languages.Add(JobLanguage.LAVAFLOW);
+                languages.Add(JobLanguage.LavaFlow);
                 break;
             default:
                 languages.Add(defaultLanguage);
@@ -166,7 +166,7 @@ internal class JobHeaderAnalyzer : IJobHeaderAnalyzer
         var xcptMatcher = new Regex(@"@PJL\s+XCPT|<\s*xpif", RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.CultureInvariant);
         if (xcptMatcher.IsMatch(jobData))
         {
-            languages.Add(JobLanguage.XCPT);
+            languages.Add(JobLanguage.Xcpt);
         }
     }
 
