@@ -49,6 +49,35 @@ namespace TorleTec.Logging.Scope
         }
     }
 
+    /// <summary>
+    /// Adds the ambient Trace activity id as the ActivityId property that CustomJsonFormatter writes.
+    /// </summary>
+    internal class ActivityIdEnricher : ILogEventEnricher
+    {
+        public void Enrich(LogEvent logEvent, ILogEventPropertyFactory propertyFactory)
+        {
+            logEvent.AddOrUpdateProperty(propertyFactory.CreateProperty("ActivityId", Trace.CorrelationManager.ActivityId));
+        }
+    }
+
+    /// <summary>
+    /// Adds the name of the program that writes the log as the ComponentName property.
+    /// </summary>
+    public class ComponentNameEnricher : ILogEventEnricher
+    {
+        private readonly string componentName;
+
+        public ComponentNameEnricher(string componentName)
+        {
+            this.componentName = componentName;
+        }
+
+        public void Enrich(LogEvent logEvent, ILogEventPropertyFactory propertyFactory)
+        {
+            logEvent.AddPropertyIfAbsent(propertyFactory.CreateProperty("ComponentName", componentName));
+        }
+    }
+
     internal class LogicalOperationEnricher : PaddedEnricher
     {
         public override void Enrich(LogEvent logEvent, ILogEventPropertyFactory propertyFactory)
