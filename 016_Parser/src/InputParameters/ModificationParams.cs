@@ -1,7 +1,6 @@
 using CommandLine;
 using LegacyParser;
 using Mako.Wrapper;
-using Parser.Exceptions;
 
 namespace Parser.InputParameters
 {

@@ -1,11 +1,11 @@
 namespace Parser.Parsers;
 
-using global::Parser.Extensions;
 using global::Parser.InputParameters;
 using global::LegacyParser;
 using global::Spooler.Domain;
 using Microsoft.Extensions.Logging;
 using System.IO.Abstractions;
+using JobLanguage = global::Spooler.Domain.JobLanguage;
 
 /// <summary>
 /// Adapts the legacy parser's per-page results to the shared job properties, grouping pages by
@@ -53,7 +53,7 @@ internal class LegacyParserAdapter
             var copies = (int)pageProperties.Select(p => p.Copies)
                 .FirstOrDefault();
 
-            var duplex = pageProperties.Select(p => p.Duplex != PrintDuplexMode.Simplex)
+            var duplex = pageProperties.Select(p => p.Duplex != PageDuplex.None)
                 .FirstOrDefault();
             var isPrintedInColor = pageProperties.Any(p => p.IsColor);
 
@@ -68,12 +68,12 @@ internal class LegacyParserAdapter
                         ToPageGroupsByPageColor(sameSizePagesGroup).ToList()));
 
             return new PrintJobProperties(
-                numberOfPages: numberOfPages,
-                copies: copies,
-                duplex: duplex,
-                isColorPrinting: isPrintedInColor,
+                pageCount: numberOfPages,
+                copiesCount: copies,
+                isDuplex: duplex,
+                isColor: isPrintedInColor,
                 paperFormats: paperFormats.ToList(),
-                detectedJobLanguages: new List<JobLanguage>(jobLanguages));
+                jobLanguages: new List<JobLanguage>(jobLanguages));
         }
         catch (Exception ex)
         {
@@ -99,7 +99,7 @@ internal class LegacyParserAdapter
         // Without valid coverage figures, the page's own colour flag decides its group.
         if (pageProperties.IsCoverageValid == false)
         {
-            return pageProperties.IsColor ? PageColor.Color : PageColor.Monochrome;
+            return pageProperties.IsColor ? PageColor.Color : PageColor.BlackAndWhite;
         }
 
         return PagePropertiesToColorCoverage(pageProperties).GetPageColor();

@@ -1,12 +1,10 @@
 namespace Parser.Parsers;
 
-using Extensions;
 using InputParameters;
 using Mako.Wrapper;
 using Microsoft.Extensions.Logging;
 using Spooler.Domain;
 
-using Mako = Mako.Wrapper.Mako;
 
 /// <summary>
 /// Shared Mako-based parsing. Subclasses choose only the file format used to open the job.
@@ -60,7 +58,7 @@ internal abstract class MakoParser
                     // Both a monochrome and a colour group are always added, even with zero pages,
                     // and their coverage is left empty.
                     pageGroups.Add(
-                        new PageGroup(PageColor.Monochrome, monochromePages, new ColorCoverage()));
+                        new PageGroup(PageColor.BlackAndWhite, monochromePages, new ColorCoverage()));
                     pageGroups.Add(new PageGroup(PageColor.Color, colorPages, new ColorCoverage()));
 
                     paperFormats.Add(

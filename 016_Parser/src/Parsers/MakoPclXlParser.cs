@@ -2,7 +2,6 @@ namespace Parser.Parsers;
 
 using Microsoft.Extensions.Logging;
 using Mako.Wrapper;
-using Mako = Mako.Wrapper.Mako;
 
 /// <summary>
 /// Opens jobs with Mako as PCL XL, using the shared page and colour counting.

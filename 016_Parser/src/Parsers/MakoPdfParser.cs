@@ -3,7 +3,6 @@ namespace Parser.Parsers;
 using Microsoft.Extensions.Logging;
 using Mako.Wrapper;
 
-using Mako = Mako.Wrapper.Mako;
 
 /// <summary>
 /// Mako parser used when the job languages include PDF.

@@ -2,7 +2,6 @@ namespace Parser.Parsers;
 
 using Microsoft.Extensions.Logging;
 using Mako.Wrapper;
-using Mako = Mako.Wrapper.Mako;
 
 /// <summary>
 /// Opens jobs with Mako as PostScript. The factory checks this format after PCL XL, XPS and PDF.
@@ -17,5 +16,5 @@ internal class MakoPostScriptParser
     {
     }
 
-    protected override FileFormat FileFormat { get; } = FileFormat.PostScript;
+    protected override FileFormat FileFormat { get; } = FileFormat.PS;
 }

@@ -3,7 +3,6 @@ namespace Parser.Parsers;
 using Microsoft.Extensions.Logging;
 using Mako.Wrapper;
 
-using Mako = Mako.Wrapper.Mako;
 
 /// <summary>
 /// Opens jobs with Mako as XPS, using the shared page and colour counting.
@@ -18,5 +17,5 @@ internal class MakoXpsParser
     {
     }
 
-    protected override FileFormat FileFormat { get; } = FileFormat.Xps;
+    protected override FileFormat FileFormat { get; } = FileFormat.XPS;
 }

@@ -8,7 +8,7 @@ namespace Parser.Renderers
         /// <summary>
         /// Format the engine opens the job as for thumbnail rendering.
         /// </summary>
-        protected override FileFormat FileFormat { get; } = FileFormat.Pclxl;
+        protected override FileFormat FileFormat { get; } = FileFormat.PCLXL;
 
         public MakoPclXlRenderer(IMakoInstance makoInstance, ILogger<MakoPclXlRenderer> logger) : base(makoInstance, logger)
         {

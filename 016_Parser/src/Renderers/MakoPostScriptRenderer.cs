@@ -8,7 +8,7 @@ namespace Parser.Renderers
         /// <summary>
         /// Opens jobs as PostScript when rendering thumbnails.
         /// </summary>
-        protected override FileFormat FileFormat { get; } = FileFormat.Postscript;
+        protected override FileFormat FileFormat { get; } = FileFormat.PS;
 
         public MakoPostScriptRenderer(IMakoInstance makoInstance, ILogger<MakoPostScriptRenderer> logger) : base(makoInstance, logger)
         {

@@ -8,7 +8,7 @@ namespace Parser.Renderers
         /// <summary>
         /// Opens jobs as XPS when rendering thumbnails.
         /// </summary>
-        protected override FileFormat FileFormat { get; } = FileFormat.Xps;
+        protected override FileFormat FileFormat { get; } = FileFormat.XPS;
 
         public MakoXpsRenderer(IMakoInstance makoInstance, ILogger<MakoXpsRenderer> logger) : base(makoInstance, logger)
         {
