@@ -23,5 +23,7 @@ namespace WelsaRio.Api.Spooler.Models
 		Pin = 7,
 		[System.Runtime.Serialization.EnumMember(Value = @"PinPlain")]
 		PinPlain = 8,
+		[System.Runtime.Serialization.EnumMember(Value = @"PinWithTerminalSecret")]
+		PinWithTerminalSecret = 9,
 	}
 }

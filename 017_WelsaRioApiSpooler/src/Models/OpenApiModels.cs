@@ -16,6 +16,8 @@ namespace WelsaRio.Api.Spooler.Models
         [System.Runtime.Serialization.EnumMember(Value = @"Unset")]
         Unset = 0,
 
+        MEDIA = Unset,
+
         [System.Runtime.Serialization.EnumMember(Value = @"A0")]
         A0 = 1,
 
@@ -172,6 +174,8 @@ namespace WelsaRio.Api.Spooler.Models
         [System.Runtime.Serialization.EnumMember(Value = @"Unset")]
         Unset = 0,
 
+        NONE = Unset,
+
         [System.Runtime.Serialization.EnumMember(Value = @"LeftTwoHoles")]
         LeftTwoHoles = 1,
 
@@ -200,6 +204,8 @@ namespace WelsaRio.Api.Spooler.Models
         [System.Runtime.Serialization.EnumMember(Value = @"Unset")]
         Unset = 0,
 
+        NONE = Unset,
+
         [System.Runtime.Serialization.EnumMember(Value = @"TopLeftOneStaple")]
         TopLeftOneStaple = 1,
 
@@ -219,6 +225,8 @@ namespace WelsaRio.Api.Spooler.Models
 
         [System.Runtime.Serialization.EnumMember(Value = @"Unset")]
         Unset = 0,
+
+        NONE = Unset,
 
         [System.Runtime.Serialization.EnumMember(Value = @"Duplex")]
         Duplex = 1,
