@@ -23,7 +23,12 @@ public enum SpoolerMode
     Server,
     ClientSpooling,
     ClientNonSpooling,
-    Cloud
+    Cloud,
+    Desktop,
+    Client,
+    Server3D,
+    Remote,
+    Multiuser
 }
 
 /// <summary>
@@ -32,5 +37,6 @@ public enum SpoolerMode
 public enum Branding
 {
     WelsaRio,
-    DispatcherParagon
+    DispatcherParagon,
+    ObreNo
 }

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using Cirrus.Extensions.Configuration.Binder.DataAnnotations;
-using Spooler.Converters;
 
 namespace Spooler.Options;
 

@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using Cirrus.Extensions.Configuration.Binder.DataAnnotations;
 using System.Security.Cryptography.X509Certificates;
 
 namespace Spooler.Options.CloudServiceAccount;

@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using Cirrus.Extensions.Configuration.Binder.DataAnnotations;
 
 namespace Spooler.Options.CloudServiceAccount;
 

@@ -81,7 +81,7 @@ public sealed class ConfigurationController : ControllerBase
             jobServiceAddress = siteServer.GetJobServiceAddress(),
             siteServerAlias = siteServer.Alias,
             siteServerOptionsMonitor.CurrentValue.EnableManualSiteServerSelection,
-            enableRemoteEdgeSiteServerRefresh = siteServerOptionsMonitor.CurrentValue.SiteServerSources.Contains(SiteServerSource.Remote),
+            enableRemoteEdgeSiteServerRefresh = siteServerOptionsMonitor.CurrentValue.SiteServerSources.Contains(SiteServerSource.RESSC),
             spoolerOptionsMonitor.CurrentValue.EnableQueueManagementInClient,
             spoolerOptionsMonitor.CurrentValue.OfflinePrintEnabled,
             spoolerOptionsMonitor.CurrentValue.EnableFarRoaming,
@@ -148,7 +148,7 @@ public sealed class ConfigurationController : ControllerBase
     [Route("remote-edge-site-servers")]
     public async Task<IActionResult> RefreshRemoteEdgeSiteServer()
     {
-        if (!siteServerOptionsMonitor.CurrentValue.SiteServerSources.Contains(SiteServerSource.Remote))
+        if (!siteServerOptionsMonitor.CurrentValue.SiteServerSources.Contains(SiteServerSource.RESSC))
         {
             logger.LogInformation("Refreshing remote edge Site Servers is not allowed");
             return Problem("Access to remote source is not allowed in the current configuration", null, 403);

@@ -53,7 +53,7 @@ namespace Spooler.ReceivingPipeline.Steps
         {
             var jobInfoCached = jobInfo;
 
-            if (jobReceivingOptions.JobAnalysisResolution != Resolution.None)
+            if (jobReceivingOptions.JobAnalysisResolution != Resolution.NO_RENDERING)
             {
                 // Black-and-white jobs skip color analysis.
                 var skipColorAnalysis = jobPropertiesFromHeader.ForceBw || jobPropertiesFromHeader.IsBw;

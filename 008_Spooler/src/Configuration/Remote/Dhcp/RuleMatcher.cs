@@ -20,7 +20,7 @@ public static class RuleMatcher
 			{
 				return true;
 			}
-			return (rule.Action == DhcpDiscoveryFilterRuleAction.Accept && MatchInterface(rule, nic, nicAddress)) ? true : false;
+			return (rule.Action == DhcpDiscoveryFilterRuleAction.Allow && MatchInterface(rule, nic, nicAddress)) ? true : false;
 		});
 	}
 
@@ -35,7 +35,7 @@ public static class RuleMatcher
 	/// </summary>
 	public static (bool, DhcpDiscoveryFilterRule?) EvaluateRules(this IEnumerable<DhcpDiscoveryFilterRule> rules, Func<DhcpDiscoveryFilterRule, bool> matcher)
 	{
-		return rules.Where(matcher).Select((DhcpDiscoveryFilterRule rule) => (action: rule.Action == DhcpDiscoveryFilterRuleAction.Accept, rule)).DefaultIfEmpty(defaultValue: (action: true, rule: null)).First();
+		return rules.Where(matcher).Select((DhcpDiscoveryFilterRule rule) => (action: rule.Action == DhcpDiscoveryFilterRuleAction.Allow, rule)).DefaultIfEmpty(defaultValue: (action: true, rule: null)).First();
 	}
 
 	internal static bool MatchResult(DhcpDiscoveryFilterRule rule, IPAddress dhcpServerAddress, IPAddress siteServerAddress)
