@@ -26,6 +26,18 @@ namespace WelsaRio.Api.JobService.Models
         [EnumMember(Value = "LongEdge")]
         LongEdge,
         [EnumMember(Value = "ShortEdge")]
-        ShortEdge
+        ShortEdge,
+        [EnumMember(Value = "None")]
+        None,
+        [EnumMember(Value = "TopLeft")]
+        TopLeft,
+        [EnumMember(Value = "BottomLeft")]
+        BottomLeft,
+        [EnumMember(Value = "GlueTopLeft")]
+        GlueTopLeft,
+        [EnumMember(Value = "GlueBottomLeft")]
+        GlueBottomLeft,
+        [EnumMember(Value = "Booklet")]
+        Booklet
     }
 }

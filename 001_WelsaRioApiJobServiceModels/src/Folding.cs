@@ -24,6 +24,16 @@ namespace WelsaRio.Api.JobService.Models
         [EnumMember(Value = "Letter")]
         Letter,
         [EnumMember(Value = "ZShaped")]
-        ZShaped
+        ZShaped,
+        [EnumMember(Value = "None")]
+        None,
+        [EnumMember(Value = "ZLeft")]
+        ZLeft,
+        [EnumMember(Value = "ZRight")]
+        ZRight,
+        [EnumMember(Value = "CLeft")]
+        CLeft,
+        [EnumMember(Value = "CRight")]
+        CRight
     }
 }

@@ -26,6 +26,16 @@ namespace WelsaRio.Api.JobService.Models
                     return "Letter";
                 case Folding.ZShaped:
                     return "ZShaped";
+                case Folding.None:
+                    return "None";
+                case Folding.ZLeft:
+                    return "ZLeft";
+                case Folding.ZRight:
+                    return "ZRight";
+                case Folding.CLeft:
+                    return "CLeft";
+                case Folding.CRight:
+                    return "CRight";
             }
             // Reached for any numeric value that has no named member, so callers must be ready for
             // a null string.
@@ -50,6 +60,16 @@ namespace WelsaRio.Api.JobService.Models
                     return Folding.Letter;
                 case "ZShaped":
                     return Folding.ZShaped;
+                case "None":
+                    return Folding.None;
+                case "ZLeft":
+                    return Folding.ZLeft;
+                case "ZRight":
+                    return Folding.ZRight;
+                case "CLeft":
+                    return Folding.CLeft;
+                case "CRight":
+                    return Folding.CRight;
             }
             return null;
         }

@@ -19,6 +19,8 @@ namespace WelsaRio.Api.JobService.Models
         [EnumMember(Value = "MacOS")]
         MacOS,
         [EnumMember(Value = "Linux")]
-        Linux
+        Linux,
+        // Same value under the name other callers use; serialized like the member it aliases.
+        Mac = MacOS
     }
 }

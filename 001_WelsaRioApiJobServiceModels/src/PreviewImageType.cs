@@ -18,6 +18,8 @@ namespace WelsaRio.Api.JobService.Models
         [EnumMember(Value = "image/jpeg")]
         ImageJpeg,
         [EnumMember(Value = "image/png")]
-        ImagePng
+        ImagePng,
+        // Same value under the name other callers use; serialized like the member it aliases.
+        Png = ImagePng
     }
 }

@@ -22,6 +22,8 @@ namespace WelsaRio.Api.JobService.Models
                     return "Color";
                 case PrintColorMode.Monochrome:
                     return "Monochrome";
+                case PrintColorMode.Grayscale:
+                    return "Grayscale";
             }
             return null;
         }
@@ -39,6 +41,8 @@ namespace WelsaRio.Api.JobService.Models
                     return PrintColorMode.Color;
                 case "Monochrome":
                     return PrintColorMode.Monochrome;
+                case "Grayscale":
+                    return PrintColorMode.Grayscale;
             }
             return null;
         }

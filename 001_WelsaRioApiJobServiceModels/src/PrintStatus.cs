@@ -30,6 +30,16 @@ namespace WelsaRio.Api.JobService.Models
         /// test both.
         /// </summary>
         [EnumMember(Value = "SpoolerNotAvailable")]
-        SpoolerNotAvailable
+        SpoolerNotAvailable,
+        [EnumMember(Value = "JobNotFound")]
+        JobNotFound,
+        [EnumMember(Value = "Processing")]
+        Processing,
+        [EnumMember(Value = "Printed")]
+        Printed,
+        [EnumMember(Value = "PageCounterFailed")]
+        PageCounterFailed,
+        [EnumMember(Value = "PrintFailed")]
+        PrintFailed
     }
 }

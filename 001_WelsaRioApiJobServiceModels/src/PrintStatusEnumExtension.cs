@@ -30,6 +30,16 @@ namespace WelsaRio.Api.JobService.Models
                     return "Cancelled";
                 case PrintStatus.SpoolerNotAvailable:
                     return "SpoolerNotAvailable";
+                case PrintStatus.JobNotFound:
+                    return "JobNotFound";
+                case PrintStatus.Processing:
+                    return "Processing";
+                case PrintStatus.Printed:
+                    return "Printed";
+                case PrintStatus.PageCounterFailed:
+                    return "PageCounterFailed";
+                case PrintStatus.PrintFailed:
+                    return "PrintFailed";
             }
             return null;
         }
@@ -54,6 +64,16 @@ namespace WelsaRio.Api.JobService.Models
                     return PrintStatus.Cancelled;
                 case "SpoolerNotAvailable":
                     return PrintStatus.SpoolerNotAvailable;
+                case "JobNotFound":
+                    return PrintStatus.JobNotFound;
+                case "Processing":
+                    return PrintStatus.Processing;
+                case "Printed":
+                    return PrintStatus.Printed;
+                case "PageCounterFailed":
+                    return PrintStatus.PageCounterFailed;
+                case "PrintFailed":
+                    return PrintStatus.PrintFailed;
             }
             return null;
         }

@@ -38,6 +38,26 @@ namespace WelsaRio.Api.JobService.Models
         /// value, not a derived name.
         /// </summary>
         [EnumMember(Value = "TopFourHoles")]
-        TopFourHoles
+        TopFourHoles,
+        [EnumMember(Value = "None")]
+        None,
+        [EnumMember(Value = "TopLeft")]
+        TopLeft,
+        [EnumMember(Value = "TopRight")]
+        TopRight,
+        [EnumMember(Value = "BottomLeft")]
+        BottomLeft,
+        [EnumMember(Value = "BottomRight")]
+        BottomRight,
+        [EnumMember(Value = "CenterLeft")]
+        CenterLeft,
+        [EnumMember(Value = "CenterRight")]
+        CenterRight,
+        [EnumMember(Value = "TopBottomLeft")]
+        TopBottomLeft,
+        [EnumMember(Value = "TopBottomRight")]
+        TopBottomRight,
+        [EnumMember(Value = "LeftRightBottom")]
+        LeftRightBottom
     }
 }

@@ -39,6 +39,26 @@ namespace WelsaRio.Api.JobService.Models
                     return "TopThreeHoles";
                 case Punching.TopFourHoles:
                     return "TopFourHoles";
+                case Punching.None:
+                    return "None";
+                case Punching.TopLeft:
+                    return "TopLeft";
+                case Punching.TopRight:
+                    return "TopRight";
+                case Punching.BottomLeft:
+                    return "BottomLeft";
+                case Punching.BottomRight:
+                    return "BottomRight";
+                case Punching.CenterLeft:
+                    return "CenterLeft";
+                case Punching.CenterRight:
+                    return "CenterRight";
+                case Punching.TopBottomLeft:
+                    return "TopBottomLeft";
+                case Punching.TopBottomRight:
+                    return "TopBottomRight";
+                case Punching.LeftRightBottom:
+                    return "LeftRightBottom";
             }
             return null;
         }
@@ -71,6 +91,26 @@ namespace WelsaRio.Api.JobService.Models
                     return Punching.TopThreeHoles;
                 case "TopFourHoles":
                     return Punching.TopFourHoles;
+                case "None":
+                    return Punching.None;
+                case "TopLeft":
+                    return Punching.TopLeft;
+                case "TopRight":
+                    return Punching.TopRight;
+                case "BottomLeft":
+                    return Punching.BottomLeft;
+                case "BottomRight":
+                    return Punching.BottomRight;
+                case "CenterLeft":
+                    return Punching.CenterLeft;
+                case "CenterRight":
+                    return Punching.CenterRight;
+                case "TopBottomLeft":
+                    return Punching.TopBottomLeft;
+                case "TopBottomRight":
+                    return Punching.TopBottomRight;
+                case "LeftRightBottom":
+                    return Punching.LeftRightBottom;
             }
             return null;
         }

@@ -20,6 +20,9 @@ namespace WelsaRio.Api.JobService.Models
         [EnumMember(Value = "TwoSidedLongEdge")]
         TwoSidedLongEdge,
         [EnumMember(Value = "TwoSidedShortEdge")]
-        TwoSidedShortEdge
+        TwoSidedShortEdge,
+        // Same value under the name other callers use; serialized like the member it aliases.
+        Simplex = OneSided,
+        Duplex = TwoSidedLongEdge
     }
 }

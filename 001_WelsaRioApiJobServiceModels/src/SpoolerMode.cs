@@ -22,6 +22,14 @@ namespace WelsaRio.Api.JobService.Models
         [EnumMember(Value = "ClientSpooling")]
         ClientSpooling,
         [EnumMember(Value = "ClientNonSpooling")]
-        ClientNonSpooling
+        ClientNonSpooling,
+        [EnumMember(Value = "Production")]
+        Production,
+        [EnumMember(Value = "Development")]
+        Development,
+        [EnumMember(Value = "Simulator")]
+        Simulator,
+        [EnumMember(Value = "Debug")]
+        Debug
     }
 }

@@ -25,6 +25,14 @@ namespace WelsaRio.Api.JobService.Models
                     return "ClientSpooling";
                 case SpoolerMode.ClientNonSpooling:
                     return "ClientNonSpooling";
+                case SpoolerMode.Production:
+                    return "Production";
+                case SpoolerMode.Development:
+                    return "Development";
+                case SpoolerMode.Simulator:
+                    return "Simulator";
+                case SpoolerMode.Debug:
+                    return "Debug";
             }
             return null;
         }
@@ -44,6 +52,14 @@ namespace WelsaRio.Api.JobService.Models
                     return SpoolerMode.ClientSpooling;
                 case "ClientNonSpooling":
                     return SpoolerMode.ClientNonSpooling;
+                case "Production":
+                    return SpoolerMode.Production;
+                case "Development":
+                    return SpoolerMode.Development;
+                case "Simulator":
+                    return SpoolerMode.Simulator;
+                case "Debug":
+                    return SpoolerMode.Debug;
             }
             return null;
         }

@@ -26,6 +26,18 @@ namespace WelsaRio.Api.JobService.Models
         [EnumMember(Value = "LeftTwoStaples")]
         LeftTwoStaples,
         [EnumMember(Value = "RightTwoStaples")]
-        RightTwoStaples
+        RightTwoStaples,
+        [EnumMember(Value = "None")]
+        None,
+        [EnumMember(Value = "TopLeft")]
+        TopLeft,
+        [EnumMember(Value = "TopRight")]
+        TopRight,
+        [EnumMember(Value = "BottomLeft")]
+        BottomLeft,
+        [EnumMember(Value = "BottomRight")]
+        BottomRight,
+        [EnumMember(Value = "DualLeft")]
+        DualLeft
     }
 }

@@ -29,6 +29,18 @@ namespace WelsaRio.Api.JobService.Models
                     return "LeftTwoStaples";
                 case Stapling.RightTwoStaples:
                     return "RightTwoStaples";
+                case Stapling.None:
+                    return "None";
+                case Stapling.TopLeft:
+                    return "TopLeft";
+                case Stapling.TopRight:
+                    return "TopRight";
+                case Stapling.BottomLeft:
+                    return "BottomLeft";
+                case Stapling.BottomRight:
+                    return "BottomRight";
+                case Stapling.DualLeft:
+                    return "DualLeft";
             }
             return null;
         }
@@ -52,6 +64,18 @@ namespace WelsaRio.Api.JobService.Models
                     return Stapling.LeftTwoStaples;
                 case "RightTwoStaples":
                     return Stapling.RightTwoStaples;
+                case "None":
+                    return Stapling.None;
+                case "TopLeft":
+                    return Stapling.TopLeft;
+                case "TopRight":
+                    return Stapling.TopRight;
+                case "BottomLeft":
+                    return Stapling.BottomLeft;
+                case "BottomRight":
+                    return Stapling.BottomRight;
+                case "DualLeft":
+                    return Stapling.DualLeft;
             }
             return null;
         }
