@@ -121,6 +121,8 @@ namespace Ipp.Server.JobRepository
             _jobs.RemoveAll(j => DateTime.UtcNow - j.JobCreationDateTime > IppJobReceivingOptions.RemoveAnyIppJobAfter);
         }
 
+        public IEnumerable<Job> GetJobs(string username) => _jobs.Where(j => j.JobOriginatingUsername == username);
+
         public IEnumerable<Job> GetJobs(string username, string printerUri)
         {
             return _jobs.Where(j => j.JobOriginatingUsername == username && j.JobPrinterUri == printerUri);

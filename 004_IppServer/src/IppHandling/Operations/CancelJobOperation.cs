@@ -29,7 +29,7 @@ namespace Ipp.Server.IppHandling.Operations
 
             var jobId = EndianParser.ParseInt32BigEndian(requestMessage.OperationAttributes.Attributes
                 .First(x => x.Name == JobAttributes.JobId).Values.First(), 0);
-            var job = _jobIppMetadataRepository.GetJob(jobId);
+            var job = jobIppMetadataRepository.GetJob(jobId);
 
             _logger.LogInformation($"Cancel job with id: [{job?.JobId}], name: [{job?.JobName}]");
             if (job is null || JobStatesGroups.CompletedStates.Contains(job.JobState))
@@ -38,7 +38,7 @@ namespace Ipp.Server.IppHandling.Operations
                 return ippMessage;
             }
 
-            _jobIppMetadataRepository.UpdateJobState(jobId, JobState.Canceled, JobStateReasons.JobCanceledByUser);
+            jobIppMetadataRepository.UpdateJobState(jobId, JobState.Canceled, JobStateReasons.JobCanceledByUser);
             return ippMessage;
         }
 

@@ -27,13 +27,13 @@ namespace Ipp.Server.IppHandling.Operations
             IIppMessage ippMessage = base.Execute(requestMessage);
             ippMessage.StatusCode = StatusCode.SuccessfulOk;
 
-            var job = _jobIppMetadataRepository.Create();
+            var job = jobIppMetadataRepository.Create();
             job.JobName = ParseStringAttribute(requestMessage.OperationAttributes, JobAttributes.JobName);
             job.JobPrinterUri = ParseStringAttribute(requestMessage.OperationAttributes, OperationAttributes.PrinterUri);
             job.JobUri = $"{job.JobPrinterUri}/jobs/{job.JobId}";
             job.PageSize = ParsePageSize(requestMessage.JobAttributes);
             job.PrintColorMode = ParseStringAttribute(requestMessage.JobAttributes, JobAttributes.PrintColorMode);
-            var printer = _printerRepository.GetPrinter();
+            var printer = printerRepository.GetPrinter();
             job.Copies = ParseIntegerAttribute(requestMessage.JobAttributes, JobAttributes.Copies, printer.CopiesDefault);
             job.Duplex = ParseStringAttribute(requestMessage.JobAttributes, "sides");
             if (ContainsMultiplePageRanges(requestMessage.JobAttributes))
@@ -58,7 +58,7 @@ namespace Ipp.Server.IppHandling.Operations
             job.IppAttributeFidelity = ParseBooleanAttribute(requestMessage.OperationAttributes, OperationAttributes.IppAttributeFidelity);
             job.JobMandatoryAttributesSpecified = requestMessage.OperationAttributes.Attributes.Any(attr => attr.Name == OperationAttributes.JobMandatoryAttribute);
 
-            _jobIppMetadataRepository.Save(job);
+            jobIppMetadataRepository.Save(job);
 
             ippMessage.AddAttribute(IppTag.GroupJob, job.JobIdAttribute);
             ippMessage.AddAttribute(IppTag.GroupJob, job.JobGuidAttribute);

@@ -24,7 +24,7 @@ namespace Ipp.Server.IppHandling.Operations
             IIppMessage responseMessage = PrepareResponseMessage(requestMessage);
             IppGroup ippPrinterGroup = GetAllOrRequestedAttributes(requestMessage);
             FillResponseMessage(responseMessage, ippPrinterGroup);
-            responseMessage.AddAttribute(IppTag.GroupOperation, _printerRepository.GetPrinter().PrinterUriSupportedAttribute);
+            responseMessage.AddAttribute(IppTag.GroupOperation, printerRepository.GetPrinter().PrinterUriSupportedAttribute);
             return responseMessage;
         }
 
@@ -34,11 +34,11 @@ namespace Ipp.Server.IppHandling.Operations
                 .FirstOrDefault(x => x.Name == OperationAttributes.RequestedAttributes);
             if (requestedAttributesAttr != null)
             {
-                return _printerRepository.GetRequestedAttributes(
+                return printerRepository.GetRequestedAttributes(
                     requestedAttributesAttr.Values.Select(v => Encoding.UTF8.GetString(v)));
             }
 
-            return _printerRepository.GetAllPrinterAttributes(null);
+            return printerRepository.GetAllPrinterAttributes(null);
         }
 
         private void FillResponseMessage(IIppMessage responseMessage, IppGroup ippPrinterGroup)

@@ -21,7 +21,7 @@ namespace Ipp.Server.IppHandling.Operations
             IIppMessage ippMessage = base.Execute(requestMessage);
 
             var jobId = ParseIntegerAttribute(requestMessage.OperationAttributes, JobAttributes.JobId, -1);
-            var job = _jobIppMetadataRepository.GetJob(jobId);
+            var job = jobIppMetadataRepository.GetJob(jobId);
             if (job != null)
             {
                 ippMessage.AddAttribute(IppTag.GroupJob, job.JobIdAttribute);

@@ -40,7 +40,7 @@ namespace Ipp.Server.IppHandling.Operations
                 requestedAttributes = requestedAttributesAttr.Select(a => Encoding.UTF8.GetString(a)).ToList();
             }
 
-            Job[] jobs = _jobIppMetadataRepository.GetJobs(whichJobs, printerUri, username).ToArray();
+            Job[] jobs = jobIppMetadataRepository.GetJobs(whichJobs, printerUri, username).ToArray();
             if (!jobs.Any())
             {
                 return ippMessage;

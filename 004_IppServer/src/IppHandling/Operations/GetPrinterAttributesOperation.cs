@@ -51,7 +51,7 @@ namespace Ipp.Server.IppHandling.Operations
                 return printerRepository.GetRequestedAttributes(requestedAttributes.Values.Select(v => Encoding.UTF8.GetString(v)));
             }
 
-            return printerRepository.GetAllPrinterAttributes(); // return all
+            return printerRepository.GetAllPrinterAttributes(null); // return all
         }
 
         private void FillResponseMessage(IIppMessage responseMessage, IppGroup ippPrinterGroup)

@@ -1,5 +1,4 @@
 using Ipp.Server.IppHandling.MessageValidation;
-using Ipp.Server.IppHandling.Operations.Exceptions;
 using Ipp.Server.JobRepository;
 using System.Text;
 
