@@ -14,9 +14,7 @@ namespace WelsaRio.Api.Spooler.Models
     {
 
         [System.Runtime.Serialization.EnumMember(Value = @"Unset")]
-        Unset = 0,
-
-        MEDIA = Unset,
+        MEDIA = 0,
 
         [System.Runtime.Serialization.EnumMember(Value = @"A0")]
         A0 = 1,
@@ -172,9 +170,7 @@ namespace WelsaRio.Api.Spooler.Models
     {
 
         [System.Runtime.Serialization.EnumMember(Value = @"Unset")]
-        Unset = 0,
-
-        NONE = Unset,
+        NONE = 0,
 
         [System.Runtime.Serialization.EnumMember(Value = @"LeftTwoHoles")]
         LeftTwoHoles = 1,
@@ -202,9 +198,7 @@ namespace WelsaRio.Api.Spooler.Models
     {
 
         [System.Runtime.Serialization.EnumMember(Value = @"Unset")]
-        Unset = 0,
-
-        NONE = Unset,
+        NONE = 0,
 
         [System.Runtime.Serialization.EnumMember(Value = @"TopLeftOneStaple")]
         TopLeftOneStaple = 1,
@@ -224,9 +218,7 @@ namespace WelsaRio.Api.Spooler.Models
     {
 
         [System.Runtime.Serialization.EnumMember(Value = @"Unset")]
-        Unset = 0,
-
-        NONE = Unset,
+        NONE = 0,
 
         [System.Runtime.Serialization.EnumMember(Value = @"Duplex")]
         Duplex = 1,

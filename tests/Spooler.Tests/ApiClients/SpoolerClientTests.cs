@@ -1,0 +1,84 @@
+using System.Net;
+using System.Text;
+using Microsoft.Rest;
+using Newtonsoft.Json;
+using WelsaRio.Api.Spooler.Models;
+using Xunit;
+using SpoolerClient = WelsaRio.Api.Spooler.Spooler;
+
+namespace Spooler.Tests.ApiClients;
+
+public class SpoolerClientTests
+{
+    /// <summary>
+    /// Serves POST jobs/{id}/data and jobs/{id}/metadata the way JobsController does: data first
+    /// (201), metadata only for stored data (201, else 404).
+    /// </summary>
+    private sealed class FakeServerSpooler : IDisposable
+    {
+        public readonly Dictionary<string, byte[]> Data = new();
+        public readonly Dictionary<string, PrintJobMetadata> Metadata = new();
+        public readonly List<string> Authorizations = new();
+        private readonly LoopbackListener listener;
+
+        public FakeServerSpooler() => listener = new LoopbackListener(Handle);
+
+        public HttpClient Client() => new() { BaseAddress = new Uri(listener.Url.TrimEnd('/')) };
+
+        private (int, byte[]) Handle(HttpListenerRequest request, byte[] body)
+        {
+            Authorizations.Add(request.Headers["Authorization"]);
+            var parts = request.Url!.AbsolutePath.Trim('/').Split('/');
+            if (request.HttpMethod != "POST" || parts.Length != 3 || parts[0] != "jobs") return (404, null);
+            switch (parts[2])
+            {
+                case "data" when !Data.ContainsKey(parts[1]):
+                    Data[parts[1]] = body;
+                    return (201, null);
+                case "metadata" when Data.ContainsKey(parts[1]):
+                    Metadata[parts[1]] = JsonConvert.DeserializeObject<PrintJobMetadata>(Encoding.UTF8.GetString(body));
+                    return (201, null);
+                default:
+                    return (parts[2] == "metadata" ? 404 : 400, null);
+            }
+        }
+
+        public void Dispose() => listener.Dispose();
+    }
+
+    [Fact]
+    public async Task SendsJobDataThenMetadataWithTheTokenToTheJobsRoutes()
+    {
+        using var server = new FakeServerSpooler();
+        var spooler = new SpoolerClient(server.Client()).WithToken("abc");
+        var jobId = Guid.NewGuid();
+
+        await spooler.SendPrintJobDataAsync(jobId, new MemoryStream(new byte[] { 1, 2, 3 }), CancellationToken.None);
+        await spooler.SendPrintJobMetadataAsync(jobId, new PrintJobMetadata
+        {
+            JobId = jobId,
+            JobTitle = "report",
+            Properties = new JobProperties { Copies = 2, Sides = Sides.TWO_SIDED_LONG_EDGE },
+        }, CancellationToken.None);
+
+        Assert.Equal(new byte[] { 1, 2, 3 }, server.Data[jobId.ToString()]);
+        var metadata = server.Metadata[jobId.ToString()];
+        Assert.Equal("report", metadata.JobTitle);
+        var properties = Assert.IsType<JobProperties>(metadata.Properties);
+        Assert.Equal(Sides.TWO_SIDED_LONG_EDGE, properties.Sides);
+        Assert.All(server.Authorizations, a => Assert.Equal("Bearer abc", a));
+    }
+
+    [Fact]
+    public async Task MetadataWithoutDataThrowsHttpOperationExceptionWithTheStatus()
+    {
+        using var server = new FakeServerSpooler();
+        var spooler = new SpoolerClient(server.Client());
+
+        var e = await Assert.ThrowsAsync<HttpOperationException>(() =>
+            spooler.SendPrintJobMetadataAsync(Guid.NewGuid(), new PrintJobMetadata { Properties = new JobProperties3D() }, CancellationToken.None));
+
+        Assert.Equal(HttpStatusCode.NotFound, e.Response.StatusCode);
+        Assert.Null(server.Authorizations.Single());
+    }
+}
