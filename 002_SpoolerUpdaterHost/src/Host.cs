@@ -75,6 +75,11 @@ public static class Host
         services.AddHostedService<HostLifecycleService>();
 
         Installer.InstallSpoolerUpdater(services);
+#if STAND_INS
+        // Builds made with -p:StandIns=true only: stand-ins from stubs/ for the service manager
+        // and link calls on a platform that registers none.
+        SpoolerUpdater.StandIns.StandInsInstaller.InstallStandIns(services);
+#endif
     }
 
     private static void ConfigureAppConfiguration(

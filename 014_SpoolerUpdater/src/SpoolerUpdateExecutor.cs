@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using Pipeline;
 using Pipeline.Context;
 using Spooler.Client.Lifecycle;
 using SpoolerUpdater.SpoolerLifecycle;
@@ -194,8 +195,8 @@ internal class SpoolerUpdateExecutor : ISpoolerUpdateExecutor
             return false;
         }
 
-        // CompletedWithErrors counts as success, so steps that do not cancel the pipeline on error
-        // (such as the event-engine script migration) can fail without triggering rollback.
-        return pipeline.State is Pipeline.PipelineState.Successful or Pipeline.PipelineState.CompletedWithErrors;
+        // CompletedWithSkippedSteps counts as success, so steps that do not cancel the pipeline on
+        // error (such as the event-engine script migration) can fail without triggering rollback.
+        return pipeline.State.IsSuccessful();
     }
 }

@@ -26,7 +26,7 @@ namespace SpoolerUpdater.SpoolerLifecycle
                 // Queries the loopback address, so only a spooler on this machine is checked.
                 var httpClient = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{spoolerPort}") };
 
-                var spooler = new Spooler(httpClient);
+                var spooler = new WelsaRio.Api.Spooler.Spooler(httpClient);
                 await spooler.GetLivenessAsync(token);
                 return true;
             }

@@ -38,13 +38,13 @@ public class ConfigurationMigrationStep : PipelineStep
     /// presence.
     /// </summary>
     protected override bool Validate(IPipelineContext context) =>
-        context.Items.ContainsKey(WellKnownPipelineContextItems.PreviousVersionPath) &&
-        context.Items.ContainsKey(WellKnownPipelineContextItems.NextVersionPath) &&
-        context.Items.ContainsKey(WellKnownPipelineContextItems.PreviousVersion);
+        context.Items.ContainsKey(PipelineKeys.PreviousVersionPath) &&
+        context.Items.ContainsKey(PipelineKeys.NextVersionPath) &&
+        context.Items.ContainsKey(PipelineKeys.PreviousVersion);
 
     protected override async Task<bool> Execute(IPipelineContext context, CancellationToken cancellationToken)
     {
-        if (!context.Items.TryGetValue(WellKnownPipelineContextItems.PreviousVersionPath, out var previousPathObject))
+        if (!context.Items.TryGetValue(PipelineKeys.PreviousVersionPath, out var previousPathObject))
         {
             logger.LogError("Cannot migrate configuration because the path to the previous Spooler version has not been set");
             return false;
@@ -56,7 +56,7 @@ public class ConfigurationMigrationStep : PipelineStep
             return false;
         }
 
-        if (!context.Items.TryGetValue(WellKnownPipelineContextItems.NextVersionPath, out var nextPathObject))
+        if (!context.Items.TryGetValue(PipelineKeys.NextVersionPath, out var nextPathObject))
         {
             logger.LogError("Cannot migrate configuration because the path to the next Spooler version has not been set");
             return false;
@@ -68,7 +68,7 @@ public class ConfigurationMigrationStep : PipelineStep
             return false;
         }
 
-        if (!context.Items.TryGetValue(WellKnownPipelineContextItems.PreviousVersion, out var previousVersionObject))
+        if (!context.Items.TryGetValue(PipelineKeys.PreviousVersion, out var previousVersionObject))
         {
             logger.LogError("Cannot migrate configuration because the previous spooler version has not been set");
             return false;

@@ -24,12 +24,12 @@ internal class EventEngineScriptsMigrationStep : PipelineStep
     public override bool CancelPipelineOnError => false;
 
     protected override bool Validate(IPipelineContext context) =>
-        context.Items.ContainsKey(WellKnownPipelineContextItems.PreviousVersionPath) &&
-        context.Items.ContainsKey(WellKnownPipelineContextItems.NextVersionPath);
+        context.Items.ContainsKey(PipelineKeys.PreviousVersionPath) &&
+        context.Items.ContainsKey(PipelineKeys.NextVersionPath);
 
     protected override Task<bool> Execute(IPipelineContext context, CancellationToken cancellationToken)
     {
-        if (!context.Items.TryGetValue(WellKnownPipelineContextItems.PreviousVersionPath,
+        if (!context.Items.TryGetValue(PipelineKeys.PreviousVersionPath,
                 out var previousVersionPathObject) || previousVersionPathObject is not string previousVersionPath)
         {
             logger.LogError(
@@ -37,7 +37,7 @@ internal class EventEngineScriptsMigrationStep : PipelineStep
             return Task.FromResult(false);
         }
 
-        if (!context.Items.TryGetValue(WellKnownPipelineContextItems.NextVersionPath,
+        if (!context.Items.TryGetValue(PipelineKeys.NextVersionPath,
                 out var nextVersionPathObject) || nextVersionPathObject is not string nextVersionPath)
         {
             logger.LogError(

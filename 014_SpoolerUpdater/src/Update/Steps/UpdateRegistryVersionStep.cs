@@ -56,7 +56,7 @@ namespace SpoolerUpdater.Update.Steps
                 registryWrapper.SetValue(specificSpoolerPath, "DisplayVersion", nextVersion);
             }
 
-            var defaultSpoolerInstallerPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + Branding.DefaultSpooler.ToFriendlyName() + " Client";
+            var defaultSpoolerInstallerPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + Branding.ObreNo.ToFriendlyName() + " Client";
             if (!string.IsNullOrEmpty((string) registryWrapper.GetValue(defaultSpoolerInstallerPath, "DisplayName", "")))
             {
                 logger.LogInformation("Setting the registry value of `DisplayVersion` to next version {NextVersion}.", nextVersion);
