@@ -11,6 +11,11 @@ namespace Spooler.Domain
         Left,
         Right,
         LongEdge,
-        ShortEdge
+        ShortEdge,
+        TopLeft,
+        BottomLeft,
+        GlueTopLeft,
+        GlueBottomLeft,
+        Booklet
     }
 }

@@ -79,7 +79,9 @@ namespace Spooler.Domain
         Folding,
         Binding,
         Xps,
-        Print3D
+        Print3D,
+        InjectPjl,
+        WelsarioEnvironment
     }
 
     public enum Stapling
@@ -93,7 +95,12 @@ namespace Spooler.Domain
         TopRightOneStaple,
         TopTwoStaples,
         LeftTwoStaples,
-        RightTwoStaples
+        RightTwoStaples,
+        TopLeft,
+        TopRight,
+        BottomLeft,
+        BottomRight,
+        DualLeft
     }
 
     public enum Punching
@@ -107,7 +114,22 @@ namespace Spooler.Domain
         RightFourHoles,
         TopTwoHoles,
         TopThreeHoles,
-        TopFourHoles
+        TopFourHoles,
+        LeftSixHoles,
+        LeftEightHoles,
+        RightSixHoles,
+        RightEightHoles,
+        TopSixHoles,
+        TopEightHoles,
+        TopLeft,
+        TopRight,
+        BottomLeft,
+        BottomRight,
+        CenterLeft,
+        CenterRight,
+        TopBottomLeft,
+        TopBottomRight,
+        LeftRightBottom
     }
 
     public enum MaterialType
@@ -145,7 +167,24 @@ namespace Spooler.Domain
         HP,
         Epson,
         Brother,
-        SyvozaJalnevoBsi
+        SyvozaJalnevoBsi,
+        SYVOZA_TE,
+        Mita,
+        FUJIXEROX_NC,
+        FUJIXEROX_NC_WWW,
+        FUJIXEROX_DISCOVERY,
+        TOSHIBA_WWW,
+        TOSHIBADYNAMICPORT,
+        LEXMARK_WWW,
+        BROTHER_DYNAMICPORT,
+        Kyocera,
+        Utax,
+        Triumph,
+        KyoceraMslt,
+        UtaxMslt,
+        TriumphMslt,
+        MitaMslt,
+        Dell
     }
 
     public enum ResultCode
@@ -156,7 +195,13 @@ namespace Spooler.Domain
         Success,
         PrinterNotAvailable,
         Failure,
-        CancelledByUser
+        CancelledByUser,
+        UnknownError,
+        ServerError,
+        TryAgain,
+        ErrorSendingPrintJob,
+        ErrorClosingPrintingConnection,
+        PageCounterFailed
     }
 
     public enum SideFinishingOption
@@ -165,7 +210,8 @@ namespace Spooler.Domain
         Duplex,
         Simplex,
         DuplexLongEdge,
-        DuplexShortEdge
+        DuplexShortEdge,
+        Mixed
     }
 
     public enum PageOrientation

@@ -9,6 +9,14 @@ namespace Spooler.Domain
         InHalf,
         InHalfAllTogether,
         Letter,
-        ZShaped
+        ZShaped,
+        C5P,
+        MFolding,
+        HalfFold,
+        PFolding,
+        ZLeft,
+        ZRight,
+        CLeft,
+        CRight
     }
 }

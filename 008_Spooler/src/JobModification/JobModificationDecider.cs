@@ -15,7 +15,7 @@ namespace Spooler.JobModification
                 return new JobModificationDecision(
                     new ModificationByParser(
                         Resize: null,
-                        Reorient: PageOrientation.Unspecified,
+                        Reorient: PageOrientation.Unset,
                         ApplyPageRange: null),
                     new ModificationByPrinter(null));
             }
@@ -46,7 +46,7 @@ namespace Spooler.JobModification
 
     public record ModificationByParser(
         PageDimensions? Resize = null,
-        PageOrientation Reorient = PageOrientation.Unspecified,
+        PageOrientation Reorient = PageOrientation.Unset,
         PageRange? ApplyPageRange = null)
     {
     }

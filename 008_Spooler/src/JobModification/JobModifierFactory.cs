@@ -23,7 +23,7 @@ public class JobModifierFactory : IJobModifierFactory
     /// <summary>
     /// The caller owns the returned scope and must dispose it after the modifier finishes.
     /// </summary>
-    public (IDisposable scope, IJobModifier modifier) Create(PrintRequest request, Job job)
+    public (IDisposable, IJobModifier) Create(PrintRequest request, Job job)
     {
         var scope = serviceProvider.CreateScope();
 

@@ -135,7 +135,7 @@ internal class JobStreamModifier : IJobStreamModifier
         return modification is
         {
             Resize: null,
-            Reorient: PageOrientation.NoChange
+            Reorient: PageOrientation.Unset
         } && modification.ApplyPageRange.IsUnbounded();
     }
 
@@ -149,7 +149,7 @@ internal class JobStreamModifier : IJobStreamModifier
         // A null orientation falls through to the throw.
         return orientation switch
         {
-            PageOrientation.NoChange => null,
+            PageOrientation.Unset => null,
             PageOrientation.Portrait => "Portrait",
             PageOrientation.Landscape => "Landscape",
             _ => throw new ArgumentOutOfRangeException(nameof(orientation), orientation, null)

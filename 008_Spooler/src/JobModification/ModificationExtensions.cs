@@ -43,7 +43,7 @@ public static class ModificationExtensions
     public static bool NeedAddXcpt(this PrintRequest request)
     {
         var printerRequiresXcpt =
-            request.Printer.SystemTags is not null && request.Printer.SystemTags.Contains(Tag.InjectXcpt);
+            request.Printer.SystemTags is not null && request.Printer.SystemTags.Contains(Tag.XcptXerox);
         // A ticket is injected only for Xerox printers with the tag, and only into jobs that will
         // carry PJL.
         return !request.PrintJob.JobLanguages.Contains(JobLanguage.Xcpt) && request.JobWillContainPjl() &&

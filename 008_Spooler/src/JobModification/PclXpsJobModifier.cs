@@ -41,7 +41,7 @@ internal class PclXpsJobModifier : JobModifier
         logger.LogInformation("Initializing Parser for modification version {ParserVersion}, font path {FontPath}.",
             ParserApi.GetParserVersion(), ParserApi.FontPath);
         ParserReturnCode initStatus = default;
-        parserHandle = ParserApi.ParserInit(ParserApi.FontPath, null, ref initStatus);
+        parserHandle = ParserApi.ParserInit(ParserApi.FontPath, null, out initStatus);
 
         // Negative return codes are errors; zero and positive values are accepted.
         if (initStatus < 0)
@@ -55,7 +55,7 @@ internal class PclXpsJobModifier : JobModifier
             throw new ApplicationException("Failed to set output device.");
         }
 
-        if (!ParserApi.SetParam(parserHandle, ParserParamType.SPARAM_COMMON, "render", "0"))
+        if (!ParserApi.SetParam(parserHandle, ParserParamType.Generic, "render", "0"))
         {
             throw new ApplicationException("Failed to turn the rendering off.");
         }
@@ -92,7 +92,7 @@ internal class PclXpsJobModifier : JobModifier
         else if (finishingOptions.Side.IsDuplex())
         {
             // Long edge maps to "horizontal" and short edge to "vertical".
-            SetFinishingOption("duplex", finishingOptions.Side == SideFinishingOption.OnLongEdge ? "horizontal" : "vertical");
+            SetFinishingOption("duplex", finishingOptions.Side == SideFinishingOption.DuplexLongEdge ? "horizontal" : "vertical");
         }
 
         if (finishingOptions.ForceBw)
@@ -145,7 +145,7 @@ internal class PclXpsJobModifier : JobModifier
 
    private void SetParam(string name, string value)
     {
-        if (!ParserApi.SetParam(parserHandle, ParserParamType.SPARAM_MOD, name, value))
+        if (!ParserApi.SetParam(parserHandle, ParserParamType.Modifier, name, value))
         {
             throw new ApplicationException($"Failed to set modification parameter {name} value {value}.");
         }
@@ -171,7 +171,7 @@ internal class PclXpsJobModifier : JobModifier
     protected override void WriteOutput(byte[] buffer)
     {
         ParserReturnCode status = ParserApi.ProcessData(parserHandle, buffer, buffer.Length);
-        if (status != ParserReturnCode.PARSER_SUCCESS)
+        if (status != ParserReturnCode.Continue)
         {
             throw new ApplicationException($"Failed to process data in Parser. Error: {status}.");
         }

@@ -8,6 +8,7 @@ using Spooler.JobReception.DeviceRepository;
 using Spooler.JobReception.Store;
 using Spooler.JobReception.Store.Cloud;
 using Spooler.Options;
+using Spooler.Options.CloudServiceAccount;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
@@ -44,7 +45,7 @@ public static class SpoolerServicesInstaller
         {
             var jobServiceAccountOptions = serviceProvider.GetRequiredService<IOptions<JobServiceAccountOptions>>();
 
-            if (jobServiceAccountOptions.Value.Kind == CloudServiceAccount.CredentialsKind.ClientCertificate)
+            if (jobServiceAccountOptions.Value.Kind == CredentialsKind.OidcClientCertificate)
             {
                 return new ClientCertificateTokenManager<JobServiceAccountOptions>(
                     new HttpClient(new HttpClientHandler()
@@ -69,7 +70,7 @@ public static class SpoolerServicesInstaller
         {
             var printJobStorageAccountOptions = serviceProvider.GetRequiredService<IOptions<PrintJobStorageAccountOptions>>();
 
-            if (printJobStorageAccountOptions.Value.Kind == CloudServiceAccount.CredentialsKind.ClientCertificate)
+            if (printJobStorageAccountOptions.Value.Kind == CredentialsKind.OidcClientCertificate)
             {
                 return new ClientCertificateTokenManager<PrintJobStorageAccountOptions>(
                     new HttpClient(new HttpClientHandler()

@@ -16,7 +16,7 @@ internal class ParserExecutableSelector : IParserExecutableSelector
         this.options = options.Value;
     }
 
-    public (string ExecutablePath, string WorkingDirectory) GetParserExecutable()
+    public (string ExecutablePath, string ExecutableDirectory) GetParserExecutable()
     {
         // The executable is "Parser.exe" on Windows and "Parser" elsewhere; the null suffix
         // interpolates as nothing.

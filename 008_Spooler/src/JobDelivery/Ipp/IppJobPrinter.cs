@@ -229,25 +229,25 @@ namespace Spooler.JobDelivery.Ipp
                 }
             }
 
-            if(printJobFinishingOptions.Binding != Binding.Off)
+            if(printJobFinishingOptions.Binding != Binding.Unset)
             {
                 AddFinishingOptionsIfSupported(
                     localMapper.Map<Binding, FinishingsSupported>(printJobFinishingOptions.Binding));
             }
 
-            if(printJobFinishingOptions.Stapling != Stapling.Off)
+            if(printJobFinishingOptions.Stapling != Stapling.Unset)
             {
                 AddFinishingOptionsIfSupported(
                     localMapper.Map<Stapling, FinishingsSupported>(printJobFinishingOptions.Stapling));
             }
 
-            if(printJobFinishingOptions.Folding != Folding.Off)
+            if(printJobFinishingOptions.Folding != Folding.Unset)
             {
                 AddFinishingOptionsIfSupported(
                     localMapper.Map<Folding, FinishingsSupported>(printJobFinishingOptions.Folding));
             }
 
-            if(printJobFinishingOptions.Punching != Punching.Off)
+            if(printJobFinishingOptions.Punching != Punching.Unset)
             {
                 AddFinishingOptionsIfSupported(
                     localMapper.Map<Punching, FinishingsSupported>(printJobFinishingOptions.Punching));
@@ -300,7 +300,7 @@ namespace Spooler.JobDelivery.Ipp
                                                      ModificationByPrinter modification,
                                                      IppPrinterAttributes ippPrinterAttributes)
         {
-            if(printRequest.IppDeliveryFinishingOptionsApplicationMode == FinishingOptionsApplicationMode.TryApply)
+            if(printRequest.IppDeliveryFinishingOptionsApplicationMode == FinishingOptionsApplicationMode.Ipp)
             {
                 var attributes = RetrieveSupportedIppFinishingOptions(
                     printRequest.PrintJob.FinishingOptions,
@@ -337,9 +337,8 @@ namespace Spooler.JobDelivery.Ipp
         {
             return sideFinishingOption switch
                    {
-                       SideFinishingOption.NotDefined => null,
-                       SideFinishingOption.OneSided => "one-sided",
-                       SideFinishingOption.TwoSidedLongEdge => "two-sided-long-edge",
+                       SideFinishingOption.Unset => null,
+                       SideFinishingOption.Simplex => "one-sided",
                        SideFinishingOption.DuplexLongEdge => "two-sided-long-edge",
                        SideFinishingOption.DuplexShortEdge => "two-sided-short-edge",
                        _ => null

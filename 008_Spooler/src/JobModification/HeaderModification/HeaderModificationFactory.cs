@@ -28,52 +28,52 @@ public class HeaderModificationFactory : IHeaderModificationFactory
         switch (request.Printer.Vendor)
         {
             // These vendors share one PJL change set.
-            case PrinterVendor.SYVOZA:
+            case PrinterVendor.SyvozaJalnevo:
             case PrinterVendor.SYVOZA_TE:
-            case PrinterVendor.OKIDATA:
-            case PrinterVendor.MITA:
+            case PrinterVendor.Oki:
+            case PrinterVendor.Mita:
                 modifications.AddPjlModification(request, new SyvozaPjlModifications(request));
                 break;
-            case PrinterVendor.XEROX:
+            case PrinterVendor.Xerox:
                 modifications.AddPjlModification(request, new XeroxPjlModifications(request));
                 modifications.AddPostScriptModification(request, new XeroxPsModifications(request));
                 break;
-            case PrinterVendor.FUJIXEROX:
+            case PrinterVendor.FujiXerox:
             case PrinterVendor.FUJIXEROX_NC:
             case PrinterVendor.FUJIXEROX_NC_WWW:
             case PrinterVendor.FUJIXEROX_DISCOVERY:
                 modifications.AddPjlModification(request, new FujiXeroxPjlModifications(request));
                 break;
-            case PrinterVendor.TOSHIBA:
+            case PrinterVendor.Toshiba:
             case PrinterVendor.TOSHIBA_WWW:
             case PrinterVendor.TOSHIBADYNAMICPORT:
                 modifications.AddPjlModification(request, new ToshibaPjlModifications(jobDeliverOptionsMonitor, request));
                 break;
-            case PrinterVendor.SHARP:
+            case PrinterVendor.Sharp:
                 modifications.AddPjlModification(request, new SharpPjlModifications(request));
                 break;
-            case PrinterVendor.RICOH:
+            case PrinterVendor.Ricoh:
                 modifications.AddPjlModification(request, new RicohPjlModifications(request));
                 modifications.AddPostScriptModification(request, new RicohPsModifications(request));
                 break;
-            case PrinterVendor.RICOH_SOP:
+            case PrinterVendor.RicohSop:
                 modifications.AddPjlModification(request, new RicohSopPjlModifications(request));
                 break;
-            case PrinterVendor.SAMSUNG:
+            case PrinterVendor.Samsung:
                 modifications.AddPjlModification(request, new SamsungPjlModifications(request));
                 break;
-            case PrinterVendor.LEXMARK:
+            case PrinterVendor.Lexmark:
             case PrinterVendor.LEXMARK_WWW:
                 modifications.AddPjlModification(request, new LexmarkPjlModifications(request));
                 break;
             case PrinterVendor.HP:
                 modifications.AddPjlModification(request, new HpPjlModifications(jobDeliverOptionsMonitor, request));
                 break;
-            case PrinterVendor.EPSON:
+            case PrinterVendor.Epson:
                 modifications.AddPjlModification(request, new EpsonPjlModifications(request));
                 modifications.AddPostScriptModification(request, new EpsonPsModifications(request));
                 break;
-            case PrinterVendor.BROTHER:
+            case PrinterVendor.Brother:
             case PrinterVendor.BROTHER_DYNAMICPORT:
                 modifications.AddPjlModification(request, new BrotherPjlModifications(request));
                 break;

@@ -119,7 +119,7 @@ public class XcptModifier : IXcptModifier
 
     private void ApplySide(XmlNode jobTemplateAttributesNode, SideFinishingOption side)
     {
-        if (side == SideFinishingOption.Undefined)
+        if (side == SideFinishingOption.Unset)
         {
             return;
         }
@@ -128,7 +128,7 @@ public class XcptModifier : IXcptModifier
         if (side.IsDuplex())
         {
             // Long edge maps to "two-sided-short-edge" and short edge to "two-sided-long-edge".
-            sidesValue = side == SideFinishingOption.OnLongEdge ? "two-sided-short-edge" : "two-sided-long-edge";
+            sidesValue = side == SideFinishingOption.DuplexLongEdge ? "two-sided-short-edge" : "two-sided-long-edge";
         }
 
         jobTemplateAttributesNode.AddOrModifyXcptNode("sides", sidesValue, Syntax.Keyword);
@@ -136,7 +136,7 @@ public class XcptModifier : IXcptModifier
 
     private void ApplyPunching(XmlNode jobTemplateAttributesNode, Punching punching)
     {
-        if (punching == Punching.NONE)
+        if (punching == Punching.Unset)
         {
             return;
         }
@@ -148,33 +148,33 @@ public class XcptModifier : IXcptModifier
 
         switch (punching)
         {
-            case Punching.TWO_HOLE_LEFT:
+            case Punching.LeftTwoHoles:
                 // Each position sends the general hole count, the edge and the combined value, so
                 // printers can match any of them.
                 AddValueNodes(finishingsNode, punch2Hole, punchLeft, punch2HoleLeft);
                 break;
-            case Punching.THREE_HOLE_LEFT:
+            case Punching.LeftThreeHoles:
                 AddValueNodes(finishingsNode, punch3Hole, punchLeft, punch3HoleLeft);
                 break;
-            case Punching.FOUR_HOLE_LEFT:
+            case Punching.LeftFourHoles:
                 AddValueNodes(finishingsNode, punch4Hole, punchLeft, punch4HoleLeft);
                 break;
-            case Punching.TWO_HOLE_RIGHT:
+            case Punching.RightTwoHoles:
                 AddValueNodes(finishingsNode, punch2Hole, punchRight, punch2HoleRight);
                 break;
-            case Punching.THREE_HOLE_RIGHT:
+            case Punching.RightThreeHoles:
                 AddValueNodes(finishingsNode, punch3Hole, punchRight, punch3HoleRight);
                 break;
-            case Punching.FOUR_HOLE_RIGHT:
+            case Punching.RightFourHoles:
                 AddValueNodes(finishingsNode, punch4Hole, punchRight, punch4HoleRight);
                 break;
-            case Punching.TWO_HOLE_TOP:
+            case Punching.TopTwoHoles:
                 AddValueNodes(finishingsNode, punch2Hole, punchTop, punch2HoleTop);
                 break;
-            case Punching.THREE_HOLE_TOP:
+            case Punching.TopThreeHoles:
                 AddValueNodes(finishingsNode, punch3Hole, punchTop, punch3HoleTop);
                 break;
-            case Punching.FOUR_HOLE_TOP:
+            case Punching.TopFourHoles:
                 AddValueNodes(finishingsNode, punch4Hole, punchTop, punch4HoleTop);
                 break;
             default:
@@ -194,7 +194,7 @@ public class XcptModifier : IXcptModifier
 
     private void ApplyStapling(XmlNode jobTemplateAttributesNode, Stapling stapling)
     {
-        if (stapling == Stapling.NONE)
+        if (stapling == Stapling.Unset)
         {
             return;
         }
@@ -204,19 +204,19 @@ public class XcptModifier : IXcptModifier
 
         switch (stapling)
         {
-            case Stapling.STAPLE_LEFT:
+            case Stapling.TopLeftOneStaple:
                 AddValueNodes(finishingsNode, stapleTopLeft);
                 break;
-            case Stapling.STAPLE_RIGHT:
+            case Stapling.TopRightOneStaple:
                 AddValueNodes(finishingsNode, stapleTopRight);
                 break;
-            case Stapling.STAPLE_TOP:
+            case Stapling.TopTwoStaples:
                 AddValueNodes(finishingsNode, edgeStitchTop, stapleDualTop);
                 break;
-            case Stapling.BOOKLET_LEFT:
+            case Stapling.LeftTwoStaples:
                 AddValueNodes(finishingsNode, edgeStitchLeft, stapleDualLeft);
                 break;
-            case Stapling.BOOKLET_RIGHT:
+            case Stapling.RightTwoStaples:
                 AddValueNodes(finishingsNode, edgeStitchRight, stapleDualRight);
                 break;
             default:
@@ -226,7 +226,7 @@ public class XcptModifier : IXcptModifier
 
     private void ApplyFolding(XmlNode jobTemplateAttributesNode, Folding folding)
     {
-        if (folding == Folding.NONE)
+        if (folding == Folding.Unset)
         {
             return;
         }
@@ -236,16 +236,16 @@ public class XcptModifier : IXcptModifier
 
         switch (folding)
         {
-            case Folding.FOLD_HALF:
+            case Folding.InHalf:
                 AddValueNodes(finishingsNode, foldBiShortEdgeSingleSheetConcave);
                 break;
-            case Folding.FOLD_HALF_MULTI_SHEET:
+            case Folding.InHalfAllTogether:
                 AddValueNodes(finishingsNode, foldBiShortEdgeNSheetConcave);
                 break;
-            case Folding.FOLD_C_BOTTOM_IN_SINGLE_SHEET:
+            case Folding.Letter:
                 AddValueNodes(finishingsNode, foldCShortEdgeBottomInThirdsSingleSheetConcave);
                 break;
-            case Folding.FOLD_Z_IN_SINGLE_SHEET:
+            case Folding.ZShaped:
                 AddValueNodes(finishingsNode, foldZShortEdgeInThirdsSingleSheetConcave);
                 break;
             default:

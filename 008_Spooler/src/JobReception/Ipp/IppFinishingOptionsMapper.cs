@@ -17,17 +17,17 @@ public static class IppFinishingOptionsMapper
     {
         switch (stapling)
         {
-            case Stapling.TopLeftCorner:
+            case Stapling.TopLeftOneStaple:
                 return FinishingsSupported.StapleTopLeft;
-            case Stapling.TopRightCorner:
+            case Stapling.TopRightOneStaple:
                 return FinishingsSupported.StapleTopRight;
             // Edge stapling of a portrait page corresponds to the dual-staple finishing on that
             // edge.
-            case Stapling.LeftEdgeOfPortrait:
+            case Stapling.LeftTwoStaples:
                 return FinishingsSupported.StapleDualLeft;
-            case Stapling.TopEdgeOfPortrait:
+            case Stapling.TopTwoStaples:
                 return FinishingsSupported.StapleDualTop;
-            case Stapling.RightEdgeOfPortrait:
+            case Stapling.RightTwoStaples:
                 return FinishingsSupported.StapleDualRight;
             default:
                 return null;
@@ -43,15 +43,15 @@ public static class IppFinishingOptionsMapper
         switch (stapling)
         {
             case FinishingsSupported.StapleTopLeft:
-                return Stapling.TopLeftCorner;
+                return Stapling.TopLeftOneStaple;
             case FinishingsSupported.StapleTopRight:
-                return Stapling.TopRightCorner;
+                return Stapling.TopRightOneStaple;
             case FinishingsSupported.StapleDualLeft:
-                return Stapling.LeftEdgeOfPortrait;
+                return Stapling.LeftTwoStaples;
             case FinishingsSupported.StapleDualTop:
-                return Stapling.TopEdgeOfPortrait;
+                return Stapling.TopTwoStaples;
             case FinishingsSupported.StapleDualRight:
-                return Stapling.RightEdgeOfPortrait;
+                return Stapling.RightTwoStaples;
             default:
                 return null;
         }
@@ -96,30 +96,30 @@ public static class IppFinishingOptionsMapper
 
     #region Punching mapping
     /// <summary>
-    /// Hole count picks dual, triple or quad, and the regional variant picks left, top or right;
-    /// for example ThreeHoleEurope maps to PunchTripleTop.
+    /// Hole count picks dual, triple or quad, and the edge picks left, top or right; for example
+    /// TopThreeHoles maps to PunchTripleTop.
     /// </summary>
     public static FinishingsSupported? MapFromPunching(Punching punching)
     {
         switch (punching)
         {
-            case Punching.TwoHoleGeneric:
+            case Punching.LeftTwoHoles:
                 return FinishingsSupported.PunchDualLeft;
-            case Punching.TwoHoleEurope:
+            case Punching.TopTwoHoles:
                 return FinishingsSupported.PunchDualTop;
-            case Punching.TwoHoleSweden:
+            case Punching.RightTwoHoles:
                 return FinishingsSupported.PunchDualRight;
-            case Punching.ThreeHoleGeneric:
+            case Punching.LeftThreeHoles:
                 return FinishingsSupported.PunchTripleLeft;
-            case Punching.ThreeHoleEurope:
+            case Punching.TopThreeHoles:
                 return FinishingsSupported.PunchTripleTop;
-            case Punching.ThreeHoleSweden:
+            case Punching.RightThreeHoles:
                 return FinishingsSupported.PunchTripleRight;
-            case Punching.FourHoleGeneric:
+            case Punching.LeftFourHoles:
                 return FinishingsSupported.PunchQuadLeft;
-            case Punching.FourHoleEurope:
+            case Punching.TopFourHoles:
                 return FinishingsSupported.PunchQuadTop;
-            case Punching.FourHoleSweden:
+            case Punching.RightFourHoles:
                 return FinishingsSupported.PunchQuadRight;
             default:
                 return null;
@@ -134,23 +134,23 @@ public static class IppFinishingOptionsMapper
         switch (punching)
         {
             case FinishingsSupported.PunchDualLeft:
-                return Punching.TwoHoleGeneric;
+                return Punching.LeftTwoHoles;
             case FinishingsSupported.PunchDualTop:
-                return Punching.TwoHoleEurope;
+                return Punching.TopTwoHoles;
             case FinishingsSupported.PunchDualRight:
-                return Punching.TwoHoleSweden;
+                return Punching.RightTwoHoles;
             case FinishingsSupported.PunchTripleLeft:
-                return Punching.ThreeHoleGeneric;
+                return Punching.LeftThreeHoles;
             case FinishingsSupported.PunchTripleTop:
-                return Punching.ThreeHoleEurope;
+                return Punching.TopThreeHoles;
             case FinishingsSupported.PunchTripleRight:
-                return Punching.ThreeHoleSweden;
+                return Punching.RightThreeHoles;
             case FinishingsSupported.PunchQuadLeft:
-                return Punching.FourHoleGeneric;
+                return Punching.LeftFourHoles;
             case FinishingsSupported.PunchQuadTop:
-                return Punching.FourHoleEurope;
+                return Punching.TopFourHoles;
             case FinishingsSupported.PunchQuadRight:
-                return Punching.FourHoleSweden;
+                return Punching.RightFourHoles;
             default:
                 return null;
         }
@@ -163,11 +163,11 @@ public static class IppFinishingOptionsMapper
         switch (folding)
         {
             // Trifold inside is the letter fold and trifold outside is the Z fold.
-            case Folding.CenterFold:
+            case Folding.InHalf:
                 return FinishingsSupported.FoldHalf;
-            case Folding.TrifoldInside:
+            case Folding.Letter:
                 return FinishingsSupported.FoldLetter;
-            case Folding.TrifoldOutside:
+            case Folding.ZShaped:
                 return FinishingsSupported.FoldZ;
             default:
                 return null;
@@ -182,11 +182,11 @@ public static class IppFinishingOptionsMapper
         switch (folding)
         {
             case FinishingsSupported.FoldHalf:
-                return Folding.CenterFold;
+                return Folding.InHalf;
             case FinishingsSupported.FoldLetter:
-                return Folding.TrifoldInside;
+                return Folding.Letter;
             case FinishingsSupported.FoldZ:
-                return Folding.TrifoldOutside;
+                return Folding.ZShaped;
             default:
                 return null;
         }

@@ -59,9 +59,9 @@ namespace Spooler.JobReception.Ipp
             {
                 Side = sides switch
                 {
-                    "one-sided" => SideFinishingOption.OneSide,
-                    "two-sided-long-edge" => SideFinishingOption.OneSideLongEdgeFlip,
-                    "two-sided-short-edge" => SideFinishingOption.OneSideShortEdgeFlip,
+                    "one-sided" => SideFinishingOption.Simplex,
+                    "two-sided-long-edge" => SideFinishingOption.DuplexLongEdge,
+                    "two-sided-short-edge" => SideFinishingOption.DuplexShortEdge,
                     _ => finishingOptions.Side
                 }
             };

@@ -25,7 +25,7 @@ public class LprConnectionHandler : ConnectionHandler
     /// </summary>
     public override async Task OnConnectedAsync(ConnectionContext connection)
     {
-        using var _ = new ActivityScope(null);
+        using var _ = new ActivityScope();
         // If the job store is unavailable, the connection is aborted before any data is read, so
         // no job is accepted that could not be stored.
         if (!await jobReceptionCache.IsAvailable(connection.ConnectionClosed))

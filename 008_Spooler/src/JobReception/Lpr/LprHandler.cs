@@ -1,3 +1,4 @@
+using Pipeline;
 namespace Spooler.JobReception.Lpr;
 
 using System.Buffers;
@@ -567,7 +568,7 @@ internal class LprHandler : ILprHandler
             Channel<Pipeline.Pipeline> channel = await this.jobReceptionQueue.Add(
                 new ReceivingPipelineQueue.JobReceptionMetadata(
                     jobInfo,
-                    System.Diagnostics.Trace.CorrelationManager.ActivityId));
+                    System.Diagnostics.Trace.CorrelationManager.ActivityId), CancellationToken.None);
 
             // With this option set, success is reported once the job is queued, without waiting
             // for the pipeline result.

@@ -9,6 +9,7 @@ using Pipeline;
 using Pipeline.Context;
 using WelsaRio.Api.Spooler.Models;
 using Spooler.Client.Connections;
+using JobInfo = Spooler.Domain.JobInfo;
 using Spooler.JobReception.Store;
 using Spooler.Options;
 using TorleTec.Logging.Keywords;

@@ -34,7 +34,7 @@ public class JobReceptionQueue : IJobReceptionQueue
         return responseChannel;
     }
 
-    public async ValueTask<(JobReceptionMetadata JobReceptionMetadata, Channel<Pipeline.Pipeline> Channel)> Dequeue(
+    public async ValueTask<(JobReceptionMetadata, Channel<Pipeline.Pipeline>)> Dequeue(
         CancellationToken cancellationToken)
     {
         return await queue.Reader.ReadAsync(cancellationToken);

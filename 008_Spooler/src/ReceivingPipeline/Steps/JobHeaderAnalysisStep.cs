@@ -56,7 +56,7 @@ namespace Spooler.ReceivingPipeline.Steps
             using var jobHeader = await jobReceptionCache.GetJobHeader(jobInfo.Id, jobReceivingOptions.HeaderAnalysisBufferSize, cancellationToken);
             // Languages are found from a header buffer of HeaderAnalysisBufferSize bytes, decoded
             // with the LPR encoding.
-            var jobLanguages = jobHeaderAnalyzer.GetLanguages(jobHeader.Memory, jobReceivingOptions.LprEncoding).ToList();
+            var jobLanguages = jobHeaderAnalyzer.GetLanguages(jobHeader.Memory, jobReceivingOptions.LprEncoding, jobReceivingOptions.DefaultJobLanguage).ToList();
 
             var jobInfo2D = jobInfo;
             jobInfo2D.Properties.JobLanguages = jobLanguages;

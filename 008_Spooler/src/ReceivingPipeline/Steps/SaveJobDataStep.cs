@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
+using Pipeline;
 using Pipeline.Context;
 using Pipeline.Steps;
 using Spooler.Domain;
@@ -35,14 +36,7 @@ public class SaveJobDataStep : PipelineStep
 
     protected override async Task<bool> Execute(IPipelineContext context, CancellationToken cancellationToken)
     {
-        if (context.Items.TryGetValue("JobInfo", out object result))
-        {
-            if (result is not JobInfo jobInfo)
-            {
-                return false;
-            }
-        }
-        else
+        if (!context.Items.TryGetValue("JobInfo", out object result) || result is not JobInfo jobInfo)
         {
             return false;
         }
@@ -84,14 +78,7 @@ public class SaveJobDataStep : PipelineStep
     /// </summary>
     private async Task<bool> ClearStoredPrintJob(IPipelineContext context, CancellationToken cancellationToken)
     {
-        if (context.Items.TryGetValue("JobInfo", out object result))
-        {
-            if (result is not JobInfo jobInfo)
-            {
-                return false;
-            }
-        }
-        else
+        if (!context.Items.TryGetValue("JobInfo", out object result) || result is not JobInfo jobInfo)
         {
             return false;
         }

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
+using Pipeline;
 using Pipeline.Context;
 using Pipeline.Steps;
 using Spooler.Domain;
@@ -75,14 +76,7 @@ internal class SaveJobInfoStep : PipelineStep
     /// </summary>
     private async Task<bool> DeleteJobInfo(IPipelineContext context, CancellationToken cancellationToken)
     {
-        if (context.Items.TryGetValue("JobInfo", out object result))
-        {
-            if (result is not JobInfo jobInfo)
-            {
-                return false;
-            }
-        }
-        else
+        if (!context.Items.TryGetValue("JobInfo", out object result) || result is not JobInfo jobInfo)
         {
             return false;
         }

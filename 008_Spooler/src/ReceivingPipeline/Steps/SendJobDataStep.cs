@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Pipeline.Context;
 using Pipeline.Steps;
+using WelsaRio.Api.Spooler;
 using WelsaRio.Api.Spooler.Models;
 using Spooler.Domain;
 using Spooler.JobReception.Store;

@@ -5,6 +5,7 @@ using AutoMapper;
 using Microsoft.Extensions.Logging;
 using Pipeline.Context;
 using Pipeline.Steps;
+using WelsaRio.Api.Spooler;
 using WelsaRio.Api.Spooler.Models;
 using Spooler.Client.Connections;
 using Spooler.Domain;

@@ -28,7 +28,7 @@ public static class JobStateExtensions
     {
         return jobState switch {
             JobState.Aborted => ResultCode.UnknownError,
-            JobState.Canceled => ResultCode.Canceled,
+            JobState.Canceled => ResultCode.CancelledByUser,
             _ => ResultCode.Success
         };
     }

@@ -16,9 +16,9 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
             var finishingOptions = printRequest.PrintJob.FinishingOptions;
             var vendor = printRequest.Printer.Vendor;
 
-            if (printRequest.IppDeliveryFinishingOptionsApplicationMode == FinishingOptionsApplicationMode.JobModification)
+            if (printRequest.IppDeliveryFinishingOptionsApplicationMode == FinishingOptionsApplicationMode.Pjl)
             {
-                if (finishingOptions.Side != SideFinishingOption.None)
+                if (finishingOptions.Side != SideFinishingOption.Unset)
                 {
                     ApplySide(finishingOptions.Side, vendor);
                 }
@@ -64,11 +64,11 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
                 return;
             }
 
-            if (sideModification == SideFinishingOption.TwoSidedLongEdge)
+            if (sideModification == SideFinishingOption.DuplexLongEdge)
             {
                 Modifications.ReplaceValue("BINDING", "LONGEDGE");
             }
-            else if (sideModification == SideFinishingOption.TwoSidedShortEdge)
+            else if (sideModification == SideFinishingOption.DuplexShortEdge)
             {
                 Modifications.ReplaceValue("BINDING", "SHORTEDGE");
             }

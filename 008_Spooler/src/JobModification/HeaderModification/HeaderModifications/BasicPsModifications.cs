@@ -16,7 +16,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
             // replaces an existing line.
             Modifications = new List<Spooler.JobModification.HeaderModification.HeaderModification>();
 
-            if (request.IppDeliveryFinishingOptionsApplicationMode == FinishingOptionsApplicationMode.JobModification)
+            if (request.IppDeliveryFinishingOptionsApplicationMode == FinishingOptionsApplicationMode.Pjl)
             {
                 AddFinishingOptions(request);
             }

@@ -12,7 +12,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
         {
             Modifications = new List<Spooler.JobModification.HeaderModification.HeaderModification>();
 
-            if (request.IppDeliveryFinishingOptionsApplicationMode == FinishingOptionsApplicationMode.JobModification)
+            if (request.IppDeliveryFinishingOptionsApplicationMode == FinishingOptionsApplicationMode.Pjl)
             {
                 AddFinishingOptions(request);
             }
@@ -34,9 +34,9 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
             // addWhenNotFound is false: the count is only rewritten where the job already states
             // one, never inserted.
-            Modifications.Replace(@"NumCopies \d+", $"NumCopies {copiesCount}", addWhenNotFound: false);
+            Modifications.Replace(@"NumCopies \d+", $"NumCopies {copiesCount}", addWhenNotFoundBeforeInsertionLine: false);
             Modifications.Replace(@"\d+\s\s/languagelevel where \{pop languagelevel\}\{1\} ifelse",
-                copiesCount + "  /languagelevel where {pop languagelevel}{1} ifelse", addWhenNotFound: false);
+                copiesCount + "  /languagelevel where {pop languagelevel}{1} ifelse", addWhenNotFoundBeforeInsertionLine: false);
         }
     }
 }

@@ -21,20 +21,20 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
         private readonly ImmutableDictionary<Folding, string> foldingOptions = new Dictionary<Folding, string>
         {
-            { Folding.Z, "C_IN_TOP" },
-            { Folding.C, "V_IN_TOP" },
+            { Folding.ZShaped, "C_IN_TOP" },
+            { Folding.Letter, "V_IN_TOP" },
             { Folding.C5P, "V_IN_TOP" },
-            { Folding.None, "NONE" },
+            { Folding.Unset, "NONE" },
         }.ToImmutableDictionary();
 
         private readonly ImmutableDictionary<Stapling, string> staplingOptions = new Dictionary<Stapling, string>
         {
-            { Stapling.Left1Point, "LEFT_1PT_ANGLED" },
-            { Stapling.Right1Point, "RIGHT_1PT_ANGLED" },
-            { Stapling.Left2Point, "LEFT_2PT" },
-            { Stapling.Right2Point, "RIGHT_2PT" },
-            { Stapling.TopLeft2Point, "TOP_2PT" },
-            { Stapling.None, "NONE" },
+            { Stapling.TopLeftOneStaple, "LEFT_1PT_ANGLED" },
+            { Stapling.TopRightOneStaple, "RIGHT_1PT_ANGLED" },
+            { Stapling.LeftTwoStaples, "LEFT_2PT" },
+            { Stapling.RightTwoStaples, "RIGHT_2PT" },
+            { Stapling.TopTwoStaples, "TOP_2PT" },
+            { Stapling.Unset, "NONE" },
         }.ToImmutableDictionary();
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
         private void ApplyStapling(Stapling stapling)
         {
-            if (stapling == Stapling.None)
+            if (stapling == Stapling.Unset)
             {
                 return;
             }
@@ -97,7 +97,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
         private void ApplyFolding(Folding folding)
         {
-            if (folding == Folding.None)
+            if (folding == Folding.Unset)
             {
                 return;
             }
@@ -130,7 +130,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
         private void ApplyPunching(Punching punching)
         {
-            if (punching == Punching.None)
+            if (punching == Punching.Unset)
             {
                 return;
             }
@@ -138,7 +138,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
             Modifications.ReplaceValue("PROCESSINGACTION", "APPEND");
             Modifications.ReplaceQuotedValue("PROCESSINGTYPE", "PUNCH");
             
-            // Position and holes combine, e.g. Left2Point gives "LEFT_3PT_US"; an unmapped value
+            // Position and holes combine, e.g. LeftThreeHoles gives "LEFT_3PT_US"; an unmapped value
             // gives "" and is sent as NONE.
             var formattedPunching = GetPunchingPosition(punching) + GetPunchingHoles(punching);
             Modifications.ReplaceQuotedValue("PROCESSINGOPTION", formattedPunching != string.Empty ? formattedPunching : "NONE");
@@ -147,17 +147,17 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
         private string GetPunchingPosition(Punching punching) => punching switch
         {
-            Punching.Left1Point or Punching.Left2Point or Punching.Left4Point => "LEFT",
-            Punching.Right1Point or Punching.Right2Point or Punching.Right4Point => "RIGHT",
-            Punching.TopLeft1Point or Punching.TopLeft2Point or Punching.TopLeft4Point => "TOP",
+            Punching.LeftTwoHoles or Punching.LeftThreeHoles or Punching.LeftFourHoles => "LEFT",
+            Punching.RightTwoHoles or Punching.RightThreeHoles or Punching.RightFourHoles => "RIGHT",
+            Punching.TopTwoHoles or Punching.TopThreeHoles or Punching.TopFourHoles => "TOP",
             _ => string.Empty
         };
 
         private string GetPunchingHoles(Punching punching) => punching switch
         {
-            Punching.Left1Point or Punching.Right1Point or Punching.TopLeft1Point => "_2PT_DIN",
-            Punching.Left2Point or Punching.Right2Point or Punching.TopLeft2Point => "_3PT_US",
-            Punching.Left4Point or Punching.Right4Point or Punching.TopLeft4Point => "_4PT_DIN",
+            Punching.LeftTwoHoles or Punching.RightTwoHoles or Punching.TopTwoHoles => "_2PT_DIN",
+            Punching.LeftThreeHoles or Punching.RightThreeHoles or Punching.TopThreeHoles => "_3PT_US",
+            Punching.LeftFourHoles or Punching.RightFourHoles or Punching.TopFourHoles => "_4PT_DIN",
             _ => string.Empty
         };
     }

@@ -9,7 +9,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
          public LexmarkPjlModifications(PrintRequest printRequest)
          {
-             Modifications = new List<Domain.HeaderModification>();
+             Modifications = new List<HeaderModification>();
 
              var userName = printRequest.User.UserName;
              Modifications.Replace("^@PJL\\s+LJOBINFO\\s+USERID", $"@PJL LJOBINFO USERID = \"{userName}\" HOSTID = \"WelsaRio\"");
@@ -24,7 +24,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
              }
          }
 
-         public List<Domain.HeaderModification> Modifications { get; }
+         public List<HeaderModification> Modifications { get; }
          public string InsertionLinePrefix => "@PJL ENTER";
      }
  }

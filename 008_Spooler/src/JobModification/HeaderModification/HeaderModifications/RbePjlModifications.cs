@@ -8,7 +8,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
      {
          public RbePjlModifications(PrintRequest request)
          {
-             Modifications = new List<Domain.HeaderModification>();
+             Modifications = new List<HeaderModification>();
 
              foreach (var pjlReplace in request.PrintJob.FinishingOptions.PjlReplace)
              {
@@ -16,7 +16,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
              }
          }
 
-         public List<Domain.HeaderModification> Modifications { get; }
+         public List<HeaderModification> Modifications { get; }
          public string InsertionLinePrefix => "@PJL ENTER";
      }
  }

@@ -7,7 +7,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
      {
          public RicohPjlModifications(PrintRequest printRequest)
          {
-             Modifications = new List<Domain.HeaderModification>();
+             Modifications = new List<HeaderModification>();
 
              Modifications.ReplaceQuotedValue("USERCODE", printRequest.PrintJob.VendorSpecifics.RicohUserCode);
 
@@ -21,30 +21,30 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
              }
          }
 
-         public List<Domain.HeaderModification> Modifications { get; }
+         public List<HeaderModification> Modifications { get; }
          public string InsertionLinePrefix => "@PJL ENTER";
 
          private void ApplyStapling(Stapling stapling)
          {
              switch (stapling)
              {
-                 case Stapling.CornerLeft:
+                 case Stapling.TopLeftOneStaple:
                      Modifications.ReplaceValue("STAPLE", "LEFTTOP");
                      break;
 
-                 case Stapling.CornerRight:
+                 case Stapling.TopRightOneStaple:
                      Modifications.ReplaceValue("STAPLE", "RIGHTTOP");
                      break;
 
-                 case Stapling.Left:
+                 case Stapling.LeftTwoStaples:
                      Modifications.ReplaceValue("STAPLE", "LEFT2PORT");
                      break;
 
-                 case Stapling.Right:
+                 case Stapling.RightTwoStaples:
                      Modifications.ReplaceValue("STAPLE", "RIGHT2PORT");
                      break;
 
-                 case Stapling.Top:
+                 case Stapling.TopTwoStaples:
                      Modifications.ReplaceValue("STAPLE", "TOP2PORT");
                      break;
              }
@@ -52,7 +52,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
          private void ApplyPunching(Punching punching)
          {
-             if (punching == Punching.None)
+             if (punching == Punching.Unset)
                  return;
              Modifications.ReplaceValue("PUNCH", GetPunchingPosition(punching));
              Modifications.ReplaceValue("PUNCHHOLE", GetPunchingHoles(punching));
@@ -124,7 +124,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
                      Modifications.ReplaceValue("FOLD", "INSIDE3");
                      break;
 
-                 case Folding.ZFolding:
+                 case Folding.ZShaped:
                      Modifications.ReplaceValue("FOLD", "ZRIGHT");
                      break;
              }
@@ -132,7 +132,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
          private void ApplyBinding(Binding binding)
          {
-             if (binding == Binding.None)
+             if (binding == Binding.Unset)
                  return;
              Modifications.ReplaceValue("BINDING", binding.ToString().ToUpperInvariant());
          }

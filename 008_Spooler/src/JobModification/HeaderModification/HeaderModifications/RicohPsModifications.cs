@@ -7,7 +7,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
      {
          public RicohPsModifications(Domain.PrintRequest request)
          {
-             Modifications = new List<Domain.HeaderModification>();
+             Modifications = new List<HeaderModification>();
 
              var usercode  = request.PrintJob.VendorSpecifics.RicohUserCode;
              var timestamp = DateTime.Now.ToString("yyyyMMddHHmm");
@@ -16,7 +16,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
              Modifications.Replace(@"^\s*/UserCode", $"/UserCode ({usercode})", false);
          }
 
-         public List<Domain.HeaderModification> Modifications { get; }
+         public List<HeaderModification> Modifications { get; }
          public string InsertionLinePrefix => "%%BeginResource";
 
      }

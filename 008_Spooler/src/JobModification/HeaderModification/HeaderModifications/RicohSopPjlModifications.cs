@@ -6,13 +6,13 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
      {
          public RicohSopPjlModifications(Domain.PrintRequest printRequest)
          {
-             Modifications = new List<Domain.HeaderModification>();
+             Modifications = new List<HeaderModification>();
 
              Modifications.ReplaceQuotedValue("AUTHENTICATIONUSERNAME", printRequest.User.UserName + "|" + printRequest.PrintJob.JobId);
              Modifications.ReplaceQuotedValue("USERCODE", "0");
          }
 
-         public List<Domain.HeaderModification> Modifications { get; }
+         public List<HeaderModification> Modifications { get; }
          public string InsertionLinePrefix => "@PJL ENTER";
      }
  }

@@ -1,5 +1,4 @@
  using System.Collections.Generic;
-using Spooler.Common;
 using Spooler.Domain;
 
 namespace Spooler.JobModification.HeaderModification.HeaderModifications
@@ -14,7 +13,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
              var jobNameMaxByteLength = pjlJobNameMaxlength - jobNameSuffix.Length;
              var jobName = printRequest.PrintJob.JobTitle.Truncate(jobNameMaxByteLength) + jobNameSuffix;
 
-             Modifications = new List<Domain.HeaderModification>();
+             Modifications = new List<HeaderModification>();
 
              Modifications.ReplaceValue("HOLD", "OFF");
              Modifications.ReplaceQuotedValue("USERNAME", printRequest.User.UserName);
@@ -26,7 +25,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
              Modifications.Replace(@"^@PJL\s+SET\s+COMMENT\s+""Username:", "@PJL SET COMMENT \"Username: " + printRequest.User.UserName + "\"");
          }
 
-         public List<Domain.HeaderModification> Modifications { get; }
+         public List<HeaderModification> Modifications { get; }
          public string InsertionLinePrefix => "@PJL ENTER";
      }
  }

@@ -1,5 +1,4 @@
  using System.Collections.Generic;
-using Spooler.Common;
 using Spooler.Domain;
 
 namespace Spooler.JobModification.HeaderModification.HeaderModifications
@@ -11,7 +10,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
          public SharpPjlModifications(PrintRequest printRequest)
          {
-             Modifications = new List<Domain.HeaderModification>();
+             Modifications = new List<HeaderModification>();
 
              ApplyBasicModification(printRequest);
 
@@ -25,7 +24,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
              }
          }
 
-         public List<Domain.HeaderModification> Modifications { get; }
+         public List<HeaderModification> Modifications { get; }
          public string InsertionLinePrefix => "@PJL ENTER";
 
          private void ApplyBasicModification(PrintRequest printRequest)
@@ -76,21 +75,21 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
          {
              switch (stapling)
              {
-                 case Stapling.CornerLeft:
+                 case Stapling.TopLeftOneStaple:
                      Modifications.ReplaceValue("JOBSTAPLE", "STAPLELEFT");
                      Modifications.ReplaceValue("STAPLEOPTION", "ONE");
                      Modifications.ReplaceValue("FINISH", "STAPLE");
                      Modifications.ReplaceValue("JOBOFFSET", "OFF");
                      break;
 
-                 case Stapling.Top:
+                 case Stapling.TopTwoStaples:
                      Modifications.ReplaceValue("JOBSTAPLE", "STAPLELEFT");
                      Modifications.ReplaceValue("STAPLEOPTION", "TWO");
                      Modifications.ReplaceValue("FINISH", "STAPLE");
                      Modifications.ReplaceValue("JOBOFFSET", "OFF");
                      break;
 
-                 case Stapling.Left:
+                 case Stapling.LeftTwoStaples:
                      Modifications.ReplaceValue("JOBSTAPLE", "STAPLEBOTH");
                      Modifications.ReplaceValue("STAPLEOPTION", "TWO");
                      Modifications.ReplaceValue("FINISH", "STAPLE");
@@ -101,7 +100,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
          private void ApplyPunching(Punching punching)
          {
-             if (punching == Punching.None)
+             if (punching == Punching.Unset)
                  return;
 
              Modifications.ReplaceValue("PUNCH", "ON");
@@ -173,7 +172,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
                      Modifications.ReplaceQuotedValue("FOLD", "#2%0$1");
                      Modifications.ReplaceValue("JOBBUNDLE", "OFF");
                      break;
-                 case Folding.ZFolding:
+                 case Folding.ZShaped:
                      Modifications.ReplaceQuotedValue("FOLD", "#0");
                      Modifications.ReplaceValue("JOBBUNDLE", "OFF");
                      Modifications.ReplaceValue("OUTFACEMODE", "FACEDOWN");
@@ -184,7 +183,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
          private void ApplySpecificCombinations(FinishingOptions finishingOptions)
          {
              // Sharp MFP cannot do fold + staples in one version
-             if (finishingOptions.Folding == Folding.HalfFold && finishingOptions.Stapling != Stapling.None)
+             if (finishingOptions.Folding == Folding.HalfFold && finishingOptions.Stapling != Stapling.Unset)
              {
                  Modifications.ReplaceValue("FOLD", string.Empty);
                  Modifications.ReplaceValue("JOBBUNDLE", "ON");

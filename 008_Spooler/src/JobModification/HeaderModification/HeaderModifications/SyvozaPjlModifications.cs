@@ -7,7 +7,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
      {
          public SyvozaPjlModifications(PrintRequest printRequest)
          {
-             Modifications = new List<Domain.HeaderModification>();
+             Modifications = new List<HeaderModification>();
 
              ApplyBasicModifications(printRequest);
 
@@ -22,7 +22,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
              }
          }
 
-         public List<Domain.HeaderModification> Modifications { get; }
+         public List<HeaderModification> Modifications { get; }
          public string InsertionLinePrefix => "@PJL ENTER";
 
          private void ApplyBasicModifications(PrintRequest printRequest)
@@ -87,14 +87,14 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
 
          private void ApplyBinding(Binding binding)
          {
-             if (binding == Binding.None)
+             if (binding == Binding.Unset)
                  return;
              Modifications.ReplaceValue("BINDING", binding.ToString().ToUpperInvariant());
          }
 
          private void ApplyPunching(Punching punching)
          {
-             if (punching == Punching.None)
+             if (punching == Punching.Unset)
                  return;
              Modifications.ReplaceValue("PUNCH", "ON");
              Modifications.ReplaceValue("PUNCHNUM", GetHolesNumber(punching));
@@ -151,27 +151,27 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
          {
              switch (stapling)
              {
-                 case Stapling.Left:
+                 case Stapling.LeftTwoStaples:
                      Modifications.ReplaceValue("FINISH", "ANY2POINT");
                      Modifications.ReplaceValue("BINDING", "LEFT");
                      break;
 
-                 case Stapling.Right:
+                 case Stapling.RightTwoStaples:
                      Modifications.ReplaceValue("FINISH", "ANY2POINT");
                      Modifications.ReplaceValue("BINDING", "RIGHT");
                      break;
 
-                 case Stapling.Top:
+                 case Stapling.TopTwoStaples:
                      Modifications.ReplaceValue("FINISH", "ANY2POINT");
                      Modifications.ReplaceValue("BINDING", "TOP");
                      break;
 
-                 case Stapling.CornerLeft:
+                 case Stapling.TopLeftOneStaple:
                      Modifications.ReplaceValue("FINISH", "LEFT1POINT");
                      Modifications.ReplaceValue("BINDING", "LEFT");
                      break;
 
-                 case Stapling.CornerRight:
+                 case Stapling.TopRightOneStaple:
                      Modifications.ReplaceValue("FINISH", "RIGHT1POINT");
                      Modifications.ReplaceValue("BINDING", "RIGHT");
                      break;
@@ -190,7 +190,7 @@ namespace Spooler.JobModification.HeaderModification.HeaderModifications
                      Modifications.ReplaceValue("FOLDING", "LETTERFOLDIN");
                      break;
 
-                 case Folding.ZFolding:
+                 case Folding.ZShaped:
                      Modifications.ReplaceValue("FOLDING", "ZFOLD");
                      break;
 

@@ -61,7 +61,7 @@ internal class ToshibaPjlModifications : IHeaderModificationGroup
 
         // Grayscale is forced only when finishing options are applied server-side and the job asks
         // for black and white.
-        if (printRequest.IppDeliveryFinishingOptionsApplicationMode == FinishingOptionsApplicationMode.Server
+        if (printRequest.IppDeliveryFinishingOptionsApplicationMode == FinishingOptionsApplicationMode.Pjl
             && printRequest.PrintJob.FinishingOptions.ForceBw)
         {
             Modifications.Replace(@"^@PJL\s+COMMENT\s+DSSC\s+PRINT\s+RENDERMODE", $"@PJL COMMENT DSSC PRINT RENDERMODE=\"GRAYSCALE\"", true);

@@ -18,7 +18,7 @@ internal class UsernamePasswordTokenManager<TService> : ICloudTokenManager<TServ
     /// </summary>
     public UsernamePasswordTokenManager(HttpClient httpClient, TService options, ILogger<UsernamePasswordTokenManager<TService>> logger)
     {
-        if (options.Kind != CloudServiceAccount.CredentialsKind.Password)
+        if (options.Kind != CredentialsKind.OidcPassword)
         {
             throw new ArgumentException($"{GetType().Name} requires password credential options");
         }

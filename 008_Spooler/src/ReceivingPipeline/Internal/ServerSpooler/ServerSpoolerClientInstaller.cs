@@ -7,6 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Polly;
+using WelsaRio.Api.Spooler;
 using WelsaRio.Api.Spooler.Models;
 using Spooler.Options;
 
