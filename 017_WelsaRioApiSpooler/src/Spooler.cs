@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Rest;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using WelsaRio.Api.Spooler.Models;
 
 namespace WelsaRio.Api.Spooler
@@ -20,6 +21,10 @@ namespace WelsaRio.Api.Spooler
 	public partial class Spooler : ISpooler
 	{
 		private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings();
+
+		// The spooler reads the finishingOptions form field only with every option present, so
+		// null options are written too.
+		private static readonly JsonSerializerSettings FormFieldSettings = new JsonSerializerSettings { ContractResolver = new NullIncludingContractResolver() };
 
 		private readonly HttpClient httpClient;
 		private readonly string accessToken;
@@ -65,7 +70,7 @@ namespace WelsaRio.Api.Spooler
 
 			if (finishingOptions != null)
 			{
-				content.Add(new StringContent(JsonConvert.SerializeObject(finishingOptions, JsonSettings)), "finishingOptions");
+				content.Add(new StringContent(JsonConvert.SerializeObject(finishingOptions, FormFieldSettings)), "finishingOptions");
 			}
 
 			return SendAsync<PrintJobMetadata>(HttpMethod.Post, "jobs/data", content, cancellationToken);
@@ -229,6 +234,16 @@ namespace WelsaRio.Api.Spooler
 					Body = body,
 				};
 			}
+		}
+	}
+
+	internal sealed class NullIncludingContractResolver : DefaultContractResolver
+	{
+		protected override JsonProperty CreateProperty(System.Reflection.MemberInfo member, MemberSerialization memberSerialization)
+		{
+			var property = base.CreateProperty(member, memberSerialization);
+			property.NullValueHandling = NullValueHandling.Include;
+			return property;
 		}
 	}
 

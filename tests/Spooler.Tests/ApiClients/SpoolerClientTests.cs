@@ -2,6 +2,7 @@ using System.Net;
 using System.Text;
 using Microsoft.Rest;
 using Newtonsoft.Json;
+using WelsaRio.Api.Spooler;
 using WelsaRio.Api.Spooler.Models;
 using Xunit;
 using SpoolerClient = WelsaRio.Api.Spooler.Spooler;
@@ -80,5 +81,43 @@ public class SpoolerClientTests
 
         Assert.Equal(HttpStatusCode.NotFound, e.Response.StatusCode);
         Assert.Null(server.Authorizations.Single());
+    }
+
+    private sealed class CapturingHandler(Func<HttpRequestMessage, Task<HttpResponseMessage>> respond) : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) => respond(request);
+    }
+
+    [Fact]
+    public async Task SendJobPostsTheFileAndFinishingOptionsAsTheJobsDataFormReads()
+    {
+        FinishingOptions received = null;
+        string fileName = null, contentType = null;
+        var handler = new CapturingHandler(async request =>
+        {
+            Assert.Equal("http://spooler/jobs/data", request.RequestUri!.ToString());
+            foreach (var part in (MultipartFormDataContent)request.Content!)
+            {
+                if (part.Headers.ContentDisposition!.Name == "jobData")
+                {
+                    fileName = part.Headers.ContentDisposition.FileName;
+                    contentType = part.Headers.ContentType!.MediaType;
+                }
+                else
+                {
+                    // As the spooler's JsonModelBinder binds the field.
+                    received = JsonConvert.DeserializeObject<FinishingOptions>(await part.ReadAsStringAsync());
+                }
+            }
+            return new HttpResponseMessage(HttpStatusCode.Created) { Content = new StringContent("{\"jobTitle\":\"a.pdf\"}") };
+        });
+        var spooler = new SpoolerClient(new HttpClient(handler) { BaseAddress = new Uri("http://spooler") });
+
+        var metadata = await spooler.SendJobAsync(new FileParameter(new MemoryStream(new byte[] { 1 }), "a.pdf", "application/job-3d"),
+            new FinishingOptions { CopiesCount = 3 });
+
+        Assert.Equal(("a.pdf", "application/job-3d"), (fileName, contentType));
+        Assert.Equal(3, received.CopiesCount);
+        Assert.Equal("a.pdf", metadata.JobTitle);
     }
 }
