@@ -28,7 +28,11 @@ public enum SpoolerMode
     Client,
     Server3D,
     Remote,
-    Multiuser
+    Multiuser,
+    Production,
+    Test,
+    Simulator,
+    Debug
 }
 
 /// <summary>

@@ -1,3 +1,4 @@
+using Destructurama;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,6 +15,7 @@ using System;
 using System.Reflection;
 using System.Threading.Tasks;
 using TorleTec.Logging.Scope;
+using ILogger = Serilog.ILogger;
 
 namespace Spooler.Host
 {
@@ -125,8 +127,7 @@ namespace Spooler.Host
                             .AddJsonFile(ConfigurationPaths.Printer, optional: true, reloadOnChange: true)
                             .AddJsonFile(ConfigurationPaths.Logging, optional: false, reloadOnChange: true)
                             .AddJsonFile(ConfigurationPaths.Local, optional: false, reloadOnChange: true)
-                            .AddSpoolerGuid()
-                            .AddJsonFile(ConfigurationPaths.Static, loggerFactory)
+                            .AddSpoolerGuid(ConfigurationPaths.Static, loggerFactory)
                             .AddEnvironmentVariables();
 
                         // In development, the development files override even environment

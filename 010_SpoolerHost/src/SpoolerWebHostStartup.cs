@@ -47,6 +47,9 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using TorleTec.Logging.Keywords;
+using Command = WelsaRio.Api.JobService.Models.Command;
+using BaseJobProperties = WelsaRio.Api.Spooler.Models.BaseJobProperties;
+using JobProperties = WelsaRio.Api.Spooler.Models.JobProperties;
 
 namespace Spooler.Host
 {
@@ -283,6 +286,16 @@ namespace Spooler.Host
 
             app.UseEndpoints(endpoints =>
             {
+                endpoints.MapControllers();
+
+                // The clients hub exists only in client modes, where AddSignalR registers it.
+                if (spoolerOptions.Value.Mode.IsClient())
+                {
+                    endpoints.MapClientsHub();
+                }
+
+                // Controller routes under /jobs take precedence; the rest go to the job service.
+                endpoints.Map(jobServiceProxy.RequestPattern, context => jobServiceProxy.ForwardRequest(context).AsTask());
             });
 
             applicationLifetime.ApplicationStarted.Register(() => ApplicationStarted(logger));

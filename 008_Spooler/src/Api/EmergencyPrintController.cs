@@ -12,7 +12,12 @@ using Spooler.Persistence;
 using PrintJob = Spooler.Domain.PrintJob;
 using Printer = Spooler.Domain.Printer;
 using Spooler.Options;
-using ILogger = Microsoft.Extensions.Logging.ILogger;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
+using SpoolerMode = Spooler.Options.SpoolerMode;
+using PrintRequest = Spooler.Domain.PrintRequest;
+using Job = Spooler.Domain.Job;
+using User = Spooler.Domain.User;
 
 namespace Spooler.Api;
 
@@ -117,7 +122,7 @@ public class EmergencyPrintController : ControllerBase
 
         PrintRequest printRequest = GetEmergencyPrintRequest(jobInfo, device);
         var          job          = new Job(jobInfo, jobData);
-        IPrintResult result       = await (await jobDeliverer.Print(printRequest, job)).Printing;
+        PrintResult  result       = await (await jobDeliverer.Print(printRequest, job)).Printing;
 
         if (result.ResultCode != ResultCode.Success)
         {
@@ -203,7 +208,7 @@ public class EmergencyPrintController : ControllerBase
         return scheme switch
         {
             "ipp" => DeliveryMethod.Ipp,
-            "ipps" => DeliveryMethod.IppSecured,
+            "ipps" => DeliveryMethod.Ipps,
             "raw" => DeliveryMethod.Raw,
             "lpr" => DeliveryMethod.Lpr,
             _ => throw new ArgumentOutOfRangeException(nameof(scheme), scheme, "Unrecognized delivery scheme.")

@@ -1,5 +1,6 @@
 using Spooler.JobServiceCommunication.Commands;
 using Microsoft.AspNetCore.Cors;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 
 namespace Spooler.Api;

@@ -27,6 +27,7 @@ using Spooler.Api.Model;
 using Spooler.Client.Connections;
 using Spooler.Domain;
 using Spooler.JobModification;
+using Pipeline;
 using Spooler.JobReception.ReceivingPipelineQueue;
 using Spooler.JobReception.Store;
 using Spooler.JobServiceCommunication.Extensions;
@@ -38,6 +39,9 @@ using JobTicket = WelsaRio.Api.JobService.Models.JobTicket;
 using PrintJob = Spooler.Domain.PrintJob;
 using PrintJobProperties = Spooler.Domain.PrintJobProperties;
 using PrintJobProperties3D = Spooler.Domain.PrintJobProperties3D;
+using PrintRequest = Spooler.Domain.PrintRequest;
+using User = Spooler.Domain.User;
+using VendorSpecifics = Spooler.Domain.VendorSpecifics;
 
 namespace Spooler.Api
 {
@@ -701,7 +705,7 @@ namespace Spooler.Api
 
             // Placeholder printer carrying only the requested vendor and the "secure" queue, which
             // matches the queue name given to jobs created in CreateJobInfo.
-            var printer = new Printer("", -1, vendor, DeliveryMethod.NetworkLpr, true, "utf-8", CommonQueueName: "secure", Tag.WelsarioEnvironment);
+            var printer = new Printer("", -1, vendor, DeliveryMethod.Lpr, true, "utf-8", printQueue: "secure", new[] { Tag.WelsarioEnvironment });
 
             var user = new User(username, displayName);
 

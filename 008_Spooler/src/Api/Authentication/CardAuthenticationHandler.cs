@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using WelsaRio.Api.Spooler.Models;
+using AuthenticationType = WelsaRio.Api.Spooler.Models.AuthenticationType;
 using System.Text.Encodings.Web;
 using Spooler.Client.Authentication;
 using Spooler.Options;

@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Microsoft.Net.Http.Headers;
 using WelsaRio.Api.Spooler.Models;
+using AuthenticationType = WelsaRio.Api.Spooler.Models.AuthenticationType;
 using System.Net.Http.Headers;
 using System.Security.Claims;
 using System.Text.Encodings.Web;

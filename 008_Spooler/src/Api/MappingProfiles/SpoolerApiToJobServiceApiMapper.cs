@@ -35,7 +35,7 @@ namespace Spooler.Api.MappingProfiles
 				.ForMember(dest => dest.ReceivedOn, opt => opt.MapFrom(src => src.ReceivingStarted))
 				.ForMember(dest => dest.Favorite, opt => opt.Ignore())
 				.ForMember(dest => dest.EmergencyPrint, opt => opt.Ignore())
-				.ForMember(dest => dest.Properties, opt => opt.MapFrom((src, _, _, c) =>
+				.ForMember(dest => dest.Properties, opt => opt.MapFrom<WelsaRio.Api.JobService.Models.BaseJobProperties>((src, _, _, c) =>
 				{
 					// The source must be a spooler Job at runtime, or this cast throws. Properties
 					// are mapped by their runtime subtype, so each one keeps its 2D or 3D shape.
@@ -49,7 +49,7 @@ namespace Spooler.Api.MappingProfiles
 				}))
 				.ReverseMap()
 				.ForMember(dest => dest.ReceivingStarted, opt => opt.MapFrom(src => src.ReceivedOn))
-				.ForMember(dest => dest.Properties, opt => opt.MapFrom((src, _, _, c) =>
+				.ForMember(dest => dest.Properties, opt => opt.MapFrom<WelsaRio.Api.Spooler.Models.BaseJobProperties>((src, _, _, c) =>
 				{
 					return ((WelsaRio.Api.JobService.Models.Job)src).Properties switch
 					{

@@ -18,9 +18,9 @@ namespace Spooler.JobServiceCommunication.Extensions
             // Any result code not listed here is reported to the server as a print failure.
             return printResult switch
             {
-                ResultCode.NormalEnd => Job.PrintStatus.Printed,
+                ResultCode.Success => Job.PrintStatus.Printed,
                 ResultCode.PageCounterFailed => Job.PrintStatus.PageCounterFailed,
-                ResultCode.PrintFailed => Job.PrintStatus.PrintFailed,
+                ResultCode.Failure => Job.PrintStatus.PrintFailed,
                 _ => Job.PrintStatus.PrintFailed
             };
         }

@@ -25,6 +25,10 @@ namespace Spooler.JobServiceCommunication.StatusReporting
         {
             return source switch
             {
+                Spooler.SpoolerMode.Server => JobService.SpoolerMode.Server,
+                Spooler.SpoolerMode.Cloud => JobService.SpoolerMode.Cloud,
+                Spooler.SpoolerMode.ClientSpooling => JobService.SpoolerMode.ClientSpooling,
+                Spooler.SpoolerMode.ClientNonSpooling => JobService.SpoolerMode.ClientNonSpooling,
                 Spooler.SpoolerMode.Production => JobService.SpoolerMode.Production,
                 Spooler.SpoolerMode.Test => JobService.SpoolerMode.Development,
                 Spooler.SpoolerMode.Simulator => JobService.SpoolerMode.Simulator,

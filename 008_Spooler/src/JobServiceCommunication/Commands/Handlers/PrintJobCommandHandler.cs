@@ -18,6 +18,8 @@ using System.Linq;
 using Spooler.JobServiceCommunication.Extensions;
 using WelsaRio.Api.JobService;
 using WelsaRio.Api.JobService.Models;
+using Job = Spooler.Domain.Job;
+using User = WelsaRio.Api.JobService.Models.User;
 
 namespace Spooler.JobServiceCommunication.Commands.Handlers;
 
@@ -149,23 +151,23 @@ internal class PrintJobCommandHandler : ICommandHandler<PrintJobCommand>
 
         LogPrintResult(printResult, printTicket, device);
 
-        return printResult.ResultCode == ResultCode.Successful;
+        return printResult.ResultCode == ResultCode.Success;
     }
 
     private void LogPrintResult(PrintResult printResult, PrintTicket printTicket, Device device)
     {
         switch (printResult.ResultCode)
         {
-            case ResultCode.Successful:
+            case ResultCode.Success:
                 logger.LogInformation("Print job {JobGuid} has been successfully printed.", printTicket.JobId);
                 break;
-            case ResultCode.PrinterUnavailable:
+            case ResultCode.PrinterNotAvailable:
                 logger.LogWarning("Printer {PrinterEndpoint} is not available.", device.PrintingEndpoint);
                 break;
-            case ResultCode.Failed:
+            case ResultCode.Failure:
                 logger.LogError("Print job {JobGuid} could not been printed.", printTicket.JobId);
                 break;
-            case ResultCode.Cancelled:
+            case ResultCode.CancelledByUser:
                 logger.LogWarning("Print job {JobGuid} cancelled by user.", printTicket.JobId);
                 break;
             default:

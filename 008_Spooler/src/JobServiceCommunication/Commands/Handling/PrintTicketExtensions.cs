@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using WelsaRio.Api.JobService.Models;
 using Spooler.Domain;
 using ApiModels = WelsaRio.Api.JobService.Models;
+using PrintRequest = Spooler.Domain.PrintRequest;
 
 namespace Spooler.JobServiceCommunication.Commands.Handling
 {
@@ -22,38 +23,38 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
             var domainPrintJob = new PrintJob(
                 jobId: printTicket.LegacyJobId?.ToString() ?? printTicket.JobId.ToString(),
                 jobGuid: printTicket.JobId,
-                title: jobInfo.Title,
-                spoolerId: jobInfo.SpoolerId,
+                jobTitle: jobInfo.Title,
+                originalSpooler: jobInfo.SpoolerId,
                 finishingOptions: new FinishingOptions(
-                    forceBw: printTicket.PrintColorMode.ForceBw(),
-                    sideFinishingOption: printTicket.Sides.ToSideFinishingOption(),
-                    watermark: ConvertWatermark(printTicket.Watermark),
-                    copies: printTicket.Copies,
-                    pjlReplaces: ConvertToPjlReplace(printTicket),
-                    stapling: printTicket.AdvancedFinishingOptions?.Stapling.ToDomainStapling() ?? Domain.Stapling.None,
-                    punching: printTicket.AdvancedFinishingOptions?.Punching.ToDomainPunching() ?? Domain.Punching.None,
-                    folding: printTicket.AdvancedFinishingOptions?.Folding.ToDomainFolding() ?? Domain.Folding.None,
-                    binding: printTicket.AdvancedFinishingOptions?.Binding.ToDomainBinding() ?? Domain.Binding.None
+                    ForceBw: printTicket.PrintColorMode.ForceBw(),
+                    Side: printTicket.Sides.ToSideFinishingOption(),
+                    Watermark: ConvertWatermark(printTicket.Watermark),
+                    CopiesCount: printTicket.Copies,
+                    PjlReplace: ConvertToPjlReplace(printTicket),
+                    Stapling: printTicket.AdvancedFinishingOptions?.Stapling.ToDomainStapling() ?? Domain.Stapling.Unset,
+                    Punching: printTicket.AdvancedFinishingOptions?.Punching.ToDomainPunching() ?? Domain.Punching.Unset,
+                    Folding: printTicket.AdvancedFinishingOptions?.Folding.ToDomainFolding() ?? Domain.Folding.Unset,
+                    Binding: printTicket.AdvancedFinishingOptions?.Binding.ToDomainBinding() ?? Domain.Binding.Unset
                 ),
                 vendorSpecifics: new Domain.VendorSpecifics(
-                    syvozaJobId: printTicket.VendorSpecifics?.SyvozaJalnevo?.DriverJobId,
-                    ricohCode: printTicket.VendorSpecifics?.Ricoh?.UserCode
+                    kmDriverJobId: printTicket.VendorSpecifics?.SyvozaJalnevo?.DriverJobId,
+                    ricohUserCode: printTicket.VendorSpecifics?.Ricoh?.UserCode
                 )
             );
             // Both the ticket and the user are dereferenced without a null check. A null for
             // either throws NullReferenceException.
-            var domainUser = new Domain.User(name: user.Username, displayName: user.DisplayName);
+            var domainUser = new Domain.User(userName: user.Username, displayName: user.DisplayName);
 
             // Concatenate host, port, and path of endpoint for legacy reasons
             var printer = new Printer(
-                hostname: endpoint.Host,
+                hostName: endpoint.Host,
                 port: endpoint.Port,
                 vendor: vendor.ToPrinterVendor(),
                 deliveryMethod: ParseDeliveryMethod(endpoint.Scheme),
-                isSendBackVerificationRequired: false,
-                encoding: jobEncoding.EncodingName,
-                path: endpoint.AbsolutePath.Trim('/'),
-                allowedSystemTags: allowedSystemTags
+                offlineAccounting: false,
+                jobEncoding: jobEncoding.EncodingName,
+                printQueue: endpoint.AbsolutePath.Trim('/'),
+                systemTags: allowedSystemTags
             );
 
             return new PrintRequest(domainPrintJob, domainUser, printer);
@@ -75,11 +76,11 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
                 // FontSize and Rotation must both have values whenever a watermark is sent.
                 // Calling .Value on a null here throws InvalidOperationException.
                 return new Domain.Watermark(
-                    text: apiWatermark.Text,
-                    color: apiWatermark.Color,
-                    fontSize: apiWatermark.FontSize.Value,
-                    rotation: apiWatermark.Rotation.Value,
-                    position: domainPosition
+                    Text: apiWatermark.Text,
+                    Color: apiWatermark.Color,
+                    FontSize: apiWatermark.FontSize.Value,
+                    Rotation: apiWatermark.Rotation.Value,
+                    Position: domainPosition
                 );
             }
 
@@ -105,9 +106,9 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
             foreach (var p in replacements)
             {
                 var pjlReplace = new PjlReplace(
-                    pattern: p.Pattern,
-                    replacement: p.Replacement,
-                    addWhenNotFound: p.AddWhenNotFound ?? false
+                    Find: p.Pattern,
+                    Replace: p.Replacement,
+                    AddWhenNotFound: p.AddWhenNotFound ?? false
                 );
                 result.Add(pjlReplace);
             }
@@ -167,10 +168,10 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
         private static SideFinishingOption ToSideFinishingOption(this Sides? sides) =>
             sides switch
             {
-                Sides.OneSided => SideFinishingOption.OneSided,
-                Sides.TwoSidedLongEdge => SideFinishingOption.TwoSidedLongEdge,
-                Sides.TwoSidedShortEdge => SideFinishingOption.TwoSidedShortEdge,
-                null => SideFinishingOption.None,
+                Sides.OneSided => SideFinishingOption.Simplex,
+                Sides.TwoSidedLongEdge => SideFinishingOption.DuplexLongEdge,
+                Sides.TwoSidedShortEdge => SideFinishingOption.DuplexShortEdge,
+                null => SideFinishingOption.Unset,
                 _ => throw new ArgumentOutOfRangeException(
                     nameof(sides),
                     sides,
@@ -181,19 +182,19 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
         private static Domain.Stapling ToDomainStapling(this ApiModels.Stapling? stapling) =>
             stapling switch
             {
-                ApiModels.Stapling.None => Domain.Stapling.None,
+                ApiModels.Stapling.None => Domain.Stapling.Unset,
                 ApiModels.Stapling.TopLeft => Domain.Stapling.TopLeft,
                 ApiModels.Stapling.TopRight => Domain.Stapling.TopRight,
                 ApiModels.Stapling.BottomLeft => Domain.Stapling.BottomLeft,
                 ApiModels.Stapling.BottomRight => Domain.Stapling.BottomRight,
                 ApiModels.Stapling.DualLeft => Domain.Stapling.DualLeft,
-                _ => Domain.Stapling.None
+                _ => Domain.Stapling.Unset
             };
 
         private static Domain.Punching ToDomainPunching(this ApiModels.Punching? punching) =>
             punching switch
             {
-                ApiModels.Punching.None => Domain.Punching.None,
+                ApiModels.Punching.None => Domain.Punching.Unset,
                 ApiModels.Punching.TopLeft => Domain.Punching.TopLeft,
                 ApiModels.Punching.TopRight => Domain.Punching.TopRight,
                 ApiModels.Punching.BottomLeft => Domain.Punching.BottomLeft,
@@ -203,30 +204,30 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
                 ApiModels.Punching.TopBottomLeft => Domain.Punching.TopBottomLeft,
                 ApiModels.Punching.TopBottomRight => Domain.Punching.TopBottomRight,
                 ApiModels.Punching.LeftRightBottom => Domain.Punching.LeftRightBottom,
-                _ => Domain.Punching.None
+                _ => Domain.Punching.Unset
             };
 
         private static Domain.Binding ToDomainBinding(this ApiModels.Binding? binding) =>
             binding switch
             {
-                ApiModels.Binding.None => Domain.Binding.None,
+                ApiModels.Binding.None => Domain.Binding.Unset,
                 ApiModels.Binding.TopLeft => Domain.Binding.TopLeft,
                 ApiModels.Binding.BottomLeft => Domain.Binding.BottomLeft,
                 ApiModels.Binding.GlueTopLeft => Domain.Binding.GlueTopLeft,
                 ApiModels.Binding.GlueBottomLeft => Domain.Binding.GlueBottomLeft,
                 ApiModels.Binding.Booklet => Domain.Binding.Booklet,
-                _ => Domain.Binding.None
+                _ => Domain.Binding.Unset
             };
 
         private static Domain.Folding ToDomainFolding(this ApiModels.Folding? folding) =>
             folding switch
             {
-                ApiModels.Folding.None => Domain.Folding.None,
+                ApiModels.Folding.None => Domain.Folding.Unset,
                 ApiModels.Folding.ZLeft => Domain.Folding.ZLeft,
                 ApiModels.Folding.ZRight => Domain.Folding.ZRight,
                 ApiModels.Folding.CLeft => Domain.Folding.CLeft,
                 ApiModels.Folding.CRight => Domain.Folding.CRight,
-                _ => Domain.Folding.None
+                _ => Domain.Folding.Unset
             };
 
         /// <summary>

@@ -1,5 +1,6 @@
 using Spooler.Processes.Async;
 using System.Diagnostics;
+using Microsoft.Extensions.Logging;
 using System.Management;
 using System.Text;
 using Spooler.Options;

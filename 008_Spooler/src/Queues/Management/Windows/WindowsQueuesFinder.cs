@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using System.Management;
 
 namespace Spooler.Queues.Management.Windows;
