@@ -20,7 +20,16 @@ namespace WelsaRio.Api.Spooler
 	/// </summary>
 	public partial class Spooler : ISpooler
 	{
-		private static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings();
+		// Job properties carry their subtype in "kind", as the spooler's own API reads and writes them.
+		private static readonly JsonSerializerSettings SerializationSettings = new JsonSerializerSettings
+		{
+			Converters = { new Microsoft.Rest.Serialization.PolymorphicSerializeJsonConverter<BaseJobProperties>("kind") },
+		};
+
+		private static readonly JsonSerializerSettings DeserializationSettings = new JsonSerializerSettings
+		{
+			Converters = { new Microsoft.Rest.Serialization.PolymorphicDeserializeJsonConverter<BaseJobProperties>("kind") },
+		};
 
 		// The spooler reads the finishingOptions form field only with every option present, so
 		// null options are written too.
@@ -190,7 +199,7 @@ namespace WelsaRio.Api.Spooler
 			=> $"clients/{Uri.EscapeDataString(ClientId ?? "")}/users/{Uri.EscapeDataString(username)}/deployed-print-queues";
 
 		private static HttpContent Json(object body)
-			=> new StringContent(JsonConvert.SerializeObject(body, JsonSettings), Encoding.UTF8, "application/json");
+			=> new StringContent(JsonConvert.SerializeObject(body, SerializationSettings), Encoding.UTF8, "application/json");
 
 		private async Task SendAsync(HttpMethod method, string url, HttpContent content, CancellationToken cancellationToken, params (string Name, string Value)[] headers)
 		{
@@ -201,7 +210,7 @@ namespace WelsaRio.Api.Spooler
 		{
 			using var response = await SendCoreAsync(method, url, content, cancellationToken, headers).ConfigureAwait(false);
 			var body = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
-			return JsonConvert.DeserializeObject<T>(body, JsonSettings);
+			return JsonConvert.DeserializeObject<T>(body, DeserializationSettings);
 		}
 
 		private async Task<HttpResponseMessage> SendCoreAsync(HttpMethod method, string url, HttpContent content, CancellationToken cancellationToken, params (string Name, string Value)[] headers)

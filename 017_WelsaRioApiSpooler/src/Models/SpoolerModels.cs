@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using Newtonsoft.Json.Linq;
 
 namespace WelsaRio.Api.Spooler.Models
 {
@@ -54,11 +51,8 @@ namespace WelsaRio.Api.Spooler.Models
 	}
 
 	/// <summary>
-	/// The "kind" property tells which subtype the JSON object holds.
+	/// Sent with a "kind" property naming the subtype.
 	/// </summary>
-	[JsonConverter(typeof(JsonInheritanceConverter), "kind")]
-	[JsonInheritance("JobProperties", typeof(JobProperties))]
-	[JsonInheritance("JobProperties3D", typeof(JobProperties3D))]
 	public class BaseJobProperties
 	{
 	}
@@ -375,92 +369,5 @@ namespace WelsaRio.Api.Spooler.Models
 		public Guid JobId { get; set; }
 
 		public string JobTitle { get; set; }
-	}
-
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-	public class JsonInheritanceAttribute : Attribute
-	{
-		public JsonInheritanceAttribute(string key, Type type)
-		{
-			Key = key;
-			Type = type;
-		}
-
-		public string Key { get; }
-
-		public Type Type { get; }
-	}
-
-	/// <summary>
-	/// Writes the discriminator property named in the constructor next to the object's own
-	/// properties and picks the subtype by it when reading. Without a known discriminator the
-	/// declared type is read.
-	/// </summary>
-	public class JsonInheritanceConverter : JsonConverter
-	{
-		[ThreadStatic]
-		private static bool inside;
-
-		private readonly string discriminator;
-
-		public JsonInheritanceConverter(string discriminator)
-		{
-			this.discriminator = discriminator;
-		}
-
-		public override bool CanRead => !inside;
-
-		public override bool CanWrite => !inside;
-
-		public override bool CanConvert(Type objectType) => true;
-
-		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
-		{
-			inside = true;
-			try
-			{
-				var json = JObject.FromObject(value, serializer);
-				var key = Subtypes(value.GetType()).FirstOrDefault(a => a.Type == value.GetType())?.Key ?? value.GetType().Name;
-				json.AddFirst(new JProperty(discriminator, key));
-				json.WriteTo(writer);
-			}
-			finally
-			{
-				inside = false;
-			}
-		}
-
-		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
-		{
-			if (reader.TokenType == JsonToken.Null)
-			{
-				return null;
-			}
-
-			var json = JObject.Load(reader);
-			var key = json.GetValue(discriminator)?.Value<string>();
-			var type = Subtypes(objectType).FirstOrDefault(a => a.Key == key)?.Type ?? objectType;
-			json.Remove(discriminator);
-			inside = true;
-			try
-			{
-				return json.ToObject(type, serializer);
-			}
-			finally
-			{
-				inside = false;
-			}
-		}
-
-		private static IEnumerable<JsonInheritanceAttribute> Subtypes(Type type)
-		{
-			for (var t = type; t != null; t = t.BaseType)
-			{
-				foreach (var attribute in t.GetCustomAttributes<JsonInheritanceAttribute>(false))
-				{
-					yield return attribute;
-				}
-			}
-		}
 	}
 }

@@ -2,9 +2,12 @@ using System.Net;
 using System.Text;
 using Microsoft.Rest;
 using Newtonsoft.Json;
+using WelsaRio.Api.JobService;
 using WelsaRio.Api.Spooler;
 using WelsaRio.Api.Spooler.Models;
 using Xunit;
+using BaseJobProperties = WelsaRio.Api.Spooler.Models.BaseJobProperties;
+using JobProperties = WelsaRio.Api.Spooler.Models.JobProperties;
 using SpoolerClient = WelsaRio.Api.Spooler.Spooler;
 
 namespace Spooler.Tests.ApiClients;
@@ -17,6 +20,12 @@ public class SpoolerClientTests
     /// </summary>
     private sealed class FakeServerSpooler : IDisposable
     {
+        // The converter the spooler host adds to its MVC JSON settings.
+        private static readonly JsonSerializerSettings HostSettings = new()
+        {
+            Converters = { new ExtendedPolymorphicConverter<BaseJobProperties, JobProperties>("kind") },
+        };
+
         public readonly Dictionary<string, byte[]> Data = new();
         public readonly Dictionary<string, PrintJobMetadata> Metadata = new();
         public readonly List<string> Authorizations = new();
@@ -37,7 +46,7 @@ public class SpoolerClientTests
                     Data[parts[1]] = body;
                     return (201, null);
                 case "metadata" when Data.ContainsKey(parts[1]):
-                    Metadata[parts[1]] = JsonConvert.DeserializeObject<PrintJobMetadata>(Encoding.UTF8.GetString(body));
+                    Metadata[parts[1]] = JsonConvert.DeserializeObject<PrintJobMetadata>(Encoding.UTF8.GetString(body), HostSettings);
                     return (201, null);
                 default:
                     return (parts[2] == "metadata" ? 404 : 400, null);
@@ -59,14 +68,13 @@ public class SpoolerClientTests
         {
             JobId = jobId,
             JobTitle = "report",
-            Properties = new JobProperties { Copies = 2, Sides = Sides.TWO_SIDED_LONG_EDGE },
+            Properties = new JobProperties3D { PrintDurationInMins = 42 },
         }, CancellationToken.None);
 
         Assert.Equal(new byte[] { 1, 2, 3 }, server.Data[jobId.ToString()]);
         var metadata = server.Metadata[jobId.ToString()];
         Assert.Equal("report", metadata.JobTitle);
-        var properties = Assert.IsType<JobProperties>(metadata.Properties);
-        Assert.Equal(Sides.TWO_SIDED_LONG_EDGE, properties.Sides);
+        Assert.Equal(42, Assert.IsType<JobProperties3D>(metadata.Properties).PrintDurationInMins);
         Assert.All(server.Authorizations, a => Assert.Equal("Bearer abc", a));
     }
 
