@@ -22,8 +22,8 @@ public class IppServerTests
     {
         var services = new ServiceCollection();
         services.AddLogging();
-        services.AddSingleton(Options.Create(new Printer()));
-        services.AddSingleton(Options.Create(new IppJobReceivingOptions()));
+        services.AddSingleton(Microsoft.Extensions.Options.Options.Create(new Printer()));
+        services.AddSingleton(Microsoft.Extensions.Options.Options.Create(new IppJobReceivingOptions()));
         services.AddSingleton<IPrinterRepository, PrinterRepository>();
         services.InstallIppServer();
         return services.BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<IIppHandler>();
