@@ -58,7 +58,7 @@ namespace scan
 
         bool StartsWith(const std::string& text, size_t pos, const char* prefix)
         {
-            return text.compare(pos, std::strlen(prefix), prefix) == 0;
+            return pos <= text.size() && text.compare(pos, std::strlen(prefix), prefix) == 0;
         }
 
         bool Inflate(const char* data, size_t size, std::string& out, int windowBits)
@@ -1277,31 +1277,39 @@ namespace scan
         {
             ++start;
         }
-        size_t pdf = data.find("%PDF-", start);
-        if (pdf != std::string::npos && pdf < start + 1024)
+        // Structure that points outside the data ends the scan with what was read so far; no
+        // exception may leave the library.
+        try
         {
-            doc.kind = Kind::Pdf;
-            Pdf(data).Scan(doc, colorAnalysis);
+            size_t pdf = data.find("%PDF-", start);
+            if (pdf != std::string::npos && pdf < start + 1024)
+            {
+                doc.kind = Kind::Pdf;
+                Pdf(data).Scan(doc, colorAnalysis);
+            }
+            else if (StartsWith(data, start, "%!"))
+            {
+                doc.kind = Kind::PostScript;
+                ScanPostScript(data.substr(start), doc, colorAnalysis);
+            }
+            else if (StartsWith(data, start, "PK\x03\x04"))
+            {
+                doc.kind = Kind::Xps;
+                ScanXps(data.substr(start), doc, colorAnalysis);
+            }
+            else if (StartsWith(data, start, ") HP-PCL XL") || StartsWith(data, start, "( HP-PCL XL"))
+            {
+                doc.kind = Kind::PclXl;
+                ScanPclXl(data, start, doc, colorAnalysis);
+            }
+            else if (start < data.size())
+            {
+                doc.kind = Kind::Pcl;
+                ScanPcl(data, start, pjl.paper, doc, colorAnalysis);
+            }
         }
-        else if (StartsWith(data, start, "%!"))
+        catch (const std::exception&)
         {
-            doc.kind = Kind::PostScript;
-            ScanPostScript(data.substr(start), doc, colorAnalysis);
-        }
-        else if (StartsWith(data, start, "PK\x03\x04"))
-        {
-            doc.kind = Kind::Xps;
-            ScanXps(data.substr(start), doc, colorAnalysis);
-        }
-        else if (StartsWith(data, start, ") HP-PCL XL") || StartsWith(data, start, "( HP-PCL XL"))
-        {
-            doc.kind = Kind::PclXl;
-            ScanPclXl(data, start, doc, colorAnalysis);
-        }
-        else if (start < data.size())
-        {
-            doc.kind = Kind::Pcl;
-            ScanPcl(data, start, pjl.paper, doc, colorAnalysis);
         }
         // PJL settings apply where the job data itself states nothing.
         doc.copies = pjl.copies > 0 && doc.copies == 1 ? pjl.copies : doc.copies;
