@@ -39,7 +39,9 @@ public static class JobServiceStandIn
             builder.WebHost.UseUrls("http://127.0.0.1:5000");
         }
 
-        builder.Services.AddSignalR();
+        // The spooler closes the connection when nothing came for SiteServerOptions.ServerConnectionTimeout
+        // (10 s by default), so keep-alives go out at half of that.
+        builder.Services.AddSignalR(options => options.KeepAliveInterval = TimeSpan.FromSeconds(5));
         builder.Services.AddSingleton<Received>();
         builder.Services.AddSingleton<TokenIssuer>();
         var app = builder.Build();
