@@ -1,0 +1,40 @@
+using Microsoft.Extensions.DependencyInjection;
+using Spooler.Domain;
+using Spooler.Options;
+using Spooler.ParserProcessWrapper;
+using Xunit;
+
+namespace Spooler.Tests.Parser;
+
+public class SpoolerParserProcessTests
+{
+    /// <summary>
+    /// The spooler's own registrations start the built Parser (found through PathToParser) on a
+    /// stored job, read its analysis and have it render the preview.
+    /// </summary>
+    [Fact]
+    public async Task ParserProcess_AnalysesAStoredJobAndRendersItsPreview()
+    {
+        var directory = Directory.CreateTempSubdirectory("spooler-parser").FullName;
+        var job = Path.Combine(directory, "job 1.ps");
+        var preview = Path.Combine(directory, "preview.png");
+        File.WriteAllText(job, "%!PS-Adobe-3.0\n%%Pages: 2\n%%DocumentMedia: Letter 612 792 0 () ()\n%%EndComments\n%%Page: 1 1\nshowpage\n%%Page: 2 2\nshowpage\n");
+        var services = new ServiceCollection().AddLogging()
+            .Configure<JobReceivingOptions>(options => options.PathToParser = AppContext.BaseDirectory)
+            .Configure<JobAnalysisOptions>(_ => { });
+        services.InstallJobAnalysis();
+        using var provider = services.BuildServiceProvider();
+        var parserProcess = provider.GetRequiredService<IParserProcess>();
+        JobLanguage[] languages = [JobLanguage.Pjl, JobLanguage.PostScript];
+
+        var properties = await parserProcess.AnalyzeJob(job, languages, CancellationToken.None);
+        var rendered = await parserProcess.RenderJobPreview(job, preview, languages, 36, CancellationToken.None);
+
+        Assert.Equal(2, properties!.PageCount);
+        Assert.Equal((215, 279), (properties.PaperFormats.Single().Size.Width, properties.PaperFormats.Single().Size.Height));
+        Assert.Equal(languages, properties.JobLanguages);
+        Assert.True(rendered);
+        Assert.True(new FileInfo(preview).Length > 0);
+        Directory.Delete(directory, true);
+    }
+}
