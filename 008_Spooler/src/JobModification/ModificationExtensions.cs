@@ -10,6 +10,7 @@ public static class ModificationExtensions
     private static readonly JobLanguage[] wrappableLanguages =
     {
         JobLanguage.Pcl,
+        JobLanguage.Pcl5,
         JobLanguage.PclXl,
         JobLanguage.Xps
     };

@@ -1,0 +1,83 @@
+using System.Text;
+using Microsoft.Extensions.DependencyInjection;
+using Spooler.Domain;
+using Spooler.JobDelivery.Core;
+using Xunit;
+
+namespace Spooler.Tests.Jobs;
+
+public class DeliveryTests
+{
+    private const string PclBody = "\x1bE\x1b&l0O Hello\x0c\x1bE";
+
+    private static (PrintRequest Request, Job Job) Request(int port, PrinterVendor vendor, DeliveryMethod method,
+        string data, FinishingOptions finishingOptions, params JobLanguage[] languages)
+    {
+        var jobInfo = new JobInfo2D { Id = Guid.NewGuid(), Title = "report" };
+        jobInfo.Properties.JobLanguages = languages.ToList();
+        var printJob = new PrintJob("job-1", jobInfo.Id, "report", Guid.NewGuid(), finishingOptions);
+        var printer = new Printer("127.0.0.1", port, vendor, method, false, "utf-8", "secure", Array.Empty<Tag>());
+        return (new PrintRequest(printJob, new User("alice", null), printer),
+            new Job(jobInfo, new MemoryStream(Encoding.UTF8.GetBytes(data))));
+    }
+
+    [Fact]
+    public async Task LprDeliverySendsAnHpJobWithItsPjlHeaderRewrittenForTheUserAndStapling()
+    {
+        var listener = JobTestHost.Listen();
+        await using var services = JobTestHost.Services();
+        var pjlJob = "\x1b%-12345X@PJL JOB\n@PJL SET USERNAME=\"driver\"\n@PJL ENTER LANGUAGE=PCL\n" + PclBody + "\x1b%-12345X";
+        var (request, job) = Request(listener.Port(), PrinterVendor.HP, DeliveryMethod.Lpr, pjlJob,
+            new FinishingOptions(Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pjl, JobLanguage.Pcl5);
+        var receiving = JobTestHost.ReceiveLpr(listener);
+
+        var attempt = await services.GetRequiredService<IJobDeliverer>().Print(request, job);
+        var result = await attempt.Printing;
+        var (queue, controlFile, data) = await receiving;
+        listener.Stop();
+
+        Assert.Equal(ResultCode.Success, result.ResultCode);
+        Assert.Equal("secure", queue);
+        Assert.Contains("Palice\n", controlFile);
+        var text = Encoding.UTF8.GetString(data);
+        Assert.StartsWith("\x1b%-12345X@PJL JOB\n", text);
+        Assert.Contains("@PJL SET USERNAME=\"alice\"\n", text);
+        Assert.DoesNotContain("driver", text);
+        Assert.Contains("@PJL SET JOBNAME=\"job-1\"\n", text);
+        Assert.Contains("@PJL SET PROCESSINGTYPE=\"STAPLING\"\n", text);
+        Assert.Contains("@PJL SET PROCESSINGOPTION=\"LEFT_1PT_ANGLED\"\n", text);
+        Assert.EndsWith("@PJL ENTER LANGUAGE=PCL\n" + PclBody + "\x1b%-12345X", text);
+    }
+
+    [Fact]
+    public async Task RawDeliverySendsAJobWithoutPjlUnchanged()
+    {
+        var listener = JobTestHost.Listen();
+        await using var services = JobTestHost.Services();
+        var (request, job) = Request(listener.Port(), PrinterVendor.HP, DeliveryMethod.Raw, PclBody,
+            new FinishingOptions(Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pcl5);
+        var receiving = JobTestHost.ReceiveRaw(listener);
+
+        var result = await (await services.GetRequiredService<IJobDeliverer>().Print(request, job)).Printing;
+        var data = await receiving;
+        listener.Stop();
+
+        Assert.Equal(ResultCode.Success, result.ResultCode);
+        Assert.Equal(PclBody, Encoding.UTF8.GetString(data));
+    }
+
+    [Fact]
+    public async Task DeliveryToAPrinterThatRefusesTheConnectionFailsWithoutPrinting()
+    {
+        var listener = JobTestHost.Listen();
+        var port = listener.Port();
+        listener.Stop();
+        await using var services = JobTestHost.Services();
+        var (request, job) = Request(port, PrinterVendor.HP, DeliveryMethod.Raw, PclBody, new FinishingOptions(), JobLanguage.Pcl5);
+
+        var attempt = await services.GetRequiredService<IJobDeliverer>().Print(request, job);
+
+        Assert.False(attempt.IsPrinterAvailable);
+        Assert.Equal(ResultCode.ErrorSendingPrintJob, (await attempt.Printing).ResultCode);
+    }
+}
