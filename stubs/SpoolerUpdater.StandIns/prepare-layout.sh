@@ -10,7 +10,7 @@ set -euo pipefail
 root=$(realpath -m "$1"); spooler=${2:-}
 repo=$(cd "$(dirname "$0")/../.." && pwd)
 old=$root/versions/1.0.0.70; new=$root/versions/2.0.0.0
-mkdir -p "$old/configuration" "$old/jobs" "$old/event-engine" "$new"
+mkdir -p "$old/configuration" "$old/JobStore" "$old/event-engine" "$new"
 for v in "$old" "$new"; do
   if [ -n "$spooler" ]; then cp -r "$spooler/." "$v/"; else
     mkdir -p "$v/www/health"; echo ok > "$v/www/health/liveness"
@@ -24,13 +24,15 @@ SH
 done
 cat > "$old/configuration/local.json" <<'JSON'
 {
-  "SpoolerOptions": { "Guid": "6c1f7a52-3f0e-4d0c-9d1e-2d4c5a8b9e10" },
-  "JobReceivingOptions": { "IppPort": 10631, "IppsPort": 18631, "UseIpp": true, "UseIpps": false },
-  "JobStoreOptions": { "Path": "jobs" },
+  "SpoolerOptions": { "Mode": "Server", "Guid": "6c1f7a52-3f0e-4d0c-9d1e-2d4c5a8b9e10" },
+  "HttpServerOptions": { "Host": "127.0.0.1", "Port": 5002, "Scheme": "http" },
+  "JobReceivingOptions": { "IppPort": 8631, "IppsPort": 18631, "UseIpp": true, "UseIpps": false, "SQLPRPrt": 8515 },
+  "SiteServerOptions": { "SiteServers": [ { "Scheme": "http", "Host": "127.0.0.1", "JobServicePort": 5000 } ] },
+  "JobStoreOptions": { "Path": "JobStore" },
   "SpoolerUpdaterOptions": { "IsSpoolerRunningRetryDelay": "00:00:02" }
 }
 JSON
-echo job > "$old/jobs/1.job"; echo '// rule' > "$old/event-engine/rule.js"
+echo job > "$old/JobStore/1.job"; echo '// rule' > "$old/event-engine/rule.js"
 dotnet publish "$repo/002_SpoolerUpdaterHost/002_SpoolerUpdaterHost.csproj" -p:StandIns=true \
   --artifacts-path "$root/build" -o "$new" >/dev/null
 ln -sfn "$old" "$root/versions/latest"
