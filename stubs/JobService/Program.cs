@@ -9,6 +9,8 @@
 // Settings (command line or environment): --urls (default http://127.0.0.1:5000),
 // --SpoolerConfigurationFile (flat JSON served at /configuration/CLIENT_V3, read per request),
 // --DirectQueues:0=name..., --UpdatesPath (folder with {version}.zip update packages).
+using System.Net.Http.Headers;
+using System.Text;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Rest;
@@ -61,8 +63,15 @@ public static class JobServiceStandIn
         app.MapGet("/.well-known/openid-configuration/jwks", () => Results.Json(tokens.Keys()));
         app.MapPost("/connect/token", async (HttpRequest request) =>
         {
-            var form = await request.ReadFormAsync();
-            var (token, error) = tokens.Issue(Issuer(request), form.ToDictionary(field => field.Key, field => field.Value.ToString()));
+            var form = (await request.ReadFormAsync()).ToDictionary(field => field.Key, field => field.Value.ToString());
+            // Client credentials may come as HTTP Basic (RFC 6749 2.3.1), each part form-encoded.
+            if (AuthenticationHeaderValue.TryParse(request.Headers.Authorization, out var basic) && basic.Scheme == "Basic")
+            {
+                var client = Encoding.UTF8.GetString(Convert.FromBase64String(basic.Parameter ?? string.Empty)).Split(':');
+                form["client_id"] = Uri.UnescapeDataString(client[0].Replace('+', ' '));
+            }
+
+            var (token, error) = tokens.Issue(Issuer(request), form);
             return error == null ? Results.Json(token) : Results.Json(new { error }, statusCode: StatusCodes.Status400BadRequest);
         });
 
@@ -79,6 +88,23 @@ public static class JobServiceStandIn
             return Results.Created($"/jobs/{jobId}", ticket);
         });
         app.MapGet("/jobs", (string? userName) => received.Tickets.Values.Where(ticket => userName == null || (string)ticket["owner"] == userName));
+        app.MapGet("/jobs/{jobId:guid}", (Guid jobId) => received.Tickets.TryGetValue(jobId, out var ticket) ? Results.Json(ticket) : Results.NotFound());
+        app.MapPatch("/jobs/{jobId:guid}", async (Guid jobId, HttpRequest request) =>
+        {
+            var patch = (await Body(request)).AsObject();
+            if (!received.Tickets.TryGetValue(jobId, out var ticket))
+            {
+                return Results.NotFound();
+            }
+
+            foreach (var (name, value) in patch.ToList())
+            {
+                ticket[name] = value?.DeepClone();
+            }
+
+            return Results.Json(ticket);
+        });
+        app.MapDelete("/jobs/{jobId:guid}", (Guid jobId) => received.Tickets.TryRemove(jobId, out _) ? Results.NoContent() : Results.NotFound());
         app.MapPut("/jobs/{jobId:guid}/preview", async (Guid jobId, HttpRequest request) =>
         {
             using var image = new MemoryStream();

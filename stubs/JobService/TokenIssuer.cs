@@ -7,13 +7,17 @@ namespace JobService.StandIn;
 
 /// <summary>
 /// Plain sign-in stand-in: it issues a signed access token for the grant it gets (client
-/// credentials, password, card_number or pin) and checks no credentials. Its signing key lives as
-/// long as the process and is published with the discovery document.
+/// credentials, password, card_number or pin) and checks no credentials. A card number or PIN names
+/// the user set for it in the settings Cards:{number} or Pins:{pin}, else it is the user name itself.
+/// Its signing key lives as long as the process and is published with the discovery document.
 /// </summary>
 public class TokenIssuer
 {
     private static readonly TimeSpan Lifetime = TimeSpan.FromHours(1);
     private readonly RsaSecurityKey key = new(RSA.Create(2048)) { KeyId = Guid.NewGuid().ToString("N") };
+    private readonly IConfiguration configuration;
+
+    public TokenIssuer(IConfiguration configuration) => this.configuration = configuration;
 
     public object Discovery(string issuer) => new Dictionary<string, object>
     {
@@ -46,13 +50,13 @@ public class TokenIssuer
         }
 
         form.TryGetValue("grant_type", out var grantType);
-        var userField = grantType switch
+        var (userField, users) = grantType switch
         {
-            "client_credentials" => null,
-            "password" => "username",
-            "card_number" => "card_number",
-            "pin" => "pin",
-            _ => string.Empty,
+            "client_credentials" => (null, null),
+            "password" => ("username", null),
+            "card_number" => ("card_number", "Cards"),
+            "pin" => ("pin", "Pins"),
+            _ => (string.Empty, null),
         };
         if (userField == string.Empty)
         {
@@ -66,9 +70,13 @@ public class TokenIssuer
         }
         else if (form.TryGetValue(userField, out var user) && !string.IsNullOrEmpty(user))
         {
+            user = users == null ? user : configuration[$"{users}:{user}"] ?? user;
             claims.Add(new Claim("sub", user));
             claims.Add(new Claim("preferred_username", user));
             claims.Add(new Claim("name", user));
+            // The spooler turns both name parts into claims, so neither may be missing.
+            claims.Add(new Claim("given_name", user));
+            claims.Add(new Claim("family_name", string.Empty));
         }
         else
         {
