@@ -94,8 +94,11 @@ internal class JobStreamModifier : IJobStreamModifier
         args.Add($"{Trace.CorrelationManager.ActivityId}");
         
         args.Add("--languages");
-        // The languages are joined by spaces into a single argument, for example "Pcl Pjl".
-        args.Add(string.Join(" ", job.Properties.JobLanguages));
+        // One argument per language, for example "Pcl" "Pjl".
+        foreach (var jobLanguage in job.Properties.JobLanguages)
+        {
+            args.Add(jobLanguage.ToString());
+        }
 
         if (modification.Resize is { } resize)
         {
