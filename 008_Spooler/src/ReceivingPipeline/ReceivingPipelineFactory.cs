@@ -59,7 +59,11 @@ namespace Spooler.ReceivingPipeline
                         return Create3DSpoolingPipeline();
                     }
                     break;
+                case SpoolerMode.ClientSpooling:
+                case SpoolerMode.Desktop:
+                case SpoolerMode.Multiuser:
                 case SpoolerMode.Client:
+                case SpoolerMode.ClientNonSpooling:
                     if (jobInfo is JobInfo2D)
                     {
                         return CreateClientNonSpoolingPipeline();
@@ -70,6 +74,7 @@ namespace Spooler.ReceivingPipeline
                         return Create3DClientNonSpoolingPipeline();
                     }
                     break;
+                case SpoolerMode.Remote:
                 case SpoolerMode.Cloud:
                     if (jobInfo is JobInfo2D)
                     {

@@ -10,6 +10,9 @@ public class DeliveryTests
 {
     private const string PclBody = "\x1bE\x1b&l0O Hello\x0c\x1bE";
 
+    /// <summary>
+    /// Simplex keeps the job with the header modifier rather than the native PCL/XPS modifier.
+    /// </summary>
     private static (PrintRequest Request, Job Job) Request(int port, PrinterVendor vendor, DeliveryMethod method,
         string data, FinishingOptions finishingOptions, params JobLanguage[] languages)
     {
@@ -28,7 +31,7 @@ public class DeliveryTests
         await using var services = JobTestHost.Services();
         var pjlJob = "\x1b%-12345X@PJL JOB\n@PJL SET USERNAME=\"driver\"\n@PJL ENTER LANGUAGE=PCL\n" + PclBody + "\x1b%-12345X";
         var (request, job) = Request(listener.Port(), PrinterVendor.HP, DeliveryMethod.Lpr, pjlJob,
-            new FinishingOptions(Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pjl, JobLanguage.Pcl5);
+            new FinishingOptions(Side: SideFinishingOption.Simplex, Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pjl, JobLanguage.Pcl5);
         var receiving = JobTestHost.ReceiveLpr(listener);
 
         var attempt = await services.GetRequiredService<IJobDeliverer>().Print(request, job);
@@ -55,7 +58,7 @@ public class DeliveryTests
         var listener = JobTestHost.Listen();
         await using var services = JobTestHost.Services();
         var (request, job) = Request(listener.Port(), PrinterVendor.HP, DeliveryMethod.Raw, PclBody,
-            new FinishingOptions(Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pcl5);
+            new FinishingOptions(Side: SideFinishingOption.Simplex, Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pcl5);
         var receiving = JobTestHost.ReceiveRaw(listener);
 
         var result = await (await services.GetRequiredService<IJobDeliverer>().Print(request, job)).Printing;
