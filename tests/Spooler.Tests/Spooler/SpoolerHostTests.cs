@@ -113,6 +113,14 @@ public class SpoolerHostTests
     }
 
     [Fact]
+    public async Task SpoolerInfoListsTheConfiguredFeatures()
+    {
+        var info = JsonNode.Parse(await host.Http.GetStringAsync($"http://127.0.0.1:{host.HttpPort}/spooler/info"))!;
+
+        Assert.Equal(new[] { "JobDataSingleUseToken", "JobDataAvailability" }, info["availableFeatures"]!.AsArray().Select(f => f!.ToString()));
+    }
+
+    [Fact]
     public async Task LprJobIsAcknowledgedAndItsDataLandsInTheJobStore()
     {
         var payload = Encoding.ASCII.GetBytes("%!PS\nshowpage\n" + Guid.NewGuid());
