@@ -4,7 +4,9 @@
 # script), <root>/versions/2.0.0.0 (the new version with the updater built -p:StandIns=true) and
 # <root>/versions/latest -> 1.0.0.70; then starts the old spooler and records its process id as the
 # service manager stand-in expects. With no spooler publish folder given, the "spooler" is a
-# listener on 127.0.0.1 (python3) that answers the health check and nothing else.
+# listener on 127.0.0.1 (python3) that answers the health check and nothing else. The old
+# configuration points the spooler at a job service on 127.0.0.1:15000 and accepts an update
+# certificate that the system does not trust (the package signature is still checked).
 # Usage: prepare-layout.sh <new folder> [spooler publish folder]
 set -euo pipefail
 root=$(realpath -m "$1"); spooler=${2:-}
@@ -25,13 +27,14 @@ done
 cat > "$old/configuration/local.json" <<'JSON'
 {
   "SpoolerOptions": { "Mode": "Server", "Guid": "6c1f7a52-3f0e-4d0c-9d1e-2d4c5a8b9e10" },
-  "HttpServerOptions": { "Host": "127.0.0.1", "Port": 5002, "Scheme": "http" },
-  "JobReceivingOptions": { "IppPort": 8631, "IppsPort": 18631, "UseIpp": true, "UseIpps": false, "SQLPRPrt": 8515 },
-  "SiteServerOptions": { "SiteServers": [ { "Scheme": "http", "Host": "127.0.0.1", "JobServicePort": 5000 } ] },
+  "HttpServerOptions": { "Host": "127.0.0.1", "Port": 15002, "Scheme": "http" },
+  "JobReceivingOptions": { "IppPort": 18630, "IppsPort": 18631, "UseIpp": true, "UseIpps": false, "SQLPRPrt": 18515 },
+  "SiteServerOptions": { "SiteServers": [ { "Scheme": "http", "Host": "127.0.0.1", "JobServicePort": 15000 } ] },
   "JobStoreOptions": { "Path": "JobStore" },
-  "SpoolerUpdaterOptions": { "IsSpoolerRunningRetryDelay": "00:00:02" }
+  "SpoolerUpdateOptions": { "RequireTrustedCertificate": false }
 }
 JSON
+echo '{ "SpoolerOptions": { "Guid": "6c1f7a52-3f0e-4d0c-9d1e-2d4c5a8b9e10" } }' > "$old/configuration/static.json"
 echo job > "$old/JobStore/1.job"; echo '// rule' > "$old/event-engine/rule.js"
 dotnet publish "$repo/002_SpoolerUpdaterHost/002_SpoolerUpdaterHost.csproj" -p:StandIns=true \
   --artifacts-path "$root/build" -o "$new" >/dev/null
