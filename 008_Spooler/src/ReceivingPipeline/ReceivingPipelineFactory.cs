@@ -49,6 +49,7 @@ namespace Spooler.ReceivingPipeline
                 // between them.
                 case SpoolerMode.Server3D:
                 case SpoolerMode.Server:
+                case SpoolerMode.ClientSpooling:
                     if (jobInfo is JobInfo2D)
                     {
                         return CreateSpoolingPipeline();
@@ -59,7 +60,6 @@ namespace Spooler.ReceivingPipeline
                         return Create3DSpoolingPipeline();
                     }
                     break;
-                case SpoolerMode.ClientSpooling:
                 case SpoolerMode.Desktop:
                 case SpoolerMode.Multiuser:
                 case SpoolerMode.Client:
