@@ -1,0 +1,101 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Text.Json.Nodes;
+using Spooler.Tests.Jobs;
+using Xunit;
+
+namespace Spooler.Tests.CloudJobs;
+
+[Collection(nameof(CloudJobsCollection))]
+public class CloudJobsTests
+{
+    private readonly CloudJobsFixture host;
+
+    public CloudJobsTests(CloudJobsFixture host) => this.host = host;
+
+    [Fact]
+    public async Task SiteServerNamedInTheRemoteConfigurationIsSelected()
+    {
+        var request = new HttpRequestMessage(HttpMethod.Get, $"http://127.0.0.1:{host.HttpPort}/configuration");
+        request.Headers.Authorization = await host.Bearer("alice");
+
+        var configuration = JsonNode.Parse(await (await host.Http.SendAsync(request)).Content.ReadAsStringAsync())!;
+
+        Assert.Equal("from-job-service", (string)configuration["siteServerAlias"]);
+        Assert.Contains("from-job-service", File.ReadAllText(Path.Combine(host.Folder, "configuration", "cached.json")));
+    }
+
+    [Fact]
+    public async Task LprJobEndsAsATicketAtTheJobService()
+    {
+        var jobId = await host.SendLprJob("alice");
+
+        var ticket = host.Received.Tickets[jobId];
+        Assert.Equal("alice", (string)ticket["owner"]);
+        Assert.Equal("secure", (string)ticket["queueName"]);
+        Assert.Equal(CloudJobsFixture.SpoolerId, (string)ticket["spoolerId"]);
+    }
+
+    [Fact]
+    public async Task DeleteJobsCommandRemovesTheJobFromTheStore()
+    {
+        var jobId = await host.SendLprJob("bob");
+        Assert.True(File.Exists(Path.Combine(host.JobStore, jobId + ".job")));
+
+        var response = await host.SendCommand("DeleteJobs", new { jobIds = new[] { jobId } });
+
+        Assert.Equal(HttpStatusCode.Accepted, response.StatusCode);
+        await CloudJobsFixture.Eventually(() => !Directory.EnumerateFiles(host.JobStore, jobId + ".*").Any());
+    }
+
+    [Fact]
+    public async Task PrintJobsCommandPrintsAndReportsEachStatusToThePrintSession()
+    {
+        var jobId = await host.SendLprJob("carol");
+        using var printer = JobTestHost.Listen();
+        var printed = JobTestHost.ReceiveRaw(printer);
+        var printSessionId = Guid.NewGuid();
+
+        await host.SendCommand("PrintJobs", new
+        {
+            printSessionId,
+            printTickets = new[] { new { jobId } },
+            device = new { id = 7, printingEndpoint = $"raw://127.0.0.1:{printer.Port()}", jobEncoding = "utf-8", vendor = "Xerox" },
+            user = new { username = "carol", displayName = "Carol" },
+        });
+
+        Assert.Contains("showpage", System.Text.Encoding.ASCII.GetString(await printed.WaitAsync(TimeSpan.FromSeconds(30))));
+        await CloudJobsFixture.Eventually(() => host.Received.PrintSessions.TryGetValue(printSessionId.ToString(), out var updates) && updates.Count == 2);
+        var statuses = host.Received.PrintSessions[printSessionId.ToString()].Select(update => (string)update["printJobStatuses"]![0]!["status"]);
+        Assert.Equal(new[] { "Processing", "Printed" }, statuses);
+    }
+
+    [Fact]
+    public async Task StatusReportArrivesWithTheStoredJobs()
+    {
+        var jobId = await host.SendLprJob("dave");
+
+        await CloudJobsFixture.Eventually(() => host.Received.Statuses.TryGetValue(CloudJobsFixture.SpoolerId, out var reports)
+            && reports.ToList().Any(report => report["jobIds"]!.AsArray().Any(id => (string)id == jobId.ToString())));
+    }
+
+    [Fact]
+    public async Task TerminalCardIsExchangedAtTheJobServiceForTheOwnersJobData()
+    {
+        var jobId = await host.SendLprJob("alice");
+
+        var owner = await Download(jobId, "CardPlain 1234");
+        var stranger = await Download(jobId, "CardPlain 9999");
+
+        Assert.Equal(HttpStatusCode.OK, owner.StatusCode);
+        Assert.StartsWith("%!PS", await owner.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.Unauthorized, stranger.StatusCode);
+    }
+
+    private Task<HttpResponseMessage> Download(Guid jobId, string authorization)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Get, $"http://127.0.0.1:{host.HttpPort}/jobs/{jobId}/data");
+        request.Headers.Authorization = AuthenticationHeaderValue.Parse(authorization);
+        return host.Http.SendAsync(request);
+    }
+}
