@@ -65,7 +65,7 @@ namespace Ipp.Server.IppHandling.Operations
                             continue;
                         }
 
-                        currGroup.Attributes.Add(job.Attributes.First(x => x.Name == attrName));
+                        currGroup.Attributes.AddRange(job.Attributes.Where(x => x.Name == attrName));
                     }
                 }
                 else
