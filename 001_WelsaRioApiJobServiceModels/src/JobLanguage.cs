@@ -72,10 +72,20 @@ namespace WelsaRio.Api.JobService.Models
         [EnumMember(Value = "Ejl")]
         Ejl,
         /// <summary>
-        /// Other is the catch-all the service can send; it is last, so its numeric value moves if
-        /// members are inserted before it.
+        /// Other is the catch-all the service can send; the spooler's own languages follow it, so
+        /// its numeric value moves only if members are inserted before it.
         /// </summary>
         [EnumMember(Value = "Other")]
-        Other
+        Other,
+        [EnumMember(Value = "Pcl3")]
+        Pcl3,
+        [EnumMember(Value = "Xcpt")]
+        Xcpt,
+        [EnumMember(Value = "MakoPcl")]
+        MakoPcl,
+        [EnumMember(Value = "GenericText")]
+        GenericText,
+        [EnumMember(Value = "LavaFlow")]
+        LavaFlow
     }
 }

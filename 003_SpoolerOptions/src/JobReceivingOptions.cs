@@ -56,7 +56,7 @@ namespace Spooler.Options
         /// Defaults to 256000 bytes.
         /// </summary>
         public int HeaderAnalysisBufferSize { get; set; } = 256000;
-        public JobLanguage DefaultJobLanguage { get; set; } = JobLanguage.Pcl5;
+        public JobLanguage DefaultJobLanguage { get; set; } = JobLanguage.Pcl;
         public Resolution JobAnalysisResolution { get; set; } = Resolution.HIGH_RESOLUTION_RENDERING;
         public Resolution PreviewResolution { get; set; } = Resolution.HIGH_RESOLUTION_RENDERING;
         public int JobProcessingConcurrency { get; set; } = 25;

@@ -36,7 +36,6 @@ namespace Spooler.Domain
         Spl, 
         Ejl, 
         Other,
-        Pcl5,
         Pcl3,
         Xcpt,
         MakoPcl,

@@ -44,7 +44,7 @@ namespace Parser
             {
                 format = FileFormat.PCL5;
             }
-            else if (jobLanguages.Contains(JobLanguage.Pcl5))
+            else if (jobLanguages.Contains(JobLanguage.Pcl))
             {
                 format = FileFormat.PCL5;
             }

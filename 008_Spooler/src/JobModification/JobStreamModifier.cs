@@ -12,9 +12,9 @@ internal class JobStreamModifier : IJobStreamModifier
     {
         JobLanguage.Pcl,
         JobLanguage.PclXl,
-        JobLanguage.Pcl5,
+        JobLanguage.Pcl,
         JobLanguage.Xps,
-        JobLanguage.Pcl5,
+        JobLanguage.Pcl,
     };
 
     private readonly ILogger<JobStreamModifier> logger;

@@ -10,7 +10,6 @@ public static class ModificationExtensions
     private static readonly JobLanguage[] wrappableLanguages =
     {
         JobLanguage.Pcl,
-        JobLanguage.Pcl5,
         JobLanguage.PclXl,
         JobLanguage.Xps
     };

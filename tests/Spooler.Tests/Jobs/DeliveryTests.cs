@@ -31,7 +31,7 @@ public class DeliveryTests
         await using var services = JobTestHost.Services();
         var pjlJob = "\x1b%-12345X@PJL JOB\n@PJL SET USERNAME=\"driver\"\n@PJL ENTER LANGUAGE=PCL\n" + PclBody + "\x1b%-12345X";
         var (request, job) = Request(listener.Port(), PrinterVendor.HP, DeliveryMethod.Lpr, pjlJob,
-            new FinishingOptions(Side: SideFinishingOption.Simplex, Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pjl, JobLanguage.Pcl5);
+            new FinishingOptions(Side: SideFinishingOption.Simplex, Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pjl, JobLanguage.Pcl);
         var receiving = JobTestHost.ReceiveLpr(listener);
 
         var attempt = await services.GetRequiredService<IJobDeliverer>().Print(request, job);
@@ -58,7 +58,7 @@ public class DeliveryTests
         var listener = JobTestHost.Listen();
         await using var services = JobTestHost.Services();
         var (request, job) = Request(listener.Port(), PrinterVendor.HP, DeliveryMethod.Raw, PclBody,
-            new FinishingOptions(Side: SideFinishingOption.Simplex, Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pcl5);
+            new FinishingOptions(Side: SideFinishingOption.Simplex, Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pcl);
         var receiving = JobTestHost.ReceiveRaw(listener);
 
         var result = await (await services.GetRequiredService<IJobDeliverer>().Print(request, job)).Printing;
@@ -76,7 +76,7 @@ public class DeliveryTests
         var port = listener.Port();
         listener.Stop();
         await using var services = JobTestHost.Services();
-        var (request, job) = Request(port, PrinterVendor.HP, DeliveryMethod.Raw, PclBody, new FinishingOptions(), JobLanguage.Pcl5);
+        var (request, job) = Request(port, PrinterVendor.HP, DeliveryMethod.Raw, PclBody, new FinishingOptions(), JobLanguage.Pcl);
 
         var attempt = await services.GetRequiredService<IJobDeliverer>().Print(request, job);
 

@@ -68,7 +68,7 @@ public class ReceivingPipelineTests : IDisposable
 
         Assert.True(pipeline.State.IsSuccessful());
         var stored = Assert.IsType<JobInfo2D>(await store.GetJobInfo(jobInfo.Id, CancellationToken.None));
-        Assert.Equal(new[] { JobLanguage.Pjl, JobLanguage.Pcl5 }, stored.Properties.JobLanguages);
+        Assert.Equal(new[] { JobLanguage.Pjl, JobLanguage.Pcl }, stored.Properties.JobLanguages);
         Assert.Equal(3, stored.Properties.CopiesCount);
         Assert.False(stored.Properties.IsColor);
         Assert.Equal("alice", stored.ReceivedUserName);

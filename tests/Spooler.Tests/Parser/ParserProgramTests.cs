@@ -36,7 +36,7 @@ public sealed class ParserProgramTests : IDisposable
     [Theory]
     [InlineData("job.pdf", Pdf, "Pdf", 2, 1, true)]
     [InlineData("job.ps", PostScript, "PostScript", 3, 1, false)]
-    [InlineData("job.pcl", Pcl, "Pjl Pcl5", 2, 2, false)]
+    [InlineData("job.pcl", Pcl, "Pjl Pcl", 2, 2, false)]
     public void Parse_PrintsTheJobPropertiesTheSpoolerReads(string name, string job, string languages, int pages, int copies, bool color)
     {
         var path = Path.Combine(directory, name);

@@ -53,7 +53,7 @@ internal class JobHeaderAnalyzer : IJobHeaderAnalyzer
             }
             else if (plainText.StartsWith("\u001B%-12345X\u001BE") || plainText.StartsWith("\u001BE"))
             {
-                languages.Add(JobLanguage.Pcl5);
+                languages.Add(JobLanguage.Pcl);
             }
             else if (plainText.Contains("\u001B%-12345X"))
             {
@@ -133,7 +133,7 @@ internal class JobHeaderAnalyzer : IJobHeaderAnalyzer
             case "PCL5":
             case "PCL5E":
             case "PCL5C":
-                languages.Add(JobLanguage.Pcl5);
+                languages.Add(JobLanguage.Pcl);
                 break;
             case "PCL6":
             case "PCLXL":
