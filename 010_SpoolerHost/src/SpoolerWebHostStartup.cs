@@ -179,6 +179,7 @@ namespace Spooler.Host
                         options.TokenValidationParameters.ValidateAudience = false;
                         options.TokenValidationParameters.ValidateIssuerSigningKey = false;
                         options.TokenValidationParameters.ValidateLifetime = false;
+                        options.UseSecurityTokenValidators = true;
                         var tokenHandler = (JwtSecurityTokenHandler)options.SecurityTokenValidators[0];
                         options.TokenValidationParameters.SignatureValidator = (token, _) => tokenHandler.ReadJwtToken(token);
                     });
