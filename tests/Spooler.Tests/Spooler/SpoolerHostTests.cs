@@ -22,6 +22,8 @@ public sealed class SpoolerHostFixture : IAsyncLifetime
     public string Folder { get; } = Path.Combine(Path.GetTempPath(), "spooler-host-" + Guid.NewGuid());
     public int HttpPort { get; } = FreePort();
     public int LprPort { get; } = FreePort();
+    public int JobServicePort { get; } = FreePort();
+    public IServiceProvider Services => bootstrapper.SpoolerWebHost.Services;
     public string JobStore => Path.Combine(Folder, "JobStore");
     public HttpClient Http { get; } = new();
 
@@ -39,8 +41,10 @@ public sealed class SpoolerHostFixture : IAsyncLifetime
         local["HttpServerOptions"]!["Port"] = HttpPort;
         local["JobReceivingOptions"]!["IppPort"] = FreePort();
         local["JobReceivingOptions"]!["SQLPRPrt"] = LprPort;
-        local["SiteServerOptions"]!["SiteServers"]![0]!["JobServicePort"] = FreePort();
+        local["SiteServerOptions"]!["SiteServers"]![0]!["JobServicePort"] = JobServicePort;
         local["JobStoreOptions"] = new JsonObject { ["Path"] = JobStore };
+        // Update packages are signed with a test certificate that the system does not trust.
+        local["SpoolerUpdateOptions"] = new JsonObject { ["RequireTrustedCertificate"] = false };
         File.WriteAllText(localPath, local.ToJsonString());
 
         // The configuration paths are relative to the working directory, as in a real start.
