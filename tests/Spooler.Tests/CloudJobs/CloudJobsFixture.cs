@@ -47,10 +47,12 @@ public sealed class CloudJobsFixture : IAsyncLifetime
             ["SiteServerOptions"] = new JsonObject { ["SiteServers"] = new JsonArray(SiteServer(jobServicePort, "from-job-service")) },
         }.ToJsonString());
 
-        foreach (var file in new[] { "logging.json", "local.json", "cached.json", "static.json" })
+        foreach (var file in new[] { "logging.json", "local.json", "cached.json" })
         {
             File.Copy(Path.Combine(AppContext.BaseDirectory, "configuration", file), Path.Combine(configuration, file));
         }
+
+        File.WriteAllText(Path.Combine(configuration, "static.json"), $"{{\"SpoolerOptions\":{{\"Guid\":\"{SpoolerId}\"}}}}");
 
         var localPath = Path.Combine(configuration, "local.json");
         var local = JsonNode.Parse(File.ReadAllText(localPath))!;
