@@ -1,0 +1,74 @@
+using System.IO.Abstractions;
+using System.Net;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Rest;
+using Spooler.Configuration.SiteServerResolution.Selectors;
+using Spooler.JobServiceCommunication;
+using Spooler.JobServiceCommunication.Extensions;
+using Spooler.Options;
+using Spooler.Tests.Jobs;
+using WelsaRio.Api.JobService;
+using WelsaRio.Api.JobService.Models;
+using Xunit;
+
+namespace Spooler.Tests.CloudJobs;
+
+/// <summary>
+/// The job service client and site server selection as the spooler's startup registers them (the
+/// selection reads local.json in the fixture's working folder).
+/// </summary>
+[Collection(nameof(CloudJobsCollection))]
+public class JobServiceClientInstallerTests
+{
+    [Fact]
+    public async Task TicketRefusedByTheJobServiceFailsWithoutRetrying()
+    {
+        await using var refusing = WebApplication.Create(new[] { "--urls=http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+        refusing.MapPost("/jobs", () => Results.StatusCode(StatusCodes.Status403Forbidden));
+        await refusing.StartAsync();
+        await using var services = Services(SiteServerSelectionStrategy.Random, new Uri(refusing.Urls.Single()).Port);
+        var ticket = new JobTicket(Guid.NewGuid(), Guid.NewGuid(), "report.ps", "alice", "secure", 42, "127.0.0.1", new JobProperties(new List<JobLanguage>()));
+
+        var refusal = await Assert.ThrowsAsync<HttpOperationException>(() =>
+            services.GetRequiredService<IJobService>().SendJobTicket(ticket, "token").WaitAsync(TimeSpan.FromSeconds(30)));
+
+        Assert.Equal(HttpStatusCode.Forbidden, refusal.Response.StatusCode);
+    }
+
+    [Fact]
+    public async Task LatencySelectionSkipsAnUnreachableSiteServer()
+    {
+        using var reachable = JobTestHost.Listen();
+        var unreachable = JobTestHost.Listen();
+        var unreachablePort = unreachable.Port();
+        unreachable.Stop();
+        await using var services = Services(SiteServerSelectionStrategy.Latency, unreachablePort, reachable.Port());
+        var selector = services.GetRequiredService<ISiteServerSelector>();
+
+        var selected = await selector.Select(services.GetRequiredService<Microsoft.Extensions.Options.IOptions<SiteServerOptions>>().Value.AnySiteServers);
+
+        Assert.Equal(reachable.Port(), selected.JobServicePort);
+    }
+
+    private static ServiceProvider Services(SiteServerSelectionStrategy strategy, params int[] ports)
+    {
+        var settings = new Dictionary<string, string?>();
+        for (var i = 0; i < ports.Length; i++)
+        {
+            settings[$"SiteServerOptions:SiteServers:{i}:Scheme"] = "http";
+            settings[$"SiteServerOptions:SiteServers:{i}:Host"] = "127.0.0.1";
+            settings[$"SiteServerOptions:SiteServers:{i}:JobServicePort"] = ports[i].ToString();
+        }
+
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(settings).Build();
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddSingleton<IFileSystem, FileSystem>();
+        services.ConfigureOptionsUpdatedMonitor<SiteServerOptions>(configuration.GetSection("SiteServerOptions"));
+        services.InstallJobServiceClient(global::Spooler.Options.SpoolerMode.Server, strategy);
+        return services.BuildServiceProvider();
+    }
+}
