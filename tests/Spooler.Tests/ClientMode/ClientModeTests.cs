@@ -1,0 +1,152 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Spooler.Client.Authentication;
+using Spooler.Client.Connections;
+using Spooler.Domain;
+using Spooler.Emergency;
+using Spooler.JobReception.Store;
+using Spooler.JobServiceCommunication;
+using Spooler.Tests.Jobs;
+using WelsaRio.Api.JobService.Models;
+using Xunit;
+using static Spooler.Tests.ClientMode.ClientModeFixture;
+
+namespace Spooler.Tests.ClientMode;
+
+[Collection(nameof(ClientModeCollection))]
+public class ClientModeTests
+{
+    private readonly ClientModeFixture host;
+
+    public ClientModeTests(ClientModeFixture host) => this.host = host;
+
+    [Fact]
+    public async Task TokenHandOffThroughTheHubCompletesRetrieveToken()
+    {
+        var token = await host.ClientServices.GetRequiredService<IClientService>().RetrieveToken(UserName, false, CancellationToken.None);
+
+        Assert.Equal(UserName, ApiUser.CreateFromToken(token).Username);
+    }
+
+    [Fact]
+    public async Task HubTracksConnectionsAndForwardsTheJobServicesNotification()
+    {
+        var tracker = host.ClientServices.GetRequiredService<IClientConnectionsTracker>();
+        var bob = new HubConnectionBuilder().WithUrl($"{host.ClientUrl}/clientshub?clientID=bob").Build();
+        await bob.StartAsync();
+        await Eventually(() => tracker.IsClientConnected("bob"));
+        await bob.DisposeAsync();
+        await Eventually(() => !tracker.IsClientConnected("bob"));
+
+        var message = "Printed " + Guid.NewGuid();
+        var response = await host.Http.PostAsync($"{host.JobServiceUrl}/spoolers/{host.ClientSpoolerId}/commands/NotifyUser",
+            new StringContent(new JsonObject { ["username"] = UserName, ["notificationMessage"] = message }.ToJsonString(), Encoding.UTF8, "application/json"));
+
+        Assert.Equal(HttpStatusCode.Accepted, response.StatusCode);
+        await Eventually(() => host.Notifications.TryGetValue("SendPrintJobNotification", out var received)
+            && received.Any(n => n.GetProperty("notificationMessage").GetString() == message));
+    }
+
+    [Fact]
+    public async Task LprJobIsForwardedToTheServerSpoolerWhichCreatesTheTicket()
+    {
+        var title = "Report " + Guid.NewGuid();
+        var payload = Encoding.ASCII.GetBytes("%!PS\nshowpage\n");
+
+        await new global::LprSender.LprSender(NullLoggerFactory.Instance, "127.0.0.1", host.ClientLprPort)
+            .Send(UserName, "secure", "job.ps", title, new MemoryStream(payload), payload.Length);
+
+        JsonNode ticket = null;
+        await Eventually(() => (ticket = host.Received.Tickets.Values.FirstOrDefault(t => (string)t["jobTitle"] == title)) != null);
+        Assert.Equal(host.ServerSpoolerId.ToString(), (string)ticket["spoolerId"]);
+        Assert.Equal(UserName, (string)ticket["owner"]);
+        var jobId = (string)ticket["jobId"];
+        Assert.Equal(payload, File.ReadAllBytes(Path.Combine(host.ServerFolder, "JobStore", jobId + ".job")));
+        await Eventually(() => !Directory.EnumerateFiles(Path.Combine(host.ClientFolder, "JobStore"), jobId + ".*").Any());
+    }
+
+    [Fact]
+    public async Task RecentDevicesAreSyncedIntoTheDatabaseAndAStoredJobIsReleasedToOne()
+    {
+        using var printer = JobTestHost.Listen();
+        var device = new Device(Random.Shared.Next(1000, int.MaxValue), $"raw://127.0.0.1:{printer.Port()}", "Floor 2", null, "utf-8", DeviceVendor.Xerox);
+        host.Received.RecentDevices.GetOrAdd(UserName, _ => new())[device.Id] = new RecentDevice(device, DateTime.UtcNow);
+        using (var scope = host.ClientServices.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<IRecentDevicesSynchronizer>().SynchronizeDevices(CancellationToken.None);
+        }
+
+        var bearer = new AuthenticationHeaderValue("Bearer", await host.Token());
+        using var devicesRequest = new HttpRequestMessage(HttpMethod.Get, $"{host.ClientUrl}/emergency-print/devices") { Headers = { Authorization = bearer } };
+        var devices = JsonNode.Parse(await (await host.Http.SendAsync(devicesRequest)).Content.ReadAsStringAsync())!.AsArray();
+        Assert.Contains(devices, d => (long)d!["id"] == device.Id && (string)d["printingEndpoint"] == device.PrintingEndpoint);
+
+        var store = host.ClientServices.GetRequiredService<IJobStore>();
+        var job = new JobInfo2D { Id = Guid.NewGuid(), Title = "Offline report", QueueName = "secure", ReceivedUserName = UserName, NeedsSynchronization = true };
+        await store.SaveJobData(job.Id, new MemoryStream(Encoding.ASCII.GetBytes("%!PS\nshowpage\n")), CancellationToken.None);
+        await store.SaveJobInfo(job, CancellationToken.None);
+        var printed = JobTestHost.ReceiveRaw(printer);
+        using var release = new HttpRequestMessage(HttpMethod.Post, $"{host.ClientUrl}/emergency-print/devices/{device.Id}/jobs/{job.Id}/print-session") { Headers = { Authorization = bearer } };
+
+        Assert.Equal(HttpStatusCode.OK, (await host.Http.SendAsync(release)).StatusCode);
+        Assert.Contains("showpage", Encoding.ASCII.GetString(await printed.WaitAsync(TimeSpan.FromSeconds(30))));
+        Assert.True((await store.GetJobInfo(job.Id, CancellationToken.None))!.EmergencyPrint);
+    }
+
+    [Fact]
+    public async Task OfflineJobIsSynchronisedAsATicketAtTheJobService()
+    {
+        var store = host.ClientServices.GetRequiredService<IJobStore>();
+        var job = new JobInfo2D { Id = Guid.NewGuid(), Title = "Kept offline", QueueName = "secure", ReceivedUserName = UserName, SenderAddress = "127.0.0.1", SpoolerId = host.ClientSpoolerId, NeedsSynchronization = true };
+        await store.SaveJobData(job.Id, new MemoryStream(Encoding.ASCII.GetBytes("%!PS\nshowpage\n")), CancellationToken.None);
+        await store.SaveJobInfo(job, CancellationToken.None);
+
+        await host.ClientServices.GetRequiredService<IJobSynchronizationHandler>().SynchronizeOfflineJobs(CancellationToken.None);
+
+        Assert.True(host.Received.Tickets.TryGetValue(job.Id, out var ticket));
+        Assert.Equal(host.ClientSpoolerId.ToString(), (string)ticket["spoolerId"]);
+    }
+
+    [Fact]
+    public async Task ConfigurationShowsTheSiteServerInUse()
+    {
+        var configuration = JsonNode.Parse(await host.Http.GetStringAsync($"{host.ClientUrl}/configuration"))!;
+
+        Assert.Equal(host.JobServiceUrl, (string)configuration["jobServiceAddress"]);
+        Assert.Equal(host.JobServiceUrl, (string)configuration["anySiteServers"]![0]!["alias"]);
+    }
+
+    [Fact]
+    public async Task TokenForANonceOlderThanTheAuthenticationTimeoutIsRefused()
+    {
+        var nonce = new TaskCompletionSource<string>();
+        host.AnswerTokenRequest = n => Task.FromResult(nonce.TrySetResult(n));
+        var options = host.ClientServices.GetRequiredService<Microsoft.Extensions.Options.IOptionsMonitor<Options.SpoolerApiOptions>>();
+        var local = Path.Combine(host.ClientFolder, "configuration", "local.json");
+        var original = File.ReadAllText(local);
+        try
+        {
+            var retrieving = host.ClientServices.GetRequiredService<IClientService>().RetrieveToken(UserName, false, CancellationToken.None);
+            var pending = await nonce.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            var shortened = JsonNode.Parse(original)!;
+            shortened["SpoolerApiOptions"] = new JsonObject { ["UserAuthenticationTimeout"] = "00:00:00.001" };
+            File.WriteAllText(local, shortened.ToJsonString());
+            await Eventually(() => options.CurrentValue.UserAuthenticationTimeout < TimeSpan.FromSeconds(1));
+
+            await host.SendToken(pending);
+
+            Assert.Null(await retrieving.WaitAsync(TimeSpan.FromSeconds(30)));
+        }
+        finally
+        {
+            host.AnswerTokenRequest = host.SendToken;
+            File.WriteAllText(local, original);
+            await Eventually(() => options.CurrentValue.UserAuthenticationTimeout > TimeSpan.FromSeconds(1));
+        }
+    }
+}
