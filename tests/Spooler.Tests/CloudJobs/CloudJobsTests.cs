@@ -92,6 +92,16 @@ public class CloudJobsTests
         Assert.Equal(HttpStatusCode.Unauthorized, stranger.StatusCode);
     }
 
+    [Fact]
+    public async Task JobRouteWithoutAControllerIsForwardedToTheJobService()
+    {
+        var jobId = await host.SendLprJob("erin");
+
+        var ticket = JsonNode.Parse(await host.Http.GetStringAsync($"http://127.0.0.1:{host.HttpPort}/jobs/{jobId}"))!;
+
+        Assert.Equal("erin", (string)ticket["owner"]);
+    }
+
     private Task<HttpResponseMessage> Download(Guid jobId, string authorization)
     {
         var request = new HttpRequestMessage(HttpMethod.Get, $"http://127.0.0.1:{host.HttpPort}/jobs/{jobId}/data");
