@@ -9,7 +9,8 @@ namespace JobService.StandIn;
 /// Plain sign-in stand-in: it issues a signed access token for the grant it gets (client
 /// credentials, password, card_number or pin) and checks no credentials. A card number or PIN names
 /// the user set for it in the settings Cards:{number} or Pins:{pin}, else it is the user name itself.
-/// Its signing key lives as long as the process and is published with the discovery document.
+/// Its signing key lives as long as the process and is published with the discovery document. The
+/// setting TenantId, when given, is put into every token as the claim tenant_id.
 /// </summary>
 public class TokenIssuer
 {
@@ -64,6 +65,12 @@ public class TokenIssuer
         }
 
         var claims = new List<Claim> { new("client_id", clientId) };
+        // Services that serve several tenants (the print-job storage) read the tenant from the token.
+        if (configuration["TenantId"] is { Length: > 0 } tenantId)
+        {
+            claims.Add(new Claim("tenant_id", tenantId));
+        }
+
         if (userField == null)
         {
             claims.Add(new Claim("sub", clientId));
