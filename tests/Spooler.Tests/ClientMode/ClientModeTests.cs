@@ -87,7 +87,7 @@ public class ClientModeTests
         Assert.Contains(devices, d => (long)d!["id"] == device.Id && (string)d["printingEndpoint"] == device.PrintingEndpoint);
 
         var store = host.ClientServices.GetRequiredService<IJobStore>();
-        var job = new JobInfo2D { Id = Guid.NewGuid(), Title = "Offline report", QueueName = "secure", ReceivedUserName = UserName, NeedsSynchronization = true };
+        var job = new JobInfo2D { Id = Guid.NewGuid(), Title = "Offline report", QueueName = "secure", ReceivedUserName = UserName };
         await store.SaveJobData(job.Id, new MemoryStream(Encoding.ASCII.GetBytes("%!PS\nshowpage\n")), CancellationToken.None);
         await store.SaveJobInfo(job, CancellationToken.None);
         var printed = JobTestHost.ReceiveRaw(printer);
