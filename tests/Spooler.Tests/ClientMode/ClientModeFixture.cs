@@ -21,7 +21,7 @@ namespace Spooler.Tests.ClientMode;
 /// desktop client on the client spooler's hub that answers token requests with a token from the job
 /// service.
 /// </summary>
-public sealed class ClientModeFixture : IAsyncLifetime
+public class ClientModeFixture : IAsyncLifetime
 {
     public const string UserName = "alice";
     private readonly string previousDirectory = Directory.GetCurrentDirectory();
@@ -39,7 +39,7 @@ public sealed class ClientModeFixture : IAsyncLifetime
     public WebApplication JobService { get; private set; }
     public string JobServiceUrl { get; private set; }
     public Received Received => JobService.Services.GetRequiredService<Received>();
-    public IServiceProvider ClientServices => spoolers[1].Bootstrapper.SpoolerWebHost.Services;
+    public IServiceProvider ClientServices => spoolers[^1].Bootstrapper.SpoolerWebHost.Services;
     public HubConnection Desktop { get; private set; }
 
     /// <summary>How the desktop client answers SendAccessToken; a test may hold the answer back.</summary>
@@ -50,21 +50,29 @@ public sealed class ClientModeFixture : IAsyncLifetime
 
     public HttpClient Http { get; } = new();
 
+    /// <summary>Without a job service or a server spooler: the site server's ports are closed.</summary>
+    protected virtual bool Offline => false;
+
     public async Task InitializeAsync()
     {
         AnswerTokenRequest = SendToken;
-        JobService = JobServiceStandIn.Create(new[] { "--urls=http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
-        await JobService.StartAsync();
-        JobServiceUrl = JobService.Urls.Single();
-        var jobServicePort = new Uri(JobServiceUrl).Port;
-
-        await StartSpooler("server", ServerSpoolerId, local =>
+        var jobServicePort = FreePort();
+        if (!Offline)
         {
-            local["HttpServerOptions"]!["Port"] = ServerHttpPort;
-            local["AuthorityOptions"] = new JsonObject { ["Authority"] = JobServiceUrl, ["RequireHttpsMetadata"] = false, ["Audience"] = JobServiceUrl + "/resources" };
-            local["ServerSpoolerAuthorityOptions"] = new JsonObject { ["ClientId"] = "spooler", ["ClientSecret"] = "secret" };
-            return SiteServer(jobServicePort, 0);
-        });
+            JobService = JobServiceStandIn.Create(new[] { "--urls=http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
+            await JobService.StartAsync();
+            JobServiceUrl = JobService.Urls.Single();
+            jobServicePort = new Uri(JobServiceUrl).Port;
+
+            await StartSpooler("server", ServerSpoolerId, local =>
+            {
+                local["HttpServerOptions"]!["Port"] = ServerHttpPort;
+                local["AuthorityOptions"] = new JsonObject { ["Authority"] = JobServiceUrl, ["RequireHttpsMetadata"] = false, ["Audience"] = JobServiceUrl + "/resources" };
+                local["ServerSpoolerAuthorityOptions"] = new JsonObject { ["ClientId"] = "spooler", ["ClientSecret"] = "secret" };
+                return SiteServer(jobServicePort, 0);
+            });
+        }
+
         await StartSpooler("client", ClientSpoolerId, local =>
         {
             local["SpoolerOptions"]!["Mode"] = "Multiuser";
@@ -99,7 +107,11 @@ public sealed class ClientModeFixture : IAsyncLifetime
             bootstrapper.Dispose();
         }
 
-        await JobService.DisposeAsync();
+        if (JobService != null)
+        {
+            await JobService.DisposeAsync();
+        }
+
         Http.Dispose();
         Directory.SetCurrentDirectory(previousDirectory);
         SqliteConnection.ClearAllPools();
@@ -173,7 +185,20 @@ public sealed class ClientModeFixture : IAsyncLifetime
         var bootstrapper = new SpoolerBootstrapper();
         bootstrapper.InitializeWebHost();
         spoolers.Add((bootstrapper, bootstrapper.Run()));
-        await Eventually(() => Received.Spoolers.ContainsKey(id));
+        await Eventually(() => Offline ? Listening(ClientLprPort) : Received.Spoolers.ContainsKey(id));
+    }
+
+    private static bool Listening(int port)
+    {
+        try
+        {
+            using var client = new TcpClient("127.0.0.1", port);
+            return true;
+        }
+        catch (SocketException)
+        {
+            return false;
+        }
     }
 
     private static JsonObject SiteServer(int jobServicePort, int serverSpoolerPort) =>
@@ -182,5 +207,15 @@ public sealed class ClientModeFixture : IAsyncLifetime
 
 [CollectionDefinition(nameof(ClientModeCollection), DisableParallelization = true)]
 public class ClientModeCollection : ICollectionFixture<ClientModeFixture>
+{
+}
+
+public sealed class OfflineClientFixture : ClientModeFixture
+{
+    protected override bool Offline => true;
+}
+
+[CollectionDefinition(nameof(OfflineClientCollection), DisableParallelization = true)]
+public class OfflineClientCollection : ICollectionFixture<OfflineClientFixture>
 {
 }

@@ -150,3 +150,28 @@ public class ClientModeTests
         }
     }
 }
+
+[Collection(nameof(OfflineClientCollection))]
+public class OfflineClientTests
+{
+    private readonly OfflineClientFixture host;
+
+    public OfflineClientTests(OfflineClientFixture host) => this.host = host;
+
+    [Fact]
+    public async Task JobReceivedWhileTheJobServiceIsUnreachableIsKeptForEmergencyPrint()
+    {
+        var title = "Offline " + Guid.NewGuid();
+        var payload = Encoding.ASCII.GetBytes("%!PS\nshowpage\n");
+
+        await new global::LprSender.LprSender(NullLoggerFactory.Instance, "127.0.0.1", host.ClientLprPort)
+            .Send(UserName, "secure", "job.ps", title, new MemoryStream(payload), payload.Length);
+
+        System.Text.Json.JsonElement shown = default;
+        await Eventually(() => host.Notifications.TryGetValue("ShowEmergencyPrint", out var received)
+            && received.Any(n => (shown = n).GetProperty("jobTitle").GetString() == title));
+        var job = await host.ClientServices.GetRequiredService<IJobStore>().GetJobInfo(shown.GetProperty("jobId").GetGuid(), CancellationToken.None);
+        Assert.True(job!.NeedsSynchronization);
+        Assert.Equal(UserName, job.ReceivedUserName);
+    }
+}
