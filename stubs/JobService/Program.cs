@@ -8,7 +8,8 @@
 // DeleteJobs, GeneratePreview, NotifyUser, UpdateConfiguration, UpdateSpooler) to a connected spooler.
 // Settings (command line or environment): --urls (default http://127.0.0.1:5000),
 // --SpoolerConfigurationFile (flat JSON served at /configuration/CLIENT_V3, read per request),
-// --DirectQueues:0=name..., --UpdatesPath (folder with {version}.zip update packages).
+// --DirectQueues:0=name..., --UpdatesPath (folder with {version}.zip update packages),
+// --Cards:{number}=user and --Pins:{pin}=user (the user a terminal's card or PIN signs in as).
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json.Nodes;
