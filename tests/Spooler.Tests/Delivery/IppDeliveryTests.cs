@@ -50,6 +50,7 @@ public sealed class IppPrinterFixture : IDisposable
             }
             catch (SocketException)
             {
+                Dispose();
                 throw new InvalidOperationException("ippeveprinter did not start: " + printer.StandardError.ReadToEnd());
             }
         }
@@ -73,7 +74,11 @@ public sealed class IppPrinterFixture : IDisposable
             return;
         }
 
-        printer.Kill();
+        if (!printer.HasExited)
+        {
+            printer.Kill();
+        }
+
         printer.WaitForExit();
         Directory.Delete(Folder, recursive: true);
     }
