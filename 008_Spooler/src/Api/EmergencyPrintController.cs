@@ -172,7 +172,7 @@ public class EmergencyPrintController : ControllerBase
         var  uri         = new Uri(device.PrintingEndpoint);
         var  host        = uri.Host;
         int  port        = uri.Port;
-        string? parsedEncoding = System.Text.Encoding.GetEncoding(device.JobEncoding).EncodingName;
+        string? parsedEncoding = System.Text.Encoding.GetEncoding(device.JobEncoding).WebName;
         var  queue       = uri.AbsolutePath.Trim('/'); // Deliveries expect this without the leading slash.
         PrinterVendor? vendor    = ToPrinterVendor(device.Vendor!.Value);
         var  deliveryMethod = ParseDeliveryMethod(uri.Scheme);

@@ -146,6 +146,11 @@ public class JobModifier : IJobModifier
         {
             xcptRange = buffer.FindXcpt();
         }
+        else if (request.NeedAddXcpt() && !request.NeedAddPjl())
+        {
+            // The injected ticket follows the job's first PJL line, so the body goes on after it.
+            xcptRange = new XcptRange(0, buffer.PositionOfSecondPjlLine());
+        }
 
         WriteModifiedPjlBeforeXcpt(buffer, xcptRange);
         WriteModifiedXcpt(buffer, xcptRange);

@@ -4,6 +4,7 @@ using System.Text;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Spooler.JobDelivery.Core;
+using Spooler.JobReception.Ipp;
 using Spooler.Options;
 using Spooler.ParserProcessWrapper;
 
@@ -27,6 +28,7 @@ internal static class JobTestHost
         services.ConfigureOptionsUpdatedMonitor<JobReceivingOptions>(configuration.GetSection("JobReceivingOptions"));
         services.InstallJobAnalysis();
         services.InstallJobDeliverer();
+        services.AddAutoMapper(typeof(FinishingOptionsMappingProfile));
         return services.BuildServiceProvider();
     }
 

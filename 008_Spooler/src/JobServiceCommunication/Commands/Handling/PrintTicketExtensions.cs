@@ -52,7 +52,7 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
                 vendor: vendor.ToPrinterVendor(),
                 deliveryMethod: ParseDeliveryMethod(endpoint.Scheme),
                 offlineAccounting: false,
-                jobEncoding: jobEncoding.EncodingName,
+                jobEncoding: jobEncoding.WebName,
                 printQueue: endpoint.AbsolutePath.Trim('/'),
                 systemTags: allowedSystemTags
             );
@@ -163,7 +163,8 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
 
         /// <summary>
         /// Sides is strict: an undefined value throws. The stapling, punching, binding and folding
-        /// mappers below instead quietly fall back to None.
+        /// mappers below take the job service's own member names as the domain's members of the
+        /// same name, and quietly fall back to Unset otherwise.
         /// </summary>
         private static SideFinishingOption ToSideFinishingOption(this Sides? sides) =>
             sides switch
@@ -188,7 +189,7 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
                 ApiModels.Stapling.BottomLeft => Domain.Stapling.BottomLeft,
                 ApiModels.Stapling.BottomRight => Domain.Stapling.BottomRight,
                 ApiModels.Stapling.DualLeft => Domain.Stapling.DualLeft,
-                _ => Domain.Stapling.Unset
+                _ => Enum.TryParse(stapling.ToString(), out Domain.Stapling same) ? same : Domain.Stapling.Unset
             };
 
         private static Domain.Punching ToDomainPunching(this ApiModels.Punching? punching) =>
@@ -204,7 +205,7 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
                 ApiModels.Punching.TopBottomLeft => Domain.Punching.TopBottomLeft,
                 ApiModels.Punching.TopBottomRight => Domain.Punching.TopBottomRight,
                 ApiModels.Punching.LeftRightBottom => Domain.Punching.LeftRightBottom,
-                _ => Domain.Punching.Unset
+                _ => Enum.TryParse(punching.ToString(), out Domain.Punching same) ? same : Domain.Punching.Unset
             };
 
         private static Domain.Binding ToDomainBinding(this ApiModels.Binding? binding) =>
@@ -216,7 +217,7 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
                 ApiModels.Binding.GlueTopLeft => Domain.Binding.GlueTopLeft,
                 ApiModels.Binding.GlueBottomLeft => Domain.Binding.GlueBottomLeft,
                 ApiModels.Binding.Booklet => Domain.Binding.Booklet,
-                _ => Domain.Binding.Unset
+                _ => Enum.TryParse(binding.ToString(), out Domain.Binding same) ? same : Domain.Binding.Unset
             };
 
         private static Domain.Folding ToDomainFolding(this ApiModels.Folding? folding) =>
@@ -227,7 +228,7 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
                 ApiModels.Folding.ZRight => Domain.Folding.ZRight,
                 ApiModels.Folding.CLeft => Domain.Folding.CLeft,
                 ApiModels.Folding.CRight => Domain.Folding.CRight,
-                _ => Domain.Folding.Unset
+                _ => Enum.TryParse(folding.ToString(), out Domain.Folding same) ? same : Domain.Folding.Unset
             };
 
         /// <summary>
