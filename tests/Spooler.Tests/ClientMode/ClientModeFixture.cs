@@ -79,7 +79,9 @@ public class ClientModeFixture : IAsyncLifetime
             local["SpoolerOptions"]!["UserInterfacePort"] = FreePort();
             local["JobReceivingOptions"]!["IppPort"] = ClientIppPort;
             local["JobReceivingOptions"]!["SQLPRPrt"] = ClientLprPort;
-            return SiteServer(jobServicePort, ServerHttpPort);
+            var siteServer = SiteServer(jobServicePort, ServerHttpPort);
+            siteServer["Alias"] = "site";
+            return siteServer;
         });
 
         Desktop = new HubConnectionBuilder().WithUrl($"{ClientUrl}/clientshub?clientID={UserName}").Build();
@@ -177,7 +179,7 @@ public class ClientModeFixture : IAsyncLifetime
         local["JobReceivingOptions"]!["IppPort"] = FreePort();
         local["JobReceivingOptions"]!["SQLPRPrt"] = FreePort();
         local["JobStoreOptions"] = new JsonObject { ["Path"] = Path.Combine(folder, "JobStore") };
-        local["SiteServerOptions"] = new JsonObject { ["SiteServers"] = new JsonArray(configure(local)) };
+        local["SiteServerOptions"] = new JsonObject { ["SiteServers"] = new JsonArray(configure(local)), ["EnableManualSiteServerSelection"] = Offline };
         File.WriteAllText(localPath, local.ToJsonString());
         File.WriteAllText(Path.Combine(configuration, "static.json"), new JsonObject { ["SpoolerOptions"] = new JsonObject { ["Guid"] = id.ToString() } }.ToJsonString());
 

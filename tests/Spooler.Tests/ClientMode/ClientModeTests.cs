@@ -118,7 +118,7 @@ public class ClientModeTests
         var configuration = JsonNode.Parse(await host.Http.GetStringAsync($"{host.ClientUrl}/configuration"))!;
 
         Assert.Equal(host.JobServiceUrl, (string)configuration["jobServiceAddress"]);
-        Assert.Equal(host.JobServiceUrl, (string)configuration["anySiteServers"]![0]!["alias"]);
+        Assert.Equal("site", (string)configuration["siteServerAlias"]);
     }
 
     [Fact]
@@ -173,5 +173,17 @@ public class OfflineClientTests
         var job = await host.ClientServices.GetRequiredService<IJobStore>().GetJobInfo(shown.GetProperty("jobId").GetGuid(), CancellationToken.None);
         Assert.True(job!.NeedsSynchronization);
         Assert.Equal(UserName, job.ReceivedUserName);
+    }
+
+    [Fact]
+    public async Task ManuallySelectedSiteServerIsWrittenToTheLocalConfiguration()
+    {
+        async Task<HttpStatusCode> Select(string alias) => (await host.Http.PutAsync($"{host.ClientUrl}/configuration/site-server",
+            new StringContent(new JsonObject { ["siteServerAlias"] = alias }.ToJsonString(), Encoding.UTF8, "application/json"))).StatusCode;
+
+        Assert.Equal(HttpStatusCode.BadRequest, await Select("elsewhere"));
+        Assert.Equal(HttpStatusCode.NoContent, await Select("site"));
+        var local = JsonNode.Parse(await File.ReadAllTextAsync(Path.Combine(host.ClientFolder, "configuration", "local.json")))!;
+        Assert.Equal("site", (string)local["SiteServerOptions"]!["SelectedSiteServerAlias"]);
     }
 }
