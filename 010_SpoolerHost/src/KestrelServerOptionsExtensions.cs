@@ -143,7 +143,7 @@ namespace Spooler.Host
             ILogger logger)
         {
             System.Net.IPAddress ipAddress;
-            if (System.Net.IPAddress.TryParse(httpServerOptions.Host, out var parsedIpAddress))
+            if (!System.Net.IPAddress.TryParse(httpServerOptions.Host, out var parsedIpAddress))
             {
                 ipAddress = System.Net.IPAddress.Loopback;
             }
