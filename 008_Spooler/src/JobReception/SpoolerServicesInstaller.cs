@@ -19,7 +19,7 @@ public static class SpoolerServicesInstaller
 {
     public static void InstallJobStore(this IServiceCollection services, SpoolerMode spoolerMode)
     {
-        if (spoolerMode == SpoolerMode.Remote)
+        if (spoolerMode is SpoolerMode.Remote or SpoolerMode.Cloud)
         {
             AddRemoteJobStore(services);
         }
