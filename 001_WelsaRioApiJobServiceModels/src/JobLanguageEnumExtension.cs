@@ -74,6 +74,16 @@ namespace WelsaRio.Api.JobService.Models
                     return "Ejl";
                 case JobLanguage.Other:
                     return "Other";
+                case JobLanguage.Pcl3:
+                    return "Pcl3";
+                case JobLanguage.Xcpt:
+                    return "Xcpt";
+                case JobLanguage.MakoPcl:
+                    return "MakoPcl";
+                case JobLanguage.GenericText:
+                    return "GenericText";
+                case JobLanguage.LavaFlow:
+                    return "LavaFlow";
             }
             // Returned for any numeric value outside the named members, for example a value cast
             // from an integer that has no case.
@@ -147,6 +157,16 @@ namespace WelsaRio.Api.JobService.Models
                 // null, never Other.
                 case "Other":
                     return JobLanguage.Other;
+                case "Pcl3":
+                    return JobLanguage.Pcl3;
+                case "Xcpt":
+                    return JobLanguage.Xcpt;
+                case "MakoPcl":
+                    return JobLanguage.MakoPcl;
+                case "GenericText":
+                    return JobLanguage.GenericText;
+                case "LavaFlow":
+                    return JobLanguage.LavaFlow;
             }
             // Unrecognised text, including null, lands here, so a caller cannot tell an unknown
             // language from a missing one.

@@ -12,6 +12,7 @@ using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using Spooler.Host;
 using Xunit;
+using static Spooler.Tests.TestHelpers;
 
 namespace Spooler.Tests.ClientMode;
 
@@ -137,24 +138,6 @@ public class ClientModeFixture : IAsyncLifetime
         using var request = new HttpRequestMessage(HttpMethod.Post, $"{ClientUrl}/access-tokens") { Content = JsonContent.Create(new { nonce, accessToken = token }) };
         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
         (await Http.SendAsync(request)).EnsureSuccessStatusCode();
-    }
-
-    public static async Task Eventually(Func<bool> condition)
-    {
-        for (var attempt = 0; !condition(); attempt++)
-        {
-            Assert.True(attempt < 300, "Timed out waiting for the condition");
-            await Task.Delay(100);
-        }
-    }
-
-    public static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 
     /// <summary>

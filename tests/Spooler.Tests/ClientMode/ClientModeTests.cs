@@ -15,6 +15,7 @@ using Spooler.Tests.Jobs;
 using WelsaRio.Api.JobService.Models;
 using Xunit;
 using static Spooler.Tests.ClientMode.ClientModeFixture;
+using static Spooler.Tests.TestHelpers;
 
 namespace Spooler.Tests.ClientMode;
 

@@ -11,6 +11,7 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging.Abstractions;
 using Spooler.Host;
 using Xunit;
+using static Spooler.Tests.TestHelpers;
 
 namespace Spooler.Tests.CloudJobs;
 
@@ -122,26 +123,8 @@ public sealed class CloudJobsFixture : IAsyncLifetime
     public static StringContent JsonContent(object value) =>
         new(System.Text.Json.JsonSerializer.Serialize(value), Encoding.UTF8, "application/json");
 
-    public static async Task Eventually(Func<bool> condition)
-    {
-        for (var attempt = 0; !condition(); attempt++)
-        {
-            Assert.True(attempt < 300, "Timed out waiting for the condition");
-            await Task.Delay(100);
-        }
-    }
-
     private static JsonObject SiteServer(int port, string alias) =>
         new() { ["Scheme"] = "http", ["Host"] = "127.0.0.1", ["JobServicePort"] = port, ["Alias"] = alias };
-
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
 }
 
 [CollectionDefinition(nameof(CloudJobsCollection), DisableParallelization = true)]

@@ -3,6 +3,7 @@ using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
 using Spooler.Tests.Jobs;
 using Xunit;
+using static Spooler.Tests.TestHelpers;
 
 namespace Spooler.Tests.CloudJobs;
 
@@ -45,7 +46,7 @@ public class CloudJobsTests
         var response = await host.SendCommand("DeleteJobs", new { jobIds = new[] { jobId } });
 
         Assert.Equal(HttpStatusCode.Accepted, response.StatusCode);
-        await CloudJobsFixture.Eventually(() => !Directory.EnumerateFiles(host.JobStore, jobId + ".*").Any());
+        await Eventually(() => !Directory.EnumerateFiles(host.JobStore, jobId + ".*").Any());
     }
 
     [Fact]
@@ -65,7 +66,7 @@ public class CloudJobsTests
         });
 
         Assert.Contains("showpage", System.Text.Encoding.ASCII.GetString(await printed.WaitAsync(TimeSpan.FromSeconds(30))));
-        await CloudJobsFixture.Eventually(() => host.Received.PrintSessions.TryGetValue(printSessionId.ToString(), out var updates) && updates.Count == 2);
+        await Eventually(() => host.Received.PrintSessions.TryGetValue(printSessionId.ToString(), out var updates) && updates.Count == 2);
         var statuses = host.Received.PrintSessions[printSessionId.ToString()].Select(update => (string)update["printJobStatuses"]![0]!["status"]);
         Assert.Equal(new[] { "Processing", "Printed" }, statuses);
     }
@@ -75,7 +76,7 @@ public class CloudJobsTests
     {
         var jobId = await host.SendLprJob("dave");
 
-        await CloudJobsFixture.Eventually(() => host.Received.Statuses.TryGetValue(CloudJobsFixture.SpoolerId, out var reports)
+        await Eventually(() => host.Received.Statuses.TryGetValue(CloudJobsFixture.SpoolerId, out var reports)
             && reports.ToList().Any(report => report["jobIds"]!.AsArray().Any(id => (string)id == jobId.ToString())));
     }
 

@@ -6,6 +6,7 @@ using Spooler.Domain;
 using Spooler.JobDelivery.Core;
 using Spooler.Tests.Jobs;
 using Xunit;
+using static Spooler.Tests.TestHelpers;
 
 namespace Spooler.Tests.Delivery;
 
@@ -58,14 +59,6 @@ public sealed class IppPrinterFixture : IDisposable
 
     public string Folder { get; } = Path.Combine(Path.GetTempPath(), "ippeveprinter-" + Guid.NewGuid());
     public int Port { get; } = FreePort();
-
-    private static int FreePort()
-    {
-        var listener = JobTestHost.Listen();
-        var port = listener.Port();
-        listener.Stop();
-        return port;
-    }
 
     public void Dispose()
     {
