@@ -1,3 +1,4 @@
+// STAND-IN: part of the cloud job service, which this repository does not hold (see Program.cs): what it has received, kept in memory.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;
 using WelsaRio.Api.JobService.Models;

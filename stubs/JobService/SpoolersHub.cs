@@ -1,3 +1,4 @@
+// STAND-IN: part of the cloud job service, which this repository does not hold (see Program.cs): its SignalR hub /spoolershub.
 using Microsoft.AspNetCore.SignalR;
 
 namespace JobService.StandIn;

@@ -1,3 +1,4 @@
+// STAND-IN: part of the cloud job service, which this repository does not hold (see Program.cs): a plain sign-in that checks no credentials.
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using System.Security.Cryptography;

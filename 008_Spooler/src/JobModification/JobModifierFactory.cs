@@ -9,7 +9,6 @@ public class JobModifierFactory : IJobModifierFactory
     private readonly IList<JobLanguage> parserSupportedLanguagesForModification = new List<JobLanguage>
     {
         JobLanguage.Pcl,
-        JobLanguage.Pcl,
         JobLanguage.Pcl3,
         JobLanguage.Pcl3Gui,
         JobLanguage.Xps

@@ -12,9 +12,7 @@ internal class JobStreamModifier : IJobStreamModifier
     {
         JobLanguage.Pcl,
         JobLanguage.PclXl,
-        JobLanguage.Pcl,
         JobLanguage.Xps,
-        JobLanguage.Pcl,
     };
 
     private readonly ILogger<JobStreamModifier> logger;

@@ -28,7 +28,7 @@ public static class SpoolerServicesInstaller
             services.AddSingleton<IJobStore, JobStore>();
         }
 
-        // Registered separately from IJobStore, so in remote mode the cache is still a local
+        // Registered separately from IJobStore, so in remote and cloud mode the cache is still a local
         // JobStore, and in local mode this is a second JobStore instance distinct from the
         // IJobStore singleton.
         services.AddSingleton<IJobReceptionCache, JobStore>();

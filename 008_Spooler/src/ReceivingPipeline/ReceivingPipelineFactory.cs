@@ -45,8 +45,8 @@ namespace Spooler.ReceivingPipeline
 
             switch (spoolerOptionsMonitor.CurrentValue.Mode)
             {
-                // Server3D and Server build the same chains here; only the job's kind decides
-                // between them.
+                // Server3D, Server and ClientSpooling build the same chains here; only the job's kind
+                // decides between them.
                 case SpoolerMode.Server3D:
                 case SpoolerMode.Server:
                 case SpoolerMode.ClientSpooling:
