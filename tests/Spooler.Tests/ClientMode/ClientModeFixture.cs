@@ -1,16 +1,12 @@
 using System.Collections.Concurrent;
-using System.Net;
+using System.Diagnostics;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using System.Net.Sockets;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using JobService.StandIn;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.SignalR.Client;
-using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
-using Spooler.Host;
 using Xunit;
 using static Spooler.Tests.TestHelpers;
 
@@ -18,15 +14,16 @@ namespace Spooler.Tests.ClientMode;
 
 /// <summary>
 /// The job service stand-in, a server spooler and a client spooler in Multiuser mode, both started
-/// as Program starts them from the shipped configuration in their own working folders, and a
-/// desktop client on the client spooler's hub that answers token requests with a token from the job
-/// service.
+/// as Program starts them (see TestSpooler) in their own working folders, and the desktop-client
+/// stand-in (stubs/DesktopClient) on the client spooler's hub, which answers token requests with a
+/// token from the job service.
 /// </summary>
 public class ClientModeFixture : IAsyncLifetime
 {
     public const string UserName = "alice";
-    private readonly string previousDirectory = Directory.GetCurrentDirectory();
-    private readonly List<(SpoolerBootstrapper Bootstrapper, Task Running)> spoolers = new();
+    private readonly List<TestSpooler> spoolers = new();
+    private Process desktop;
+    private bool desktopConnected;
 
     public string Folder { get; } = Path.Combine(Path.GetTempPath(), "client-mode-" + Guid.NewGuid());
     public Guid ServerSpoolerId { get; } = Guid.NewGuid();
@@ -40,13 +37,9 @@ public class ClientModeFixture : IAsyncLifetime
     public WebApplication JobService { get; private set; }
     public string JobServiceUrl { get; private set; }
     public Received Received => JobService.Services.GetRequiredService<Received>();
-    public IServiceProvider ClientServices => spoolers[^1].Bootstrapper.SpoolerWebHost.Services;
-    public HubConnection Desktop { get; private set; }
+    public IServiceProvider ClientServices => spoolers[^1].Services;
 
-    /// <summary>How the desktop client answers SendAccessToken; a test may hold the answer back.</summary>
-    public Func<string, Task> AnswerTokenRequest { get; set; }
-
-    /// <summary>What the desktop client received, per hub method.</summary>
+    /// <summary>What the desktop client received and printed, per hub method.</summary>
     public ConcurrentDictionary<string, ConcurrentQueue<JsonElement>> Notifications { get; } = new();
 
     public HttpClient Http { get; } = new();
@@ -56,8 +49,8 @@ public class ClientModeFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        AnswerTokenRequest = SendToken;
         var jobServicePort = FreePort();
+        JobServiceUrl = $"http://127.0.0.1:{jobServicePort}";
         if (!Offline)
         {
             JobService = JobServiceStandIn.Create(new[] { "--urls=http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
@@ -85,29 +78,21 @@ public class ClientModeFixture : IAsyncLifetime
             return siteServer;
         });
 
-        Desktop = new HubConnectionBuilder().WithUrl($"{ClientUrl}/clientshub?clientID={UserName}").Build();
-        Desktop.On<JsonElement>("SendAccessToken", command => AnswerTokenRequest(command.GetProperty("nonce").GetString()));
-        Desktop.On<JsonElement>("SendCachedAccessToken", command => SendToken(command.GetProperty("nonce").GetString()));
-        foreach (var method in new[] { "SendPrintJobNotification", "SendServerConnectionStatusChanged", "SendUndeliveredJobNotification", "ShowEmergencyPrint" })
-        {
-            Desktop.On<JsonElement>(method, command => Notifications.GetOrAdd(method, _ => new()).Enqueue(command));
-        }
-
-        await Desktop.StartAsync();
+        desktop = StartStandIn("DesktopClient.StandIn", Printed, ClientUrl, UserName, JobServiceUrl);
+        await Eventually(() => desktopConnected);
     }
 
     public async Task DisposeAsync()
     {
-        if (Desktop != null)
+        if (desktop != null)
         {
-            await Desktop.DisposeAsync();
+            Stop(desktop);
         }
 
-        foreach (var (bootstrapper, running) in spoolers)
+        // The client first: each spooler restores the working directory it was started from.
+        foreach (var spooler in Enumerable.Reverse(spoolers))
         {
-            await bootstrapper.Stop();
-            await running;
-            bootstrapper.Dispose();
+            await spooler.DisposeAsync();
         }
 
         if (JobService != null)
@@ -116,8 +101,6 @@ public class ClientModeFixture : IAsyncLifetime
         }
 
         Http.Dispose();
-        Directory.SetCurrentDirectory(previousDirectory);
-        SqliteConnection.ClearAllPools();
         Directory.Delete(Folder, recursive: true);
     }
 
@@ -140,50 +123,23 @@ public class ClientModeFixture : IAsyncLifetime
         (await Http.SendAsync(request)).EnsureSuccessStatusCode();
     }
 
-    /// <summary>
-    /// Starts a spooler in Folder/name from the shipped configuration with free ports, its own store
-    /// and database; the configuration paths are relative to the working directory, as in a real start.
-    /// </summary>
-    private async Task StartSpooler(string name, Guid id, Func<JsonNode, JsonObject> configure)
+    /// <summary>Reads a line of the desktop client: "Connected to …" or a notification, "{method} {command}".</summary>
+    private void Printed(string line)
     {
-        var folder = Path.Combine(Folder, name);
-        var configuration = Directory.CreateDirectory(Path.Combine(folder, "configuration")).FullName;
-        foreach (var file in new[] { "logging.json", "local.json", "cached.json" })
+        desktopConnected |= line.StartsWith("Connected to ");
+        var parts = line.Split(' ', 2);
+        if (parts[0] is "SendPrintJobNotification" or "SendServerConnectionStatusChanged" or "SendUndeliveredJobNotification" or "ShowEmergencyPrint")
         {
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "configuration", file), Path.Combine(configuration, file));
+            Notifications.GetOrAdd(parts[0], _ => new()).Enqueue(JsonDocument.Parse(parts[1]).RootElement.Clone());
         }
-
-        Directory.CreateDirectory(Path.Combine(folder, "user-interface"));
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "user-interface", "index.html"), Path.Combine(folder, "user-interface", "index.html"));
-        var localPath = Path.Combine(configuration, "local.json");
-        var local = JsonNode.Parse(File.ReadAllText(localPath))!;
-        local["SpoolerOptions"]!["DatabaseDirectoryPath"] = folder;
-        local["SpoolerOptions"]!["DeviceRepositoryPath"] = Path.Combine(folder, "Devices");
-        local["JobReceivingOptions"]!["IppPort"] = FreePort();
-        local["JobReceivingOptions"]!["SQLPRPrt"] = FreePort();
-        local["JobStoreOptions"] = new JsonObject { ["Path"] = Path.Combine(folder, "JobStore") };
-        local["SiteServerOptions"] = new JsonObject { ["SiteServers"] = new JsonArray(configure(local)), ["EnableManualSiteServerSelection"] = Offline };
-        File.WriteAllText(localPath, local.ToJsonString());
-        File.WriteAllText(Path.Combine(configuration, "static.json"), new JsonObject { ["SpoolerOptions"] = new JsonObject { ["Guid"] = id.ToString() } }.ToJsonString());
-
-        Directory.SetCurrentDirectory(folder);
-        var bootstrapper = new SpoolerBootstrapper();
-        bootstrapper.InitializeWebHost();
-        spoolers.Add((bootstrapper, bootstrapper.Run()));
-        await Eventually(() => Offline ? Listening(ClientLprPort) : Received.Spoolers.ContainsKey(id));
     }
 
-    private static bool Listening(int port)
+    /// <summary>Starts a spooler in Folder/name with the site server that configure returns.</summary>
+    private async Task StartSpooler(string name, Guid id, Func<JsonNode, JsonObject> configure)
     {
-        try
-        {
-            using var client = new TcpClient("127.0.0.1", port);
-            return true;
-        }
-        catch (SocketException)
-        {
-            return false;
-        }
+        spoolers.Add(await TestSpooler.Start(Path.Combine(Folder, name), id,
+            local => local["SiteServerOptions"] = new JsonObject { ["SiteServers"] = new JsonArray(configure(local)), ["EnableManualSiteServerSelection"] = Offline },
+            () => Offline ? Listening(ClientLprPort) : Received.Spoolers.ContainsKey(id)));
     }
 
     private static JsonObject SiteServer(int jobServicePort, int serverSpoolerPort) =>

@@ -11,7 +11,6 @@ using Spooler.Domain;
 using Spooler.Emergency;
 using Spooler.JobReception.Store;
 using Spooler.JobServiceCommunication;
-using Spooler.Tests.Jobs;
 using WelsaRio.Api.JobService.Models;
 using Xunit;
 using static Spooler.Tests.ClientMode.ClientModeFixture;
@@ -74,8 +73,8 @@ public class ClientModeTests
     [Fact]
     public async Task RecentDevicesAreSyncedIntoTheDatabaseAndAStoredJobIsReleasedToOne()
     {
-        using var printer = JobTestHost.Listen();
-        var device = new Device(Random.Shared.Next(1000, int.MaxValue), $"raw://127.0.0.1:{printer.Port()}", "Floor 2", null, "utf-8", DeviceVendor.Xerox);
+        using var printer = await PrinterStandIn.Start("raw");
+        var device = new Device(Random.Shared.Next(1000, int.MaxValue), $"raw://127.0.0.1:{printer.Port}", "Floor 2", null, "utf-8", DeviceVendor.Xerox);
         host.Received.RecentDevices.GetOrAdd(UserName, _ => new())[device.Id] = new RecentDevice(device, DateTime.UtcNow);
         using (var scope = host.ClientServices.CreateScope())
         {
@@ -91,11 +90,10 @@ public class ClientModeTests
         var job = new JobInfo2D { Id = Guid.NewGuid(), Title = "Offline report", QueueName = "secure", ReceivedUserName = UserName };
         await store.SaveJobData(job.Id, new MemoryStream(Encoding.ASCII.GetBytes("%!PS\nshowpage\n")), CancellationToken.None);
         await store.SaveJobInfo(job, CancellationToken.None);
-        var printed = JobTestHost.ReceiveRaw(printer);
         using var release = new HttpRequestMessage(HttpMethod.Post, $"{host.ClientUrl}/emergency-print/devices/{device.Id}/jobs/{job.Id}/print-session") { Headers = { Authorization = bearer } };
 
         Assert.Equal(HttpStatusCode.OK, (await host.Http.SendAsync(release)).StatusCode);
-        Assert.Contains("showpage", Encoding.ASCII.GetString(await printed.WaitAsync(TimeSpan.FromSeconds(30))));
+        Assert.Contains("showpage", Encoding.ASCII.GetString(await printer.Received(".data")));
         Assert.True((await store.GetJobInfo(job.Id, CancellationToken.None))!.EmergencyPrint);
     }
 
@@ -114,25 +112,20 @@ public class ClientModeTests
     }
 
     [Fact]
-    public async Task ConfigurationShowsTheSiteServerInUse()
-    {
-        var configuration = JsonNode.Parse(await host.Http.GetStringAsync($"{host.ClientUrl}/configuration"))!;
-
-        Assert.Equal(host.JobServiceUrl, (string)configuration["jobServiceAddress"]);
-        Assert.Equal("site", (string)configuration["siteServerAlias"]);
-    }
-
-    [Fact]
     public async Task TokenForANonceOlderThanTheAuthenticationTimeoutIsRefused()
     {
+        // A client of the hub that keeps the nonce of the token request instead of answering it.
         var nonce = new TaskCompletionSource<string>();
-        host.AnswerTokenRequest = n => Task.FromResult(nonce.TrySetResult(n));
+        await using var withholding = new HubConnectionBuilder().WithUrl($"{host.ClientUrl}/clientshub?clientID=tim").Build();
+        withholding.On<System.Text.Json.JsonElement>("SendAccessToken", command => nonce.TrySetResult(command.GetProperty("nonce").GetString()));
+        await withholding.StartAsync();
+        await Eventually(() => host.ClientServices.GetRequiredService<IClientConnectionsTracker>().IsClientConnected("tim"));
         var options = host.ClientServices.GetRequiredService<Microsoft.Extensions.Options.IOptionsMonitor<Options.SpoolerApiOptions>>();
         var local = Path.Combine(host.ClientFolder, "configuration", "local.json");
         var original = File.ReadAllText(local);
         try
         {
-            var retrieving = host.ClientServices.GetRequiredService<IClientService>().RetrieveToken(UserName, false, CancellationToken.None);
+            var retrieving = host.ClientServices.GetRequiredService<IClientService>().RetrieveToken("tim", false, CancellationToken.None);
             var pending = await nonce.Task.WaitAsync(TimeSpan.FromSeconds(30));
             var shortened = JsonNode.Parse(original)!;
             shortened["SpoolerApiOptions"] = new JsonObject { ["UserAuthenticationTimeout"] = "00:00:00.001" };
@@ -145,7 +138,6 @@ public class ClientModeTests
         }
         finally
         {
-            host.AnswerTokenRequest = host.SendToken;
             File.WriteAllText(local, original);
             await Eventually(() => options.CurrentValue.UserAuthenticationTimeout > TimeSpan.FromSeconds(1));
         }

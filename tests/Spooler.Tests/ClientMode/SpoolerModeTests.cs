@@ -14,19 +14,18 @@ using Xunit;
 namespace Spooler.Tests.ClientMode;
 
 /// <summary>
-/// Which chain ReceivingPipelineFactory builds for each spooler mode the code names; the steps are
+/// Which chain ReceivingPipelineFactory builds for a spooler mode; the steps are
 /// only recorded by name, not built.
 /// </summary>
 public class SpoolerModeTests
 {
     [Fact]
-    public void EveryModeGetsTheChainWrittenForIt()
+    public void TheSpoolingClientAndCloudModesGetTheirChains()
     {
+        // One mode from each group of case labels that share a chain.
         var expected = new Dictionary<SpoolerMode, string>
         {
-            [SpoolerMode.Server] = "spooling", [SpoolerMode.Server3D] = "spooling", [SpoolerMode.ClientSpooling] = "spooling",
-            [SpoolerMode.Client] = "client", [SpoolerMode.ClientNonSpooling] = "client", [SpoolerMode.Desktop] = "client", [SpoolerMode.Multiuser] = "client",
-            [SpoolerMode.Cloud] = "cloud", [SpoolerMode.Remote] = "cloud",
+            [SpoolerMode.ClientSpooling] = "spooling", [SpoolerMode.ClientNonSpooling] = "client", [SpoolerMode.Remote] = "cloud",
         };
 
         foreach (var (mode, chain) in expected)

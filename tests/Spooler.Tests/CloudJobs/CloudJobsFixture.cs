@@ -1,15 +1,10 @@
-using System.Net;
 using System.Net.Http.Headers;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
 using JobService.StandIn;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging.Abstractions;
-using Spooler.Host;
 using Xunit;
 using static Spooler.Tests.TestHelpers;
 
@@ -22,9 +17,7 @@ namespace Spooler.Tests.CloudJobs;
 public sealed class CloudJobsFixture : IAsyncLifetime
 {
     public const string SpoolerId = "ec3ddf4b-9a43-49cd-8d16-de4ab9ea685a";
-    private readonly string previousDirectory = Directory.GetCurrentDirectory();
-    private SpoolerBootstrapper bootstrapper;
-    private Task running;
+    private TestSpooler spooler;
 
     public string Folder { get; } = Path.Combine(Path.GetTempPath(), "cloud-jobs-" + Guid.NewGuid());
     public int HttpPort { get; } = FreePort();
@@ -37,8 +30,7 @@ public sealed class CloudJobsFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var configuration = Directory.CreateDirectory(Path.Combine(Folder, "configuration")).FullName;
-        var remote = Path.Combine(Folder, "remote.json");
+        var remote = Path.Combine(Directory.CreateDirectory(Folder).FullName, "remote.json");
         JobService = JobServiceStandIn.Create(new[] { "--urls=http://127.0.0.1:0", $"--SpoolerConfigurationFile={remote}", "--Cards:1234=alice", "--Logging:LogLevel:Default=Warning" });
         await JobService.StartAsync();
         JobServiceUrl = JobService.Urls.Single();
@@ -48,50 +40,26 @@ public sealed class CloudJobsFixture : IAsyncLifetime
             ["SiteServerOptions"] = new JsonObject { ["SiteServers"] = new JsonArray(SiteServer(jobServicePort, "from-job-service")) },
         }.ToJsonString());
 
-        foreach (var file in new[] { "logging.json", "local.json", "cached.json" })
+        spooler = await TestSpooler.Start(Folder, Guid.Parse(SpoolerId), local =>
         {
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "configuration", file), Path.Combine(configuration, file));
-        }
-
-        File.WriteAllText(Path.Combine(configuration, "static.json"), $"{{\"SpoolerOptions\":{{\"Guid\":\"{SpoolerId}\"}}}}");
-
-        var localPath = Path.Combine(configuration, "local.json");
-        var local = JsonNode.Parse(File.ReadAllText(localPath))!;
-        local["SpoolerOptions"]!["DatabaseDirectoryPath"] = Folder;
-        local["SpoolerOptions"]!["DeviceRepositoryPath"] = Path.Combine(Folder, "Devices");
-        local["HttpServerOptions"]!["Port"] = HttpPort;
-        local["JobReceivingOptions"]!["IppPort"] = FreePort();
-        local["JobReceivingOptions"]!["SQLPRPrt"] = LprPort;
-        local["JobStoreOptions"] = new JsonObject { ["Path"] = JobStore };
-        local["SiteServerOptions"] = new JsonObject
-        {
-            ["SiteServerSources"] = new JsonArray("JobService"),
-            ["SiteServers"] = new JsonArray(SiteServer(jobServicePort, "local")),
-        };
-        local["StatusReportingOptions"] = new JsonObject { ["ReportingInterval"] = "00:00:02", ["MaxJitter"] = "00:00:00.100" };
-        local["AuthorityOptions"] = new JsonObject { ["Authority"] = JobServiceUrl, ["RequireHttpsMetadata"] = false, ["Audience"] = JobServiceUrl + "/resources" };
-        local["ServerSpoolerAuthorityOptions"] = new JsonObject { ["ClientId"] = "spooler", ["ClientSecret"] = "secret" };
-        File.WriteAllText(localPath, local.ToJsonString());
-
-        // The configuration paths are relative to the working directory, as in a real start.
-        Directory.SetCurrentDirectory(Folder);
-        bootstrapper = new SpoolerBootstrapper();
-        bootstrapper.InitializeWebHost();
-        running = bootstrapper.Run();
-        await Eventually(() => Received.Spoolers.ContainsKey(Guid.Parse(SpoolerId)));
+            local["HttpServerOptions"]!["Port"] = HttpPort;
+            local["JobReceivingOptions"]!["SQLPRPrt"] = LprPort;
+            local["SiteServerOptions"] = new JsonObject
+            {
+                ["SiteServerSources"] = new JsonArray("JobService"),
+                ["SiteServers"] = new JsonArray(SiteServer(jobServicePort, "local")),
+            };
+            local["StatusReportingOptions"] = new JsonObject { ["ReportingInterval"] = "00:00:02", ["MaxJitter"] = "00:00:00.100" };
+            local["AuthorityOptions"] = new JsonObject { ["Authority"] = JobServiceUrl, ["RequireHttpsMetadata"] = false, ["Audience"] = JobServiceUrl + "/resources" };
+            local["ServerSpoolerAuthorityOptions"] = new JsonObject { ["ClientId"] = "spooler", ["ClientSecret"] = "secret" };
+        }, () => Received.Spoolers.ContainsKey(Guid.Parse(SpoolerId)));
     }
 
     public async Task DisposeAsync()
     {
-        // Stopped once, as on Ctrl+C: Stop() and then the end of Run() would stop every service twice.
-        bootstrapper.SpoolerWebHost.Services.GetRequiredService<IHostApplicationLifetime>().StopApplication();
-        await running;
-        bootstrapper.Dispose();
+        await spooler.DisposeAsync();
         await JobService.DisposeAsync();
         Http.Dispose();
-        Directory.SetCurrentDirectory(previousDirectory);
-        SqliteConnection.ClearAllPools();
-        Directory.Delete(Folder, recursive: true);
     }
 
     /// <summary>Sends a job over LPR and returns its id once its ticket is at the job service.</summary>

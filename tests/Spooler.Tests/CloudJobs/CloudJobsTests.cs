@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
-using Spooler.Tests.Jobs;
 using Xunit;
 using static Spooler.Tests.TestHelpers;
 
@@ -53,19 +52,18 @@ public class CloudJobsTests
     public async Task PrintJobsCommandPrintsAndReportsEachStatusToThePrintSession()
     {
         var jobId = await host.SendLprJob("carol");
-        using var printer = JobTestHost.Listen();
-        var printed = JobTestHost.ReceiveRaw(printer);
+        using var printer = await PrinterStandIn.Start("raw");
         var printSessionId = Guid.NewGuid();
 
         await host.SendCommand("PrintJobs", new
         {
             printSessionId,
             printTickets = new[] { new { jobId } },
-            device = new { id = 7, printingEndpoint = $"raw://127.0.0.1:{printer.Port()}", jobEncoding = "utf-8", vendor = "Xerox" },
+            device = new { id = 7, printingEndpoint = $"raw://127.0.0.1:{printer.Port}", jobEncoding = "utf-8", vendor = "Xerox" },
             user = new { username = "carol", displayName = "Carol" },
         });
 
-        Assert.Contains("showpage", System.Text.Encoding.ASCII.GetString(await printed.WaitAsync(TimeSpan.FromSeconds(30))));
+        Assert.Contains("showpage", System.Text.Encoding.ASCII.GetString(await printer.Received(".data")));
         await Eventually(() => host.Received.PrintSessions.TryGetValue(printSessionId.ToString(), out var updates) && updates.Count == 2);
         var statuses = host.Received.PrintSessions[printSessionId.ToString()].Select(update => (string)update["printJobStatuses"]![0]!["status"]);
         Assert.Equal(new[] { "Processing", "Printed" }, statuses);

@@ -1,5 +1,6 @@
 using System.IO.Abstractions;
 using System.Net;
+using System.Net.Sockets;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
@@ -9,7 +10,6 @@ using Spooler.Configuration.SiteServerResolution.Selectors;
 using Spooler.JobServiceCommunication;
 using Spooler.JobServiceCommunication.Extensions;
 using Spooler.Options;
-using Spooler.Tests.Jobs;
 using WelsaRio.Api.JobService;
 using WelsaRio.Api.JobService.Models;
 using Xunit;
@@ -41,16 +41,15 @@ public class JobServiceClientInstallerTests
     [Fact]
     public async Task LatencySelectionSkipsAnUnreachableSiteServer()
     {
-        using var reachable = JobTestHost.Listen();
-        var unreachable = JobTestHost.Listen();
-        var unreachablePort = unreachable.Port();
-        unreachable.Stop();
-        await using var services = Services(SiteServerSelectionStrategy.Latency, unreachablePort, reachable.Port());
+        using var reachable = new TcpListener(IPAddress.Loopback, 0);
+        reachable.Start();
+        var reachablePort = ((IPEndPoint)reachable.LocalEndpoint).Port;
+        await using var services = Services(SiteServerSelectionStrategy.Latency, TestHelpers.FreePort(), reachablePort);
         var selector = services.GetRequiredService<ISiteServerSelector>();
 
         var selected = await selector.Select(services.GetRequiredService<Microsoft.Extensions.Options.IOptions<SiteServerOptions>>().Value.AnySiteServers);
 
-        Assert.Equal(reachable.Port(), selected.JobServicePort);
+        Assert.Equal(reachablePort, selected.JobServicePort);
     }
 
     private static ServiceProvider Services(SiteServerSelectionStrategy strategy, params int[] ports)

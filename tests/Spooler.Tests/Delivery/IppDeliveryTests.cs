@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Net.Sockets;
 using System.Text;
 using Microsoft.Extensions.DependencyInjection;
 using Spooler.Domain;
@@ -16,16 +15,16 @@ namespace Spooler.Tests.Delivery;
 /// document it gets in its spool folder and completes the job at once (its print command is
 /// /bin/true). It needs a D-Bus system bus; with "-r off" it registers nothing over DNS-SD.
 /// </summary>
-public sealed class IppPrinterFixture : IDisposable
+public sealed class IppPrinterFixture : IAsyncLifetime
 {
     public static readonly string Tool = new[] { Environment.GetEnvironmentVariable("PATH") ?? "", "/usr/sbin:/usr/bin" }
         .SelectMany(paths => paths.Split(':'))
         .Select(folder => Path.Combine(folder, "ippeveprinter"))
         .FirstOrDefault(File.Exists);
 
-    private readonly Process printer;
+    private Process printer;
 
-    public IppPrinterFixture()
+    public async Task InitializeAsync()
     {
         if (Tool == null)
         {
@@ -38,42 +37,25 @@ public sealed class IppPrinterFixture : IDisposable
         {
             RedirectStandardError = true,
         })!;
-        for (var attempt = 0; ; attempt++)
+        await Eventually(() => printer.HasExited || Listening(Port));
+        if (printer.HasExited)
         {
-            try
-            {
-                using var client = new TcpClient("127.0.0.1", Port);
-                return;
-            }
-            catch (SocketException) when (attempt < 50 && !printer.HasExited)
-            {
-                Thread.Sleep(100);
-            }
-            catch (SocketException)
-            {
-                Dispose();
-                throw new InvalidOperationException("ippeveprinter did not start: " + printer.StandardError.ReadToEnd());
-            }
+            throw new InvalidOperationException("ippeveprinter did not start: " + printer.StandardError.ReadToEnd());
         }
     }
 
     public string Folder { get; } = Path.Combine(Path.GetTempPath(), "ippeveprinter-" + Guid.NewGuid());
     public int Port { get; } = FreePort();
 
-    public void Dispose()
+    public Task DisposeAsync()
     {
-        if (printer == null)
+        if (printer != null)
         {
-            return;
+            Stop(printer);
+            Directory.Delete(Folder, recursive: true);
         }
 
-        if (!printer.HasExited)
-        {
-            printer.Kill();
-        }
-
-        printer.WaitForExit();
-        Directory.Delete(Folder, recursive: true);
+        return Task.CompletedTask;
     }
 }
 

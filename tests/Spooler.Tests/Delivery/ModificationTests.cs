@@ -16,21 +16,19 @@ public class ModificationTests
     [Fact]
     public async Task XeroxJobGetsAnXcptTicketAfterItsFirstPjlLineAndTheXeroxAccountingComments()
     {
-        var listener = JobTestHost.Listen();
+        using var printer = await PrinterStandIn.Start("raw");
         await using var services = JobTestHost.Services();
         var info = new JobInfo2D { Id = Guid.NewGuid(), Title = "report" };
         info.Properties.JobLanguages = new List<JobLanguage> { JobLanguage.Pjl, JobLanguage.Pcl };
         var request = new PrintRequest(
             new PrintJob("job-1", info.Id, "report", Guid.NewGuid(), new FinishingOptions(Stapling: Stapling.TopLeftOneStaple)),
             new User("alice", null),
-            new Printer("127.0.0.1", listener.Port(), PrinterVendor.Xerox, DeliveryMethod.Raw, false, "utf-8", null, new[] { Tag.XcptXerox }));
+            new Printer("127.0.0.1", printer.Port, PrinterVendor.Xerox, DeliveryMethod.Raw, false, "utf-8", null, new[] { Tag.XcptXerox }));
         var job = "\u001b%-12345X@PJL JOB NAME=\"driver\"\n@PJL SET COPIES=1\n@PJL ENTER LANGUAGE=PCL\n" + Pcl + "\u001b%-12345X";
-        var receiving = JobTestHost.ReceiveRaw(listener);
 
         var attempt = await services.GetRequiredService<IJobDeliverer>().Print(request, new Job(info, new MemoryStream(Encoding.UTF8.GetBytes(job))));
         var result = await attempt.Printing;
-        var printed = Encoding.UTF8.GetString(await receiving);
-        listener.Stop();
+        var printed = Encoding.UTF8.GetString(await printer.Received(".data"));
 
         Assert.Equal(ResultCode.Success, result.ResultCode);
         Assert.StartsWith("\u001b%-12345X@PJL JOB NAME=\"driver\"\n@PJL XCPT <?xml", printed);

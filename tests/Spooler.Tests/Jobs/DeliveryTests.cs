@@ -27,22 +27,19 @@ public class DeliveryTests
     [Fact]
     public async Task LprDeliverySendsAnHpJobWithItsPjlHeaderRewrittenForTheUserAndStapling()
     {
-        var listener = JobTestHost.Listen();
+        using var printer = await PrinterStandIn.Start("lpr");
         await using var services = JobTestHost.Services();
         var pjlJob = "\x1b%-12345X@PJL JOB\n@PJL SET USERNAME=\"driver\"\n@PJL ENTER LANGUAGE=PCL\n" + PclBody + "\x1b%-12345X";
-        var (request, job) = Request(listener.Port(), PrinterVendor.HP, DeliveryMethod.Lpr, pjlJob,
+        var (request, job) = Request(printer.Port, PrinterVendor.HP, DeliveryMethod.Lpr, pjlJob,
             new FinishingOptions(Side: SideFinishingOption.Simplex, Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pjl, JobLanguage.Pcl);
-        var receiving = JobTestHost.ReceiveLpr(listener);
 
         var attempt = await services.GetRequiredService<IJobDeliverer>().Print(request, job);
         var result = await attempt.Printing;
-        var (queue, controlFile, data) = await receiving;
-        listener.Stop();
 
         Assert.Equal(ResultCode.Success, result.ResultCode);
-        Assert.Equal("secure", queue);
-        Assert.Contains("Palice\n", controlFile);
-        var text = Encoding.UTF8.GetString(data);
+        // The printer stand-in names each file after the queue.
+        Assert.Contains("Palice\n", Encoding.UTF8.GetString(await printer.Received("-secure.control")));
+        var text = Encoding.UTF8.GetString(await printer.Received("-secure.data"));
         Assert.StartsWith("\x1b%-12345X@PJL JOB\n", text);
         Assert.Contains("@PJL SET USERNAME=\"alice\"\n", text);
         Assert.DoesNotContain("driver", text);
@@ -55,28 +52,22 @@ public class DeliveryTests
     [Fact]
     public async Task RawDeliverySendsAJobWithoutPjlUnchanged()
     {
-        var listener = JobTestHost.Listen();
+        using var printer = await PrinterStandIn.Start("raw");
         await using var services = JobTestHost.Services();
-        var (request, job) = Request(listener.Port(), PrinterVendor.HP, DeliveryMethod.Raw, PclBody,
+        var (request, job) = Request(printer.Port, PrinterVendor.HP, DeliveryMethod.Raw, PclBody,
             new FinishingOptions(Side: SideFinishingOption.Simplex, Stapling: Stapling.TopLeftOneStaple), JobLanguage.Pcl);
-        var receiving = JobTestHost.ReceiveRaw(listener);
 
         var result = await (await services.GetRequiredService<IJobDeliverer>().Print(request, job)).Printing;
-        var data = await receiving;
-        listener.Stop();
 
         Assert.Equal(ResultCode.Success, result.ResultCode);
-        Assert.Equal(PclBody, Encoding.UTF8.GetString(data));
+        Assert.Equal(PclBody, Encoding.UTF8.GetString(await printer.Received(".data")));
     }
 
     [Fact]
     public async Task DeliveryToAPrinterThatRefusesTheConnectionFailsWithoutPrinting()
     {
-        var listener = JobTestHost.Listen();
-        var port = listener.Port();
-        listener.Stop();
         await using var services = JobTestHost.Services();
-        var (request, job) = Request(port, PrinterVendor.HP, DeliveryMethod.Raw, PclBody, new FinishingOptions(), JobLanguage.Pcl);
+        var (request, job) = Request(TestHelpers.FreePort(), PrinterVendor.HP, DeliveryMethod.Raw, PclBody, new FinishingOptions(), JobLanguage.Pcl);
 
         var attempt = await services.GetRequiredService<IJobDeliverer>().Print(request, job);
 

@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Spooler.JobDelivery.Core;
@@ -30,56 +27,5 @@ internal static class JobTestHost
         services.InstallJobDeliverer();
         services.AddAutoMapper(typeof(FinishingOptionsMappingProfile));
         return services.BuildServiceProvider();
-    }
-
-    /// <summary>
-    /// A printer's LPR side (RFC 1179): acknowledges each subcommand and returns the queue, the
-    /// control file and the data file (without the terminating zero).
-    /// </summary>
-    public static async Task<(string Queue, string ControlFile, byte[] Data)> ReceiveLpr(TcpListener listener)
-    {
-        using var client = await listener.AcceptTcpClientAsync();
-        var stream = client.GetStream();
-        var queue = (await ReadLine(stream))[1..];
-        stream.WriteByte(0);
-        var controlHeader = await ReadLine(stream);
-        stream.WriteByte(0);
-        var controlFile = new byte[int.Parse(controlHeader[1..].Split(' ')[0]) + 1];
-        await stream.ReadExactlyAsync(controlFile);
-        stream.WriteByte(0);
-        await ReadLine(stream);
-        stream.WriteByte(0);
-        using var data = new MemoryStream();
-        await stream.CopyToAsync(data);
-        return (queue, Encoding.UTF8.GetString(controlFile, 0, controlFile.Length - 1), data.ToArray()[..^1]);
-    }
-
-    /// <summary>A printer's raw port: everything received until the sender shuts down.</summary>
-    public static async Task<byte[]> ReceiveRaw(TcpListener listener)
-    {
-        using var client = await listener.AcceptTcpClientAsync();
-        using var data = new MemoryStream();
-        await client.GetStream().CopyToAsync(data);
-        return data.ToArray();
-    }
-
-    public static TcpListener Listen()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        return listener;
-    }
-
-    public static int Port(this TcpListener listener) => ((IPEndPoint)listener.LocalEndpoint).Port;
-
-    private static async Task<string> ReadLine(NetworkStream stream)
-    {
-        var bytes = new List<byte>();
-        var one = new byte[1];
-        while (await stream.ReadAsync(one) == 1 && one[0] != '\n')
-        {
-            bytes.Add(one[0]);
-        }
-        return Encoding.UTF8.GetString(bytes.ToArray());
     }
 }

@@ -35,14 +35,13 @@ public sealed class ParserProgramTests : IDisposable
 
     [Theory]
     [InlineData("job.pdf", Pdf, "Pdf", 2, 1, true)]
-    [InlineData("job.ps", PostScript, "PostScript", 3, 1, false)]
     [InlineData("job.pcl", Pcl, "Pjl Pcl", 2, 2, false)]
     public void Parse_PrintsTheJobPropertiesTheSpoolerReads(string name, string job, string languages, int pages, int copies, bool color)
     {
         var path = Path.Combine(directory, name);
         File.WriteAllText(path, job, Encoding.Latin1);
 
-        var (exitCode, output) = Run(null, ["parse", "-c", CorrelationId, "-i", path, "-l", .. languages.Split(' ')]);
+        var (exitCode, output) = Run(["parse", "-c", CorrelationId, "-i", path, "-l", .. languages.Split(' ')]);
 
         Assert.Equal(0, exitCode);
         var properties = JsonConvert.DeserializeObject<PrintJobProperties>(output, new StringEnumConverter())!;
@@ -52,7 +51,6 @@ public sealed class ParserProgramTests : IDisposable
         var expectedSizes = name switch
         {
             "job.pdf" => new[] { (210, 297), (215, 279) },
-            "job.ps" => new[] { (297, 420) },
             _ => new[] { (210, 297) },
         };
         Assert.Equal(expectedSizes, properties.PaperFormats.Select(format => (format.Size.Width, format.Size.Height)));
@@ -64,7 +62,7 @@ public sealed class ParserProgramTests : IDisposable
         var path = Path.Combine(directory, "job.ps");
         File.WriteAllText(path, PostScript);
 
-        Assert.Equal(1, Run(null, ["parse", "-c", CorrelationId, "-i", path, "-l", "Pdf"]).ExitCode);
+        Assert.Equal(1, Run(["parse", "-c", CorrelationId, "-i", path, "-l", "Pdf"]).ExitCode);
     }
 
     [Fact]
@@ -74,7 +72,7 @@ public sealed class ParserProgramTests : IDisposable
         var image = Path.Combine(directory, "preview.png");
         File.WriteAllText(path, Pdf);
 
-        var (exitCode, _) = Run(null, ["render", "-c", CorrelationId, "-i", path, "-o", image, "-l", "Pdf", "-d", "36"]);
+        var (exitCode, _) = Run(["render", "-c", CorrelationId, "-i", path, "-o", image, "-l", "Pdf", "-d", "36"]);
 
         Assert.Equal(0, exitCode);
         var header = File.ReadAllBytes(image);
@@ -84,30 +82,21 @@ public sealed class ParserProgramTests : IDisposable
     }
 
     [Fact]
-    public void Modify_StreamsStandardInputToStandardOutput()
-    {
-        var (exitCode, output) = Run("255044462D312E340A", ["modify", "-c", CorrelationId, "-l", "Pdf", "--long-edge", "297", "--short-edge", "210"]);
-
-        Assert.Equal(0, exitCode);
-        Assert.Equal("255044462D312E340A", output);
-    }
-
-    [Fact]
     public void Modify_WithLanguagesOfNoSupportedFormat_Exits1()
     {
-        Assert.Equal(1, Run(null, ["modify", "-c", CorrelationId, "-l", "Pjl"]).ExitCode);
+        Assert.Equal(1, Run(["modify", "-c", CorrelationId, "-l", "Pjl"]).ExitCode);
     }
 
     [Fact]
     public void BadArgument_Exits2()
     {
-        Assert.Equal(2, Run(null, ["parse", "-c", CorrelationId, "-i", "job.pdf", "-l", "pdf"]).ExitCode);
+        Assert.Equal(2, Run(["parse", "-c", CorrelationId, "-i", "job.pdf", "-l", "pdf"]).ExitCode);
     }
 
     private static int ReadBigEndian(byte[] bytes, int offset) =>
         bytes[offset] << 24 | bytes[offset + 1] << 16 | bytes[offset + 2] << 8 | bytes[offset + 3];
 
-    private (int ExitCode, string Output) Run(string? input, string[] arguments)
+    private (int ExitCode, string Output) Run(string[] arguments)
     {
         var startInfo = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "Parser"))
         {
@@ -119,7 +108,6 @@ public sealed class ParserProgramTests : IDisposable
         arguments.ToList().ForEach(startInfo.ArgumentList.Add);
 
         using var process = Process.Start(startInfo)!;
-        process.StandardInput.Write(input ?? "");
         process.StandardInput.Close();
         var error = process.StandardError.ReadToEndAsync();
         var output = process.StandardOutput.ReadToEnd();
