@@ -28,7 +28,7 @@ cat > "$old/configuration/local.json" <<'JSON'
 {
   "SpoolerOptions": { "Mode": "Server", "Guid": "6c1f7a52-3f0e-4d0c-9d1e-2d4c5a8b9e10" },
   "HttpServerOptions": { "Host": "127.0.0.1", "Port": 15002, "Scheme": "http" },
-  "JobReceivingOptions": { "IppPort": 18630, "IppsPort": 18631, "UseIpp": true, "UseIpps": false, "SQLPRPrt": 18515 },
+  "JobReceivingOptions": { "IppPort": 18630, "IppsPort": 18631, "UseIpp": true, "UseIpps": false, "SQLPRPrt": 18515, "PathToParser": "parser" },
   "SiteServerOptions": { "SiteServers": [ { "Scheme": "http", "Host": "127.0.0.1", "JobServicePort": 15000 } ] },
   "JobStoreOptions": { "Path": "JobStore" },
   "SpoolerUpdateOptions": { "RequireTrustedCertificate": false }
