@@ -1,7 +1,10 @@
 // Shared part of the native stand-ins in this folder (see DocumentScan.h). It reads only what a
 // job states in plain structure: PJL settings, PDF page trees and MediaBoxes, PostScript DSC
 // comments, XPS FixedPage sizes, PCL XL BeginPage attributes and PCL 5 page commands. Colour is
-// what the job's own colour operators, colour spaces or DSC process colours show.
+// what the job's own colour operators, colour spaces or DSC process colours show. Modification
+// rewrites the page size and orientation in the same places (PDF MediaBox and Rotate, with the
+// cross-reference offsets moved; PostScript PageSize, Orientation and DSC DocumentMedia; PCL 5
+// page-size and orientation commands) and nothing else.
 #include "DocumentScan.h"
 
 #include <algorithm>
@@ -386,13 +389,15 @@ namespace scan
             return s.substr(from, to - from);
         }
 
-        // The value of a key at the top level of the dictionary that starts the text.
-        std::string Get(const std::string& dict, const std::string& key)
+        // Where the value of a key at the top level of the dictionary that starts at i begins and
+        // ends; npos when the key is absent.
+        std::pair<size_t, size_t> Find(const std::string& dict, size_t i, const std::string& key)
         {
-            size_t i = SkipSpace(dict, 0);
+            const std::pair<size_t, size_t> absent{std::string::npos, std::string::npos};
+            i = SkipSpace(dict, i);
             if (!StartsWith(dict, i, "<<"))
             {
-                return "";
+                return absent;
             }
             i += 2;
             while (true)
@@ -400,7 +405,7 @@ namespace scan
                 i = SkipSpace(dict, i);
                 if (i >= dict.size() || StartsWith(dict, i, ">>"))
                 {
-                    return "";
+                    return absent;
                 }
                 if (dict[i] != '/')
                 {
@@ -411,10 +416,17 @@ namespace scan
                 size_t valueEnd = SkipValue(dict, keyEnd);
                 if (dict.compare(i, keyEnd - i, key) == 0)
                 {
-                    return Trim(dict.substr(keyEnd, valueEnd - keyEnd));
+                    return {keyEnd, valueEnd};
                 }
                 i = valueEnd;
             }
+        }
+
+        // The value of a key at the top level of the dictionary that starts the text.
+        std::string Get(const std::string& dict, const std::string& key)
+        {
+            std::pair<size_t, size_t> value = Find(dict, 0, key);
+            return value.first == std::string::npos ? "" : Trim(dict.substr(value.first, value.second - value.first));
         }
 
         std::vector<double> Numbers(const std::string& text)
@@ -436,10 +448,53 @@ namespace scan
             return numbers;
         }
 
+        // --- Modification: replacements by position in the job ------------------------------------
+
+        using Edits = std::multimap<size_t, std::pair<size_t, std::string>>; // position -> (length, text)
+
+        // Where a position of the job lands once the edits before it are made.
+        size_t Shifted(const Edits& edits, size_t offset)
+        {
+            for (auto edit = edits.begin(); edit != edits.end() && edit->first < offset; ++edit)
+            {
+                offset += edit->second.second.size() - edit->second.first;
+            }
+            return offset;
+        }
+
+        std::string Apply(const std::string& data, const Edits& edits)
+        {
+            std::string out;
+            size_t copied = 0;
+            for (const auto& edit : edits)
+            {
+                out.append(data, copied, edit.first - copied).append(edit.second.second);
+                copied = edit.first + edit.second.first;
+            }
+            return out.append(data, std::min(copied, data.size()), std::string::npos);
+        }
+
+        // Page sizes go out in whole points, as PostScript page sizes and the named sizes are.
+        std::string Number(double value)
+        {
+            return std::to_string(std::lround(value));
+        }
+
+        // Gives the page the edges asked for (in points), keeping its orientation; an edge of 0 stays.
+        void Resize(double& width, double& height, double longEdge, double shortEdge)
+        {
+            bool landscape = width > height;
+            double longSide = longEdge > 0 ? longEdge : std::max(width, height);
+            double shortSide = shortEdge > 0 ? shortEdge : std::min(width, height);
+            width = landscape ? longSide : shortSide;
+            height = landscape ? shortSide : longSide;
+        }
+
         struct PdfObject
         {
             std::string dict;
             std::string stream;
+            size_t at = std::string::npos; // where the dictionary starts in the file; npos in an object stream
         };
 
         class Pdf
@@ -479,9 +534,103 @@ namespace scan
                 doc.duplex = duplex == "/DuplexFlipLongEdge" || duplex == "/DuplexFlipShortEdge";
             }
 
+            // After Scan: sets each page's own MediaBox (and Rotate: 90 where the page's shape is not
+            // the orientation asked for) and moves the cross-reference table offsets, startxref and
+            // Prev behind the edits. A file without a cross-reference table stays as it is.
+            Edits Modify(const DocumentInfo& doc, double longEdge, double shortEdge, int orientation)
+            {
+                Edits edits;
+                size_t base = data.find("%PDF-");
+                size_t last = data.rfind("startxref");
+                if (last == std::string::npos || !StartsWith(data, base + std::atol(data.c_str() + SkipSpace(data, last + 9)), "xref"))
+                {
+                    return edits;
+                }
+                for (size_t k = 0; k < pageAt.size(); ++k)
+                {
+                    PageInfo page = doc.pages[k];
+                    size_t open = pageAt[k] == std::string::npos ? pageAt[k] : SkipSpace(data, pageAt[k]);
+                    if (open == std::string::npos || !StartsWith(data, open, "<<") || page.width <= 0 || page.height <= 0)
+                    {
+                        continue;
+                    }
+                    Resize(page.width, page.height, longEdge, shortEdge);
+                    if (longEdge > 0 || shortEdge > 0)
+                    {
+                        Set(edits, open, "/MediaBox", "[0 0 " + Number(page.width) + " " + Number(page.height) + "]");
+                    }
+                    if (orientation >= 0)
+                    {
+                        Set(edits, open, "/Rotate", (page.width > page.height) != (orientation == 1) ? "90" : "0");
+                    }
+                }
+                // The offsets point back into the file, so each is moved by the edits made before it.
+                std::vector<std::pair<size_t, size_t>> offsets;
+                for (size_t pos = 0; !edits.empty() && (pos = data.find("xref", pos)) != std::string::npos; pos += 4)
+                {
+                    size_t i = SkipSpace(data, pos + 4);
+                    if (pos >= 5 && data.compare(pos - 5, 5, "start") == 0)
+                    {
+                        offsets.emplace_back(i, TokenEnd(data, i));
+                        continue;
+                    }
+                    if (pos > 0 && data[pos - 1] != '\n' && data[pos - 1] != '\r')
+                    {
+                        continue;
+                    }
+                    while (true)
+                    {
+                        size_t firstEnd = TokenEnd(data, i);
+                        size_t countAt = SkipSpace(data, firstEnd);
+                        size_t countEnd = TokenEnd(data, countAt);
+                        if (!IsInteger(data, i, firstEnd) || !IsInteger(data, countAt, countEnd))
+                        {
+                            break;
+                        }
+                        i = SkipSpace(data, countEnd);
+                        for (long n = std::atol(data.c_str() + countAt); n > 0 && i < data.size(); --n)
+                        {
+                            size_t type = SkipSpace(data, TokenEnd(data, SkipSpace(data, TokenEnd(data, i))));
+                            if (type < data.size() && data[type] == 'n')
+                            {
+                                offsets.emplace_back(i, TokenEnd(data, i));
+                            }
+                            i = SkipSpace(data, type + 1);
+                        }
+                    }
+                    std::pair<size_t, size_t> prev = Find(data, StartsWith(data, i, "trailer") ? i + 7 : data.size(), "/Prev");
+                    if (prev.first != std::string::npos)
+                    {
+                        offsets.emplace_back(SkipSpace(data, prev.first), prev.second);
+                    }
+                }
+                for (const auto& offset : offsets)
+                {
+                    std::string value = std::to_string(Shifted(edits, base + std::atol(data.c_str() + offset.first)) - base);
+                    size_t width = offset.second - offset.first;
+                    edits.emplace(offset.first, std::make_pair(width, std::string(width > value.size() ? width - value.size() : 0, '0') + value));
+                }
+                return edits;
+            }
+
         private:
             const std::string& data;
             std::map<int, PdfObject> objects;
+            std::vector<size_t> pageAt; // where each page's dictionary starts, in page order
+
+            // Replaces the value of the key in the dictionary that starts at open, or adds the key.
+            void Set(Edits& edits, size_t open, const std::string& key, const std::string& value)
+            {
+                std::pair<size_t, size_t> found = Find(data, open, key);
+                if (found.first == std::string::npos)
+                {
+                    edits.emplace(open + 2, std::make_pair(0, " " + key + " " + value));
+                }
+                else
+                {
+                    edits.emplace(found.first, std::make_pair(found.second - found.first, " " + value));
+                }
+            }
 
             static int ReferencedObject(const std::string& value)
             {
@@ -552,6 +701,7 @@ namespace scan
                         end = data.find("endobj", streamEnd);
                         end = end == std::string::npos ? data.size() : end;
                     }
+                    object.at = bodyStart;
                     objects[number] = std::move(object);
                     pos = end;
                 }
@@ -687,7 +837,8 @@ namespace scan
             }
 
             void CollectPages(const std::string& node, std::vector<double> mediaBox, std::string resources,
-                              DocumentInfo& doc, bool colorAnalysis, std::set<int>& visited, int depth)
+                              DocumentInfo& doc, bool colorAnalysis, std::set<int>& visited, int depth,
+                              size_t at = std::string::npos)
             {
                 std::string box = Get(node, "/MediaBox");
                 if (!box.empty())
@@ -710,6 +861,7 @@ namespace scan
                     }
                     page.color = colorAnalysis && PageShowsColor(node, resources);
                     doc.pages.push_back(page);
+                    pageAt.push_back(at);
                     return;
                 }
                 std::string kids = Resolve(Get(node, "/Kids"));
@@ -724,7 +876,7 @@ namespace scan
                     i = end;
                     if (number >= 0 && visited.insert(number).second && objects.count(number))
                     {
-                        CollectPages(Trim(objects[number].dict), mediaBox, resources, doc, colorAnalysis, visited, depth + 1);
+                        CollectPages(Trim(objects[number].dict), mediaBox, resources, doc, colorAnalysis, visited, depth + 1, objects[number].at);
                     }
                 }
             }
@@ -1152,7 +1304,22 @@ namespace scan
 
         // --- PCL 5 -----------------------------------------------------------------------------
 
-        void ScanPcl(const std::string& d, size_t pos, PageInfo paper, DocumentInfo& doc, bool colorAnalysis)
+        // The page sizes of the page-size command (Esc&l#A), portrait, in points.
+        const std::map<int, std::pair<double, double>> pclSizes = {
+            {1, {522, 756}}, {2, {612, 792}}, {3, {612, 1008}}, {6, {792, 1224}}, {25, {420, 595}},
+            {26, {595, 842}}, {27, {842, 1191}}, {45, {516, 729}}, {46, {729, 1032}}};
+
+        // Where the value of a page-size (A) or orientation (O) command stands.
+        struct PclValue
+        {
+            char command;
+            size_t from;
+            size_t to;
+            long value;
+        };
+
+        void ScanPcl(const std::string& d, size_t pos, PageInfo paper, DocumentInfo& doc, bool colorAnalysis,
+                     std::vector<PclValue>* values = nullptr)
         {
             PageInfo page = paper;
             bool marked = false;
@@ -1165,9 +1332,6 @@ namespace scan
                 marked = false;
                 page.color = false;
             };
-            const std::map<int, std::pair<double, double>> sizes = {
-                {1, {522, 756}}, {2, {612, 792}}, {3, {612, 1008}}, {6, {792, 1224}}, {25, {420, 595}},
-                {26, {595, 842}}, {27, {842, 1191}}, {45, {516, 729}}, {46, {729, 1032}}};
             while (pos < d.size())
             {
                 unsigned char c = d[pos++];
@@ -1205,6 +1369,7 @@ namespace scan
                 while (pos < d.size())
                 {
                     std::string number;
+                    size_t numberAt = pos;
                     while (pos < d.size() && std::strchr("+-.0123456789", d[pos]) != nullptr)
                     {
                         number += d[pos++];
@@ -1219,10 +1384,14 @@ namespace scan
                     }
                     if (parameterized == '&' && group == 'l')
                     {
-                        if (command == 'A' && sizes.count(value))
+                        if (command == 'A' && pclSizes.count(value))
                         {
-                            page.width = sizes.at(value).first;
-                            page.height = sizes.at(value).second;
+                            page.width = pclSizes.at(value).first;
+                            page.height = pclSizes.at(value).second;
+                        }
+                        if (values != nullptr && (command == 'A' || command == 'O'))
+                        {
+                            values->push_back({command, numberAt, numberAt + number.size(), value});
                         }
                         doc.copies = command == 'X' && value > 0 ? value : doc.copies;
                         doc.duplex = command == 'S' ? value == 1 || value == 2 : doc.duplex;
@@ -1253,6 +1422,143 @@ namespace scan
             }
             endPage();
         }
+    }
+
+    namespace
+    {
+        // Sets every PCL 5 page-size command to the named size nearest the one asked for, and every
+        // orientation command; where the job has none, the command goes in after its first reset.
+        Edits ModifyPcl(const std::string& d, size_t start, PageInfo paper, double longEdge, double shortEdge, int orientation)
+        {
+            std::vector<PclValue> values;
+            DocumentInfo scanned;
+            ScanPcl(d, start, paper, scanned, false, &values);
+            auto nearest = [&](std::pair<double, double> size) {
+                Resize(size.first, size.second, longEdge, shortEdge);
+                int code = 26;
+                double best = -1;
+                for (const auto& named : pclSizes)
+                {
+                    double distance = std::fabs(named.second.first - std::min(size.first, size.second)) +
+                                      std::fabs(named.second.second - std::max(size.first, size.second));
+                    if (best < 0 || distance < best)
+                    {
+                        code = named.first;
+                        best = distance;
+                    }
+                }
+                return std::to_string(code);
+            };
+            const std::pair<double, double> a4{DefaultWidth, DefaultHeight};
+            bool size = longEdge > 0 || shortEdge > 0;
+            bool sized = false;
+            bool oriented = false;
+            Edits edits;
+            for (const auto& value : values)
+            {
+                std::string text = value.command == 'A' && size
+                                       ? nearest(pclSizes.count(value.value) ? pclSizes.at(value.value) : a4)
+                                   : value.command == 'O' && orientation >= 0 ? std::to_string(orientation) : "";
+                if (!text.empty())
+                {
+                    edits.emplace(value.from, std::make_pair(value.to - value.from, text));
+                }
+                sized = sized || value.command == 'A';
+                oriented = oriented || value.command == 'O';
+            }
+            std::string commands = size && !sized ? "\x1B&l" + nearest(paper.width > 0 ? std::make_pair(paper.width, paper.height) : a4) + "A" : "";
+            commands += orientation >= 0 && !oriented ? "\x1B&l" + std::to_string(orientation) + "O" : "";
+            edits.emplace(StartsWith(d, start, "\x1B" "E") ? start + 2 : start, std::make_pair(0, commands));
+            return edits;
+        }
+
+        // Sets every /PageSize and %%DocumentMedia size and every /Orientation (1 where the first
+        // page's shape is not the orientation asked for); what the job does not set goes into a
+        // setpagedevice after its header comments.
+        Edits ModifyPostScript(const std::string& d, size_t start, PageInfo first, double longEdge, double shortEdge, int orientation)
+        {
+            Edits edits;
+            bool size = longEdge > 0 || shortEdge > 0;
+            auto resize = [&](size_t from, size_t to) {
+                std::vector<double> edges = Numbers(d.substr(from, to - from));
+                if (size && edges.size() == 2)
+                {
+                    Resize(edges[0], edges[1], longEdge, shortEdge);
+                    edits.emplace(from, std::make_pair(to - from, Number(edges[0]) + " " + Number(edges[1])));
+                }
+                return edges.size() == 2;
+            };
+            bool sized = false;
+            for (size_t pos = start; (pos = d.find("/PageSize", pos)) != std::string::npos; pos += 9)
+            {
+                size_t open = SkipSpace(d, pos + 9);
+                size_t close = d.find(']', open);
+                sized = (StartsWith(d, open, "[") && close != std::string::npos && resize(open + 1, close)) || sized;
+            }
+            for (size_t line = d.find("%%DocumentMedia:", start), tag = 16; line != std::string::npos; tag = 3)
+            {
+                size_t width = SkipSpace(d, TokenEnd(d, SkipSpace(d, line + tag)));
+                resize(width, TokenEnd(d, SkipSpace(d, TokenEnd(d, width))));
+                line = d.find_first_of("\r\n", line + tag);
+                line = line == std::string::npos ? line : d.find_first_not_of("\r\n", line);
+                line = line != std::string::npos && StartsWith(d, line, "%%+") ? line : std::string::npos;
+            }
+            Resize(first.width, first.height, longEdge, shortEdge);
+            std::string rotation = (first.width > first.height) != (orientation == 1) ? "1" : "0";
+            bool oriented = false;
+            for (size_t pos = start; orientation >= 0 && (pos = d.find("/Orientation", pos)) != std::string::npos; pos += 12)
+            {
+                size_t value = SkipSpace(d, pos + 12);
+                if (IsInteger(d, value, TokenEnd(d, value)))
+                {
+                    edits.emplace(value, std::make_pair(TokenEnd(d, value) - value, rotation));
+                    oriented = true;
+                }
+            }
+            std::string device = size && !sized ? " /PageSize [" + Number(first.width) + " " + Number(first.height) + "]" : "";
+            device += orientation >= 0 && !oriented ? " /Orientation " + rotation : "";
+            size_t comments = d.find("%%EndComments", start);
+            size_t at = d.find('\n', comments == std::string::npos ? start : comments);
+            edits.emplace(at == std::string::npos ? d.size() : at + 1, std::make_pair(0, device.empty() ? "" : "<<" + device + " >> setpagedevice\n"));
+            return edits;
+        }
+    }
+
+    std::string ModifyJob(const std::string& data, Kind kind, double longEdge, double shortEdge, int orientation)
+    {
+        DocumentInfo doc = ScanJob(data, false);
+        if (doc.kind != kind)
+        {
+            return data;
+        }
+        PjlSettings pjl;
+        size_t start = ReadPjl(data, pjl);
+        start += StartsWith(data, start, "\x04");
+        PageInfo first = doc.pages.empty() || doc.pages[0].width <= 0 ? PageInfo{DefaultWidth, DefaultHeight} : doc.pages[0];
+        Edits edits;
+        try
+        {
+            if (kind == Kind::Pdf)
+            {
+                Pdf pdf(data);
+                DocumentInfo pages;
+                pdf.Scan(pages, false);
+                edits = pdf.Modify(pages, longEdge, shortEdge, orientation);
+            }
+            else if (kind == Kind::PostScript)
+            {
+                edits = ModifyPostScript(data, start, first, longEdge, shortEdge, orientation);
+            }
+            else if (kind == Kind::Pcl)
+            {
+                edits = ModifyPcl(data, start, pjl.paper, longEdge, shortEdge, orientation);
+            }
+        }
+        catch (const std::exception&)
+        {
+            edits.clear();
+        }
+        return Apply(data, edits);
     }
 
     bool ReadFile(const std::string& path, std::string& data)

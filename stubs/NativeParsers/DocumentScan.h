@@ -1,7 +1,7 @@
 // Shared part of the two native stand-ins in this folder: libMakoWrapper (for the commercial
 // document SDK behind 009_MakoWrapper) and libJobParser (for the job parser library behind
-// 006_LegacyParser). Neither real library can be had; this code only reads what a job plainly
-// states and does no rendering.
+// 006_LegacyParser). Neither real library can be had; this code reads what a job plainly states,
+// rewrites the page size and orientation it states, and does no rendering.
 #pragma once
 
 #include <string>
@@ -40,6 +40,12 @@ namespace scan
     // Reads an optional PJL header, recognises the page description language that follows and
     // reports its pages, page sizes, colour, copies and duplex as far as the job states them.
     DocumentInfo ScanJob(const std::string& data, bool colorAnalysis);
+
+    // The job with each page set to the edges asked for (in points, the page keeping its shape; 0
+    // keeps an edge) and, for an orientation of 0 (portrait) or 1 (landscape), turned to it: PDF
+    // MediaBox and Rotate, PostScript PageSize and Orientation, PCL 5 page size and orientation
+    // commands. A job of another kind, or not of the kind given, comes back as it was.
+    std::string ModifyJob(const std::string& data, Kind kind, double longEdge, double shortEdge, int orientation);
 
     // Writes a white one-bit PNG of the given size in points at dpi; false when it cannot.
     bool WriteBlankPng(const std::string& path, double width, double height, int dpi);

@@ -2,9 +2,12 @@
 // document analyser) that cannot be had here. It exports exactly the entry points that
 // 009_MakoWrapper's MakoDll imports. It opens PDF, PostScript/EPS, XPS, PCL XL and PCL 5 jobs and
 // reports what they plainly state (DocumentScan.cpp); it does not render: a thumbnail is a blank
-// white PNG of the page's size, and a modified job stream passes through unchanged.
+// white PNG of the page's size. A modified job stream gets the page size and orientation asked
+// for in PDF, PostScript and PCL 5 (in its own format: the output format is not converted to);
+// the page range is not applied, and XPS and PCL XL pass through unchanged.
 #include "DocumentScan.h"
 
+#include <cctype>
 #include <cstdint>
 #include <unistd.h>
 
@@ -177,24 +180,59 @@ EXPORT int32_t fnGetThumbnail(void* assembly, int32_t pageIndex, int32_t dpi, co
                : CannotWriteImage;
 }
 
-// The job comes on standard input and goes to standard output as the caller encoded it; the
-// stand-in applies none of the options and passes it through unchanged.
+// The job comes on standard input and goes to standard output as the caller encodes it: two hex
+// digits a byte, white space between them skipped.
 EXPORT int32_t fnModifyJobStream(int32_t inputFormat, int32_t outputFormat, ModificationOptions options)
 {
-    (void)inputFormat;
     (void)outputFormat;
-    (void)options;
+    std::string job;
     char buffer[65536];
     ssize_t count;
+    int high = -1;
     while ((count = read(STDIN_FILENO, buffer, sizeof buffer)) > 0)
     {
-        for (ssize_t written = 0, n; written < count; written += n)
+        for (ssize_t i = 0; i < count; ++i)
         {
-            if ((n = write(STDOUT_FILENO, buffer + written, count - written)) <= 0)
+            unsigned char c = buffer[i];
+            if (!std::isxdigit(c))
             {
-                return 1;
+                if (!std::isspace(c))
+                {
+                    return 1;
+                }
+                continue;
             }
+            int digit = std::isdigit(c) ? c - '0' : std::toupper(c) - 'A' + 10;
+            if (high < 0)
+            {
+                high = digit;
+                continue;
+            }
+            job.push_back(static_cast<char>(high << 4 | digit));
+            high = -1;
         }
     }
-    return count < 0 ? 1 : 0;
+    if (count < 0)
+    {
+        return 1;
+    }
+    double edgeScale = options.doSize ? 1 / UnitsPerPoint : 0;
+    job = scan::ModifyJob(job, KindOf(inputFormat), options.longEdge * edgeScale, options.shortEdge * edgeScale,
+                          options.doOrientation ? options.orientation : -1);
+    std::string hex;
+    for (unsigned char c : job)
+    {
+        hex += "0123456789ABCDEF"[c >> 4];
+        hex += "0123456789ABCDEF"[c & 15];
+    }
+    for (size_t written = 0; written < hex.size();)
+    {
+        ssize_t n = write(STDOUT_FILENO, hex.data() + written, hex.size() - written);
+        if (n <= 0)
+        {
+            return 1;
+        }
+        written += n;
+    }
+    return 0;
 }

@@ -46,23 +46,30 @@ public class SpoolerParserProcessTests
     }
 
     /// <summary>
-    /// The spooler's modify launcher passes a job of several languages to Parser modify and reads
-    /// back the job it streams through.
+    /// The spooler's modify launcher passes an A4 job of several languages to Parser modify, asking
+    /// for A3, and the job it streams back reads as A3 through the spooler's own parse path.
     /// </summary>
     [Fact]
     public async Task JobStreamModifier_StreamsAJobOfSeveralLanguagesThroughParserModify()
     {
         using var provider = SpoolerServices();
-        byte[] data = [0x1B, 0x45, 0x00, 0xFF, 0x0C, 0x20];
+        var directory = Directory.CreateTempSubdirectory("spooler-modify").FullName;
+        var job = Path.Combine(directory, "job.prn");
         var info = new JobInfo2D();
-        info.Properties.JobLanguages = [JobLanguage.Pjl, JobLanguage.PclXl];
-        var resize = new ModificationByParser(Resize: new PageDimensions(1122.5, 793.7));
+        JobLanguage[] languages = [JobLanguage.Pjl, JobLanguage.Pcl];
+        info.Properties.JobLanguages = [.. languages];
+        var resize = new ModificationByParser(Resize: PageSize.A3.ToDimensions());
 
-        using var modification = provider.GetRequiredService<IJobStreamModifier>().ModifyJobStream(new Job(info, new MemoryStream(data)), resize);
-        var output = new MemoryStream();
-        await modification.ModifiedJobStream.CopyToAsync(output);
+        using var modification = provider.GetRequiredService<IJobStreamModifier>().ModifyJobStream(
+            new Job(info, new MemoryStream("\u001BE\u001B&l26AReport\f\u001BE"u8.ToArray())), resize);
+        await using (var output = File.Create(job))
+        {
+            await modification.ModifiedJobStream.CopyToAsync(output);
+        }
         await modification.Writing;
+        var properties = await provider.GetRequiredService<IParserProcess>().AnalyzeJob(job, languages, CancellationToken.None);
 
-        Assert.Equal(data, output.ToArray());
+        Assert.Equal((297, 420), (properties!.PaperFormats.Single().Size.Width, properties.PaperFormats.Single().Size.Height));
+        Directory.Delete(directory, true);
     }
 }
