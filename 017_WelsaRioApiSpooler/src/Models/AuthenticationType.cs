@@ -23,7 +23,5 @@ namespace WelsaRio.Api.Spooler.Models
 		Pin = 7,
 		[System.Runtime.Serialization.EnumMember(Value = @"PinPlain")]
 		PinPlain = 8,
-		[System.Runtime.Serialization.EnumMember(Value = @"PinWithTerminalSecret")]
-		PinWithTerminalSecret = 9,
 	}
 }

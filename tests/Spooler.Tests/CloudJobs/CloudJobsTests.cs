@@ -86,9 +86,11 @@ public class CloudJobsTests
         var jobId = await host.SendLprJob("alice");
 
         var owner = await Download(jobId, "CardPlain 1234");
+        var ownerByPin = await Download(jobId, "Pin " + Convert.ToBase64String("alice"u8.ToArray()));
         var stranger = await Download(jobId, "CardPlain 9999");
 
         Assert.Equal(HttpStatusCode.OK, owner.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, ownerByPin.StatusCode);
         Assert.StartsWith("%!PS", await owner.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.Unauthorized, stranger.StatusCode);
     }

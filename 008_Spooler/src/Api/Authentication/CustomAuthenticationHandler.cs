@@ -29,7 +29,7 @@ namespace Spooler.Api.Authentication
         /// </summary>
         public static readonly string CardScheme = AuthenticationType.Card.ToString();
         public static readonly string CardPlainScheme = AuthenticationType.CardPlain.ToString();
-        public static readonly string PinScheme = AuthenticationType.PinWithTerminalSecret.ToString();
+        public static readonly string PinScheme = AuthenticationType.Pin.ToString();
         public static readonly string PinPlainScheme = AuthenticationType.PinPlain.ToString();
         public static readonly string UsernameAndPasswordScheme = AuthenticationType.UsernameAndPassword.ToString();
 

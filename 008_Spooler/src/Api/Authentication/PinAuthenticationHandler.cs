@@ -37,11 +37,11 @@ namespace Spooler.Api.Authentication
                 return Task.FromResult<ApiUser?>(null);
             }
 
-            // PinWithTerminalSecret carries the PIN Base64-encoded as UTF-8 and PinPlain carries
+            // Pin carries the PIN Base64-encoded as UTF-8 and PinPlain carries
             // it as is; other types give null, which the base reports as a failure.
             return authenticationType switch
             {
-                AuthenticationType.PinWithTerminalSecret => tokenProvider.RetrieveTokenForUserByPin(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(credentials))),
+                AuthenticationType.Pin => tokenProvider.RetrieveTokenForUserByPin(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(credentials))),
                 AuthenticationType.PinPlain => tokenProvider.RetrieveTokenForUserByPin(credentials),
                 _ => Task.FromResult<ApiUser?>(null),
             };
