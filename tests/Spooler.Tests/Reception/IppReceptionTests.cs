@@ -25,14 +25,28 @@ public class IppReceptionTests
         var payload = "%!PS\nshowpage\n" + Guid.NewGuid();
         await File.WriteAllTextAsync(document, payload);
 
-        var run = Process.Start(new ProcessStartInfo("/usr/bin/ipptool", $"-T 10 -t -f {document} ipp://127.0.0.1:{ippPort}/ipp/print {testFile}")
+        async Task Ipptool(string test)
         {
-            RedirectStandardOutput = true,
-        })!;
-        var report = await run.StandardOutput.ReadToEndAsync();
-        await run.WaitForExitAsync();
+            var run = Process.Start(new ProcessStartInfo("/usr/bin/ipptool", $"-T 10 -t -f {document} ipp://127.0.0.1:{ippPort}/ipp/print {test}")
+            {
+                RedirectStandardOutput = true,
+            })!;
+            var report = await run.StandardOutput.ReadToEndAsync();
+            await run.WaitForExitAsync();
+            Assert.True(run.ExitCode == 0, report);
+        }
 
-        Assert.True(run.ExitCode == 0, report);
+        await Ipptool(testFile);
         Assert.Contains(Directory.GetFiles(host.JobStore, "*.job"), file => File.ReadAllText(file, Encoding.ASCII) == payload);
+
+        // A Print-Job without printer-uri is refused: no job id, and nothing is stored.
+        var refused = Path.Combine(host.Folder, "refused.test");
+        await File.WriteAllTextAsync(refused, "{ OPERATION Print-Job GROUP operation-attributes-tag ATTR charset attributes-charset utf-8 ATTR language "
+            + "attributes-natural-language en ATTR name requesting-user-name $user FILE $filename STATUS client-error-bad-request EXPECT !job-id }");
+        using var watcher = new FileSystemWatcher(host.JobStore, "*.job") { EnableRaisingEvents = true };
+        var stored = new TaskCompletionSource();
+        watcher.Created += (_, _) => stored.TrySetResult();
+        await Ipptool(refused);
+        await Assert.ThrowsAsync<TimeoutException>(() => stored.Task.WaitAsync(TimeSpan.FromSeconds(1)));
     }
 }

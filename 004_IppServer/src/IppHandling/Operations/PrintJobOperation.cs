@@ -24,9 +24,13 @@ namespace Ipp.Server.IppHandling.Operations
 
         public override IIppMessage Execute(IIppMessage requestMessage)
         {
-            // Unlike SendDocument, the validator's status is not checked here, so a failed
-            // validation still creates a job unless a later check rejects the request.
             IIppMessage responseMessage = base.Execute(requestMessage);
+
+            // a failed validation creates no job
+            if (responseMessage.StatusCode != StatusCode.SuccessfulOk)
+            {
+                return responseMessage;
+            }
 
             // check for compression requested
             if (IsCompressionRequested(requestMessage))

@@ -14,6 +14,7 @@ using Store;
 using global::Ipp.Converter;
 using global::Ipp.Core;
 using global::Ipp.Core.Exceptions;
+using global::Ipp.Core.Extensions;
 using global::Ipp.Core.Helpers;
 using global::Ipp.Core.Jobs;
 using global::Ipp.Core.Jobs.Enums;
@@ -78,14 +79,14 @@ public class IppController : ControllerBase
         HandleIncomingIppRequest(ippMessage, queue, username, cancellationToken);
 
     /// <summary>
-    /// The handler always runs first, so unsupported operations still get its response; job storage
-    /// and queueing apply only to supported operations.
+    /// The handler always runs first, so unsupported operations and refused requests still get its
+    /// response; job storage and queueing apply only to supported operations that it accepted.
     /// </summary>
     async Task<ActionResult<IIppMessage>> HandleIncomingIppRequest(IIppMessage ippMessage, string queue = defaultQueueName, string? username = null, CancellationToken cancellationToken = default)
     {
         IIppMessage response = this.ippHandler.HandleIpp(ippMessage);
 
-        if (!ippMessage.OperationId.IsSupported())
+        if (!ippMessage.OperationId.IsSupported() || response.StatusCode is not { } status || !status.IsSuccessful())
             return new ActionResult<IIppMessage>(response);
 
         // Checked before any job is stored so that clients get server-error-not-accepting-jobs
