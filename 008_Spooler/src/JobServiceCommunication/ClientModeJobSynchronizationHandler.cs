@@ -56,7 +56,7 @@ namespace Spooler.JobServiceCommunication
                         logger.LogDebug("Synchronizing job {JobGuid}", jobId);
 
                         var apiUser = await authenticationTokenProvider.RetrieveTokenFromClient(jobInfo.ReceivedUserName, false, cancellationToken);
-                        var accessToken = apiUser.AccessToken;
+                        var accessToken = apiUser?.AccessToken;
 
                         if (string.IsNullOrEmpty(accessToken))
                         {
@@ -125,7 +125,7 @@ namespace Spooler.JobServiceCommunication
                     logger.LogInformation("Received unauthorized response from server, trying to request fresh access token.");
 
                     var apiUser = await authenticationTokenProvider.RetrieveTokenFromClient(jobInfo.ReceivedUserName, true, cancellationToken);
-                    accessToken = apiUser.AccessToken;
+                    accessToken = apiUser?.AccessToken;
 
                     if (string.IsNullOrEmpty(accessToken))
                     {

@@ -103,7 +103,16 @@ public class ClientModeTests
     public async Task OfflineJobIsSynchronisedAsATicketAtTheJobService()
     {
         var store = host.ClientServices.GetRequiredService<IJobStore>();
-        var job = new JobInfo2D { Id = Guid.NewGuid(), Title = "Kept offline", QueueName = "secure", ReceivedUserName = UserName, SenderAddress = "127.0.0.1", SpoolerId = host.ClientSpoolerId, NeedsSynchronization = true };
+        var ids = new[] { Guid.NewGuid(), Guid.NewGuid() };
+        foreach (var id in ids)
+        {
+            await store.SaveJobInfo(new JobInfo2D { Id = id }, CancellationToken.None);
+        }
+
+        // The job listed first belongs to a user whose desktop client is gone; the one after it is still sent.
+        var listed = (await store.GetAllJobIds(CancellationToken.None)).Where(ids.Contains).ToList();
+        await store.SaveJobInfo(new JobInfo2D { Id = listed[0], QueueName = "secure", ReceivedUserName = "gone", NeedsSynchronization = true }, CancellationToken.None);
+        var job = new JobInfo2D { Id = listed[1], Title = "Kept offline", QueueName = "secure", ReceivedUserName = UserName, SenderAddress = "127.0.0.1", SpoolerId = host.ClientSpoolerId, NeedsSynchronization = true };
         await store.SaveJobData(job.Id, new MemoryStream(Encoding.ASCII.GetBytes("%!PS\nshowpage\n")), CancellationToken.None);
         await store.SaveJobInfo(job, CancellationToken.None);
 
