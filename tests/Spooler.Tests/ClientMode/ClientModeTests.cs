@@ -11,6 +11,7 @@ using Spooler.Domain;
 using Spooler.Emergency;
 using Spooler.JobReception.Store;
 using Spooler.JobServiceCommunication;
+using Spooler.Queues.Management;
 using Spooler.Tests.Jobs;
 using WelsaRio.Api.JobService.Models;
 using Xunit;
@@ -34,15 +35,22 @@ public class ClientModeTests
         Assert.Equal(UserName, ApiUser.CreateFromToken(token).Username);
     }
 
-    [Fact]
+    [SkippableFact]
     public async Task HubTracksConnectionsAndForwardsTheJobServicesNotification()
     {
+        Skip.IfNot(File.Exists("/run/cups/cups.sock"), "CUPS (Debian package cups) is not running");
         var tracker = host.ClientServices.GetRequiredService<IClientConnectionsTracker>();
-        var bob = new HubConnectionBuilder().WithUrl($"{host.ClientUrl}/clientshub?clientID=bob").Build();
+        var queues = host.ClientServices.GetRequiredService<IQueueManager>();
+        var client = "bob" + Guid.NewGuid().ToString("N")[..6];
+        Assert.True(await queues.DeployPrintQueue(client, new PrintQueueDescriptor { QueueName = "color", DisplayName = "Colour" }, default));
+        var bob = new HubConnectionBuilder().WithUrl($"{host.ClientUrl}/clientshub?clientID={client}").Build();
         await bob.StartAsync();
-        await Eventually(() => tracker.IsClientConnected("bob"));
+        await Eventually(() => tracker.IsClientConnected(client));
         await bob.DisposeAsync();
-        await Eventually(() => !tracker.IsClientConnected("bob"));
+        await Eventually(() => !tracker.IsClientConnected(client));
+        // The disconnect event carries the client's deployed print queues.
+        await Eventually(() => File.Exists(host.Disconnected) && File.ReadAllText(host.Disconnected) == $"{client}: color");
+        await queues.DeleteDeployedPrintQueue(client, "color", default);
 
         var message = "Printed " + Guid.NewGuid();
         var response = await host.Http.PostAsync($"{host.JobServiceUrl}/spoolers/{host.ClientSpoolerId}/commands/NotifyUser",

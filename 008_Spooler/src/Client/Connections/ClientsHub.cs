@@ -122,7 +122,7 @@ internal class ClientsHub : Hub<IClient>
 
         if (options.Value.EventEngineEnabled)
         {
-            await EmitClientDisconnectedEvent(clientId, Context.GetHttpContext()?.RequestAborted ?? CancellationToken.None);
+            await EmitClientDisconnectedEvent(clientId, CancellationToken.None);
         }
 
         clientConnectionsTracker.RemoveClient(Context.ConnectionId);
