@@ -1,10 +1,14 @@
 // STAND-IN: the cloud print-job storage service, which this repository does not hold. It serves on
 // 127.0.0.1 the paths that the spooler's remote job store and 015's print-job clients spell, and
 // keeps everything in memory: per tenant and job, the "data", "metadata" and "preview" contents.
-// A request without a bearer token is refused with 401; the token itself is not checked.
-// GET /received lists what is stored. Settings: --urls (default http://127.0.0.1:5010).
+// A request needs a bearer token signed with a key that the job service (the job-service stand-in at
+// --Authority) publishes at the time, else it is refused with 401; a tenant other than the token's
+// tenant_id is refused with 403. GET /received lists what is stored.
+// Settings: --urls (default http://127.0.0.1:5010), --Authority (default http://127.0.0.1:5000).
 using System.Collections.Concurrent;
 using System.Text.Json;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.IdentityModel.Tokens;
 
 namespace PrintJobStorage.StandIn;
 
@@ -22,6 +26,18 @@ public static class PrintJobStorageStandIn
             builder.WebHost.UseUrls("http://127.0.0.1:5010");
         }
 
+        var authority = (builder.Configuration["Authority"] ?? "http://127.0.0.1:5000").TrimEnd('/');
+        var keys = new HttpClient();
+        builder.Services.AddAuthorization();
+        builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(options =>
+            options.TokenValidationParameters = new TokenValidationParameters
+            {
+                ValidIssuer = authority,
+                ValidAudience = authority + "/resources",
+                // Read for every token, so a restarted job service's new key holds at once and its old one no longer.
+                IssuerSigningKeyResolver = (_, _, _, _) =>
+                    new JsonWebKeySet(keys.GetStringAsync(authority + "/.well-known/openid-configuration/jwks").GetAwaiter().GetResult()).GetSigningKeys(),
+            });
         var app = builder.Build();
         // Key: (tenant, job, type).
         var store = new ConcurrentDictionary<(string Tenant, Guid Job, string Type), byte[]>();
@@ -30,10 +46,10 @@ public static class PrintJobStorageStandIn
         app.MapGet("/health/liveness", () => Results.Ok());
         app.MapGet("/received", () => store.Select(entry => new { tenant = entry.Key.Tenant, jobId = entry.Key.Job, type = entry.Key.Type, length = entry.Value.Length }));
 
-        var jobs = app.MapGroup("/tenants/{tenantId}/print-jobs").AddEndpointFilter(async (context, next) =>
-            context.HttpContext.Request.Headers.Authorization.ToString().StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase)
+        var jobs = app.MapGroup("/tenants/{tenantId}/print-jobs").RequireAuthorization().AddEndpointFilter(async (context, next) =>
+            context.HttpContext.User.FindFirst("tenant_id")?.Value == (string)context.HttpContext.GetRouteValue("tenantId")
                 ? await next(context)
-                : Results.Unauthorized());
+                : Results.Forbid());
 
         IEnumerable<Guid> Ids(string tenantId) => store.Keys.Where(key => key.Tenant == tenantId).Select(key => key.Job).Distinct();
         jobs.MapGet("/ids", (string tenantId) => Ids(tenantId));

@@ -26,8 +26,8 @@ public sealed class RemoteJobStoreTests : IAsyncLifetime
     public async Task InitializeAsync()
     {
         jobService = JobServiceStandIn.Create(new[] { "--urls=http://127.0.0.1:0", "--TenantId=tenant-a", "--Logging:LogLevel:Default=Warning" });
-        storage = PrintJobStorageStandIn.Create(new[] { "--urls=http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" });
         await jobService.StartAsync();
+        storage = PrintJobStorageStandIn.Create(new[] { "--urls=http://127.0.0.1:0", $"--Authority={jobService.Urls.Single()}", "--Logging:LogLevel:Default=Warning" });
         await storage.StartAsync();
 
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
@@ -67,6 +67,16 @@ public sealed class RemoteJobStoreTests : IAsyncLifetime
         await store.Delete(id, default);
         Assert.False(await store.JobDataExists(id, default));
         Assert.Null(await store.GetJobInfo(id, default));
+
+        // The job service restarted with a new signing key: the storage refuses the store's token, which is renewed.
+        var tokens = services.GetRequiredService<ICloudTokenManager<PrintJobStorageAccountOptions>>();
+        var refused = await tokens.GetToken();
+        var url = jobService.Urls.Single();
+        await jobService.DisposeAsync();
+        jobService = JobServiceStandIn.Create(new[] { $"--urls={url}", "--TenantId=tenant-a", "--Logging:LogLevel:Default=Warning" });
+        await jobService.StartAsync();
+        Assert.True(await store.SaveJobInfo(new JobInfo2D { Id = id, Title = "Renewed" }, default));
+        Assert.NotEqual(refused, await tokens.GetToken());
     }
 
     public async Task DisposeAsync()
