@@ -11,6 +11,8 @@ using Spooler.Domain;
 using Spooler.Emergency;
 using Spooler.JobReception.Store;
 using Spooler.JobServiceCommunication;
+using Spooler.Queues.Management;
+using Spooler.Tests.Jobs;
 using WelsaRio.Api.JobService.Models;
 using Xunit;
 using static Spooler.Tests.ClientMode.ClientModeFixture;
@@ -33,15 +35,22 @@ public class ClientModeTests
         Assert.Equal(UserName, ApiUser.CreateFromToken(token).Username);
     }
 
-    [Fact]
+    [SkippableFact]
     public async Task HubTracksConnectionsAndForwardsTheJobServicesNotification()
     {
+        Skip.IfNot(File.Exists("/run/cups/cups.sock"), "CUPS (Debian package cups) is not running");
         var tracker = host.ClientServices.GetRequiredService<IClientConnectionsTracker>();
-        var bob = new HubConnectionBuilder().WithUrl($"{host.ClientUrl}/clientshub?clientID=bob").Build();
+        var queues = host.ClientServices.GetRequiredService<IQueueManager>();
+        var client = "bob" + Guid.NewGuid().ToString("N")[..6];
+        Assert.True(await queues.DeployPrintQueue(client, new PrintQueueDescriptor { QueueName = "color", DisplayName = "Colour" }, default));
+        var bob = new HubConnectionBuilder().WithUrl($"{host.ClientUrl}/clientshub?clientID={client}").Build();
         await bob.StartAsync();
-        await Eventually(() => tracker.IsClientConnected("bob"));
+        await Eventually(() => tracker.IsClientConnected(client));
         await bob.DisposeAsync();
-        await Eventually(() => !tracker.IsClientConnected("bob"));
+        await Eventually(() => !tracker.IsClientConnected(client));
+        // The disconnect event carries the client's deployed print queues.
+        await Eventually(() => File.Exists(host.Disconnected) && File.ReadAllText(host.Disconnected) == $"{client}: color");
+        await queues.DeleteDeployedPrintQueue(client, "color", default);
 
         var message = "Printed " + Guid.NewGuid();
         var response = await host.Http.PostAsync($"{host.JobServiceUrl}/spoolers/{host.ClientSpoolerId}/commands/NotifyUser",
@@ -101,7 +110,16 @@ public class ClientModeTests
     public async Task OfflineJobIsSynchronisedAsATicketAtTheJobService()
     {
         var store = host.ClientServices.GetRequiredService<IJobStore>();
-        var job = new JobInfo2D { Id = Guid.NewGuid(), Title = "Kept offline", QueueName = "secure", ReceivedUserName = UserName, SenderAddress = "127.0.0.1", SpoolerId = host.ClientSpoolerId, NeedsSynchronization = true };
+        var ids = new[] { Guid.NewGuid(), Guid.NewGuid() };
+        foreach (var id in ids)
+        {
+            await store.SaveJobInfo(new JobInfo2D { Id = id }, CancellationToken.None);
+        }
+
+        // The job listed first belongs to a user whose desktop client is gone; the one after it is still sent.
+        var listed = (await store.GetAllJobIds(CancellationToken.None)).Where(ids.Contains).ToList();
+        await store.SaveJobInfo(new JobInfo2D { Id = listed[0], QueueName = "secure", ReceivedUserName = "gone", NeedsSynchronization = true }, CancellationToken.None);
+        var job = new JobInfo2D { Id = listed[1], Title = "Kept offline", QueueName = "secure", ReceivedUserName = UserName, SenderAddress = "127.0.0.1", SpoolerId = host.ClientSpoolerId, NeedsSynchronization = true };
         await store.SaveJobData(job.Id, new MemoryStream(Encoding.ASCII.GetBytes("%!PS\nshowpage\n")), CancellationToken.None);
         await store.SaveJobInfo(job, CancellationToken.None);
 
