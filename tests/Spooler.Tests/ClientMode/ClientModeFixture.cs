@@ -34,7 +34,7 @@ public class ClientModeFixture : IAsyncLifetime
     public string ServerFolder => Path.Combine(Folder, "server");
     public string ClientFolder => Path.Combine(Folder, "client");
     public string ClientUrl => $"http://127.0.0.1:{ClientIppPort}";
-    /// <summary>Where the client's disconnect event writes the client id and its deployed print queues.</summary>
+    /// <summary>Where the client's disconnect events add a line each: the client id and its deployed print queues.</summary>
     public string Disconnected => Path.Combine(ClientFolder, "disconnected.txt");
     public WebApplication JobService { get; private set; }
     public string JobServiceUrl { get; private set; }
@@ -74,8 +74,8 @@ public class ClientModeFixture : IAsyncLifetime
             local["SpoolerOptions"]!["Mode"] = "Multiuser";
             local["SpoolerOptions"]!["EventEngineEnabled"] = true;
             Directory.CreateDirectory(Path.Combine(ClientFolder, "event-handlers"));
-            File.WriteAllText(Path.Combine(ClientFolder, "event-handlers", "ClientDisconnectedFromSpooler.ps1"), $"[IO.File]::WriteAllText('{Disconnected}', "
-                + "\"$($variable.Value.ClientId): $(@($variable.Value.PrintQueues | ForEach-Object QueueName) -join ',')\")");
+            File.WriteAllText(Path.Combine(ClientFolder, "event-handlers", "ClientDisconnectedFromSpooler.ps1"), $"[IO.File]::AppendAllText('{Disconnected}', "
+                + "\"$($variable.Value.ClientId): $(@($variable.Value.PrintQueues | ForEach-Object QueueName) -join ',')`n\")");
             local["SpoolerOptions"]!["UserInterfacePort"] = FreePort();
             local["JobReceivingOptions"]!["IppPort"] = ClientIppPort;
             local["JobReceivingOptions"]!["SQLPRPrt"] = ClientLprPort;

@@ -49,7 +49,7 @@ public class ClientModeTests
         await bob.DisposeAsync();
         await Eventually(() => !tracker.IsClientConnected(client));
         // The disconnect event carries the client's deployed print queues.
-        await Eventually(() => File.Exists(host.Disconnected) && File.ReadAllText(host.Disconnected) == $"{client}: color");
+        await Eventually(() => File.Exists(host.Disconnected) && File.ReadAllLines(host.Disconnected).Contains($"{client}: color"));
         await queues.DeleteDeployedPrintQueue(client, "color", default);
 
         var message = "Printed " + Guid.NewGuid();
@@ -132,19 +132,21 @@ public class ClientModeTests
     [Fact]
     public async Task TokenForANonceOlderThanTheAuthenticationTimeoutIsRefused()
     {
-        // A client of the hub that keeps the nonce of the token request instead of answering it.
-        var nonce = new TaskCompletionSource<string>();
+        // A client of the hub that keeps the nonces of the token requests instead of answering them;
+        // the first is the client-connected event's (the fixture's spooler runs the event engine).
+        var nonces = new System.Collections.Concurrent.ConcurrentQueue<string>();
         await using var withholding = new HubConnectionBuilder().WithUrl($"{host.ClientUrl}/clientshub?clientID=tim").Build();
-        withholding.On<System.Text.Json.JsonElement>("SendAccessToken", command => nonce.TrySetResult(command.GetProperty("nonce").GetString()));
+        withholding.On<System.Text.Json.JsonElement>("SendAccessToken", command => nonces.Enqueue(command.GetProperty("nonce").GetString()));
         await withholding.StartAsync();
-        await Eventually(() => host.ClientServices.GetRequiredService<IClientConnectionsTracker>().IsClientConnected("tim"));
+        await Eventually(() => nonces.Count == 1);
         var options = host.ClientServices.GetRequiredService<Microsoft.Extensions.Options.IOptionsMonitor<Options.SpoolerApiOptions>>();
         var local = Path.Combine(host.ClientFolder, "configuration", "local.json");
         var original = File.ReadAllText(local);
         try
         {
             var retrieving = host.ClientServices.GetRequiredService<IClientService>().RetrieveToken("tim", false, CancellationToken.None);
-            var pending = await nonce.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await Eventually(() => nonces.Count == 2);
+            var pending = nonces.Last();
             var shortened = JsonNode.Parse(original)!;
             shortened["SpoolerApiOptions"] = new JsonObject { ["UserAuthenticationTimeout"] = "00:00:00.001" };
             File.WriteAllText(local, shortened.ToJsonString());
