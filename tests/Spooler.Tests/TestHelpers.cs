@@ -47,6 +47,12 @@ public static class TestHelpers
         }
     }
 
+    /// <summary>
+    /// Waits until CUPS has made the deployed queue's PPD, which it does in a thread of its own: a queue
+    /// deleted before that can crash cupsd.
+    /// </summary>
+    public static Task CupsQueueMade(string queue) => Eventually(() => File.Exists($"/etc/cups/ppd/{queue}.ppd"));
+
     /// <summary>Starts a stand-in program built beside the tests; each line it prints goes to printed.</summary>
     public static Process StartStandIn(string name, Action<string> printed, params string[] arguments)
     {

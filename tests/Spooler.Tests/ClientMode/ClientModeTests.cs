@@ -50,6 +50,7 @@ public class ClientModeTests
         await Eventually(() => !tracker.IsClientConnected(client));
         // The disconnect event carries the client's deployed print queues.
         await Eventually(() => File.Exists(host.Disconnected) && File.ReadAllLines(host.Disconnected).Contains($"{client}: color"));
+        await CupsQueueMade($"Q-{client}-color");
         await queues.DeleteDeployedPrintQueue(client, "color", default);
 
         var message = "Printed " + Guid.NewGuid();
@@ -135,7 +136,7 @@ public class ClientModeTests
         // A client of the hub that keeps the nonces of the token requests instead of answering them;
         // the first is the client-connected event's (the fixture's spooler runs the event engine).
         var nonces = new System.Collections.Concurrent.ConcurrentQueue<string>();
-        await using var withholding = new HubConnectionBuilder().WithUrl($"{host.ClientUrl}/clientshub?clientID=tim").Build();
+        var withholding = new HubConnectionBuilder().WithUrl($"{host.ClientUrl}/clientshub?clientID=tim").Build();
         withholding.On<System.Text.Json.JsonElement>("SendAccessToken", command => nonces.Enqueue(command.GetProperty("nonce").GetString()));
         await withholding.StartAsync();
         await Eventually(() => nonces.Count == 1);
@@ -160,6 +161,9 @@ public class ClientModeTests
         {
             File.WriteAllText(local, original);
             await Eventually(() => options.CurrentValue.UserAuthenticationTimeout > TimeSpan.FromSeconds(1));
+            // Its disconnect event ends before the next test, whose own disconnect event would otherwise overlap it.
+            await withholding.DisposeAsync();
+            await Eventually(() => File.Exists(host.Disconnected) && File.ReadAllLines(host.Disconnected).Contains("tim: "));
         }
     }
 }

@@ -28,6 +28,7 @@ public class QueueManagementTests
         Assert.Contains($"device for Q-{user}-secure: ipp://localhost:{ippPort}/secure", Run("lpstat", "-v"));
         var deployed = Assert.Single(await queues.GetDeployedPrintQueues(user, default));
         Assert.Equal(("secure", "Secure print"), (deployed.QueueName, deployed.DisplayName));
+        await TestHelpers.CupsQueueMade($"Q-{user}-secure");
         Assert.True(await queues.DeleteDeployedPrintQueue(user, "secure", default));
         Assert.False(await queues.IsPrintQueueDeployed(user, "secure", default));
     }
