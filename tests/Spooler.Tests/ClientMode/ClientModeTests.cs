@@ -12,7 +12,6 @@ using Spooler.Emergency;
 using Spooler.JobReception.Store;
 using Spooler.JobServiceCommunication;
 using Spooler.Queues.Management;
-using Spooler.Tests.Jobs;
 using WelsaRio.Api.JobService.Models;
 using Xunit;
 using static Spooler.Tests.ClientMode.ClientModeFixture;
