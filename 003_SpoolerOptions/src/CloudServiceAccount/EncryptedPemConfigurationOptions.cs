@@ -16,7 +16,7 @@ public record EncryptedPemConfigurationOptions : AbstractPemCertificateConfigura
     {
         // A wrong password or malformed PEM text throws here rather than during options
         // validation.
-        var cert = X509Certificate2.CreateFromEncryptedPem(Certificate, Password, Key);
+        var cert = X509Certificate2.CreateFromEncryptedPem(Certificate, Key, Password);
 
         return cert;
     }

@@ -1,6 +1,8 @@
 using System.IO.Abstractions;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
@@ -10,6 +12,7 @@ using Spooler.Configuration.SiteServerResolution.Selectors;
 using Spooler.JobServiceCommunication;
 using Spooler.JobServiceCommunication.Extensions;
 using Spooler.Options;
+using Spooler.Options.CloudServiceAccount;
 using WelsaRio.Api.JobService;
 using WelsaRio.Api.JobService.Models;
 using Xunit;
@@ -23,6 +26,28 @@ namespace Spooler.Tests.CloudJobs;
 [Collection(nameof(CloudJobsCollection))]
 public class JobServiceClientInstallerTests
 {
+    [Fact]
+    public void AnEncryptedPemClientCertificateLoadsWithItsPassword()
+    {
+        using var key = RSA.Create(2048);
+        using var issued = new CertificateRequest("CN=spooler", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        var options = new CertificateConfigurationOptions
+        {
+            Kind = CertificateConfigurationKind.EncryptedPem,
+            EncryptedPem = new EncryptedPemConfigurationOptions
+            {
+                Certificate = issued.ExportCertificatePem(),
+                Key = key.ExportEncryptedPkcs8PrivateKeyPem("secret", new PbeParameters(PbeEncryptionAlgorithm.Aes256Cbc, HashAlgorithmName.SHA256, 1000)),
+                Password = "secret",
+            },
+        };
+
+        using var certificate = options.ToCertificate();
+
+        Assert.True(certificate.HasPrivateKey);
+    }
+
     [Fact]
     public async Task TicketRefusedByTheJobServiceFailsWithoutRetrying()
     {
