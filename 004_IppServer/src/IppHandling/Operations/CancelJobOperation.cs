@@ -27,6 +27,12 @@ namespace Ipp.Server.IppHandling.Operations
         {
             var ippMessage = base.Execute(requestMessage);
 
+            if (!requestMessage.OperationAttributes.Attributes.Any(x => x.Name == JobAttributes.JobId))
+            {
+                ippMessage.StatusCode = StatusCode.ClientErrorNotPossible;
+                return ippMessage;
+            }
+
             var jobId = EndianParser.ParseInt32BigEndian(requestMessage.OperationAttributes.Attributes
                 .First(x => x.Name == JobAttributes.JobId).Values.First(), 0);
             var job = jobIppMetadataRepository.GetJob(jobId);
