@@ -77,7 +77,7 @@ namespace Ipp.Server.IppHandling.Operations
             }
 
             // Page-Range
-            job.PageRange = ParseRangeAttribute(requestMessage.OperationAttributes, "page-ranges");
+            job.PageRange = ParseRangeAttribute(requestMessage.JobAttributes, "page-ranges");
             if (job.PageRange != null)
             {
                 // Page end before page start.
