@@ -162,8 +162,16 @@ namespace Ipp.Server.IppHandling.Operations
             // create a small array and read into it: a seekable stream counts as data only if more than three bytes are read
             var buffer = new byte[1024];
             // A non-seekable stream is assumed to hold data without reading it. A seekable one is
-            // advanced by the read and not rewound, so later readers start past those bytes.
-            return !requestMessage.Data.CanSeek || requestMessage.Data.Read(buffer, 0, 1024) > 3;
+            // rewound to its prior position after the read, so later readers see all bytes.
+            if (!requestMessage.Data.CanSeek)
+            {
+                return true;
+            }
+
+            var position = requestMessage.Data.Position;
+            var containsData = requestMessage.Data.Read(buffer, 0, 1024) > 3;
+            requestMessage.Data.Position = position;
+            return containsData;
         }
 
         /// <summary>
