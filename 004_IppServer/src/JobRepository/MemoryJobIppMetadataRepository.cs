@@ -24,11 +24,13 @@ namespace Ipp.Server.JobRepository
 
         public Job Create()
         {
-            DeleteOldJobs();
-
             var job = new Job();
-            _jobIdSequence++;
-            job.JobId = _jobIdSequence;
+            lock (_lockObject)
+            {
+                DeleteOldJobs();
+                _jobIdSequence++;
+                job.JobId = _jobIdSequence;
+            }
             job.JobState = JobState.Pending;
             job.JobStateReasons = JobStateReasons.JobIncoming;
             job.JobCreationDateTime = DateTime.UtcNow;
@@ -93,12 +95,12 @@ namespace Ipp.Server.JobRepository
         public Job GetLastCompletedJob(string username)
         {
             return _jobs.Where(job => job.JobOriginatingUsername == username)
-            .First(x => JobStatesGroups.CompletedStates.Contains(x.JobState));
+            .LastOrDefault(x => JobStatesGroups.CompletedStates.Contains(x.JobState));
         }
 
         public Job GetLastNotCompletedJob(string username)
         {
-            return _jobs.Where(job => job.JobOriginatingUsername == username).First(x => JobStatesGroups.NotCompletedStates.Contains(x.JobState));
+            return _jobs.Where(job => job.JobOriginatingUsername == username).LastOrDefault(x => JobStatesGroups.NotCompletedStates.Contains(x.JobState));
         }
         public void UpdateJobState(int jobId, JobState state, string jobStateReason)
         {
