@@ -28,10 +28,14 @@ namespace Spooler.Client.Lifecycle.OSX
                 return false;
             }
 
-            // WaitForExit returns false on timeout and that result is ignored here. ExitCode is
-            // then read from a process that may still be running, and reading it throws
+            // WaitForExit returns false on timeout. ExitCode is only read once the process has
+            // exited, since reading it from a process that is still running throws
             // InvalidOperationException.
-            process.WaitForExit((int)launchTimeout.TotalMilliseconds);
+            if (!process.WaitForExit((int)launchTimeout.TotalMilliseconds))
+            {
+                logger.LogError($"`{fullCommand}` did not exit within {launchTimeout}.");
+                return false;
+            }
 
             if (process.ExitCode != 0)
             {

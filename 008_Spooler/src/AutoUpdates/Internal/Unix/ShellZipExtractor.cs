@@ -21,9 +21,13 @@ public class ShellZipExtractor : IZipExtractor
 
         process.Start();
 
-        // Waits at most three minutes (180000 ms). If unzip is still running then, reading
-        // ExitCode throws instead of returning a value.
-        process.WaitForExit((int)TimeSpan.FromMinutes(3).TotalMilliseconds);
+        // Waits at most three minutes (180000 ms). ExitCode is only read once unzip has exited,
+        // since reading it from a process that is still running throws.
+        if (!process.WaitForExit((int)TimeSpan.FromMinutes(3).TotalMilliseconds))
+        {
+            logger.LogError("Extracting {SourceArchive} did not finish within three minutes", sourceArchive);
+            return false;
+        }
 
         if (process.ExitCode != 0)
         {
