@@ -34,10 +34,11 @@ namespace Spooler.Client.Lifecycle.OSX
                 .ToList();
 
             logger.LogInformation("Starting clients for {NumberOfLoggedInUsers} users", loggedInUserIDs.Count);
-            // Select is lazy and All stops at the first false. After one launchctl failure, the
-            // remaining users are never processed.
+            // The results are collected before All runs, so every user is processed even after a
+            // launchctl failure.
             return loggedInUserIDs
                 .Select(userId => OSXProcessHelper.StartLaunchctlProcess(logger, "bootstrap", $"gui/{userId}", ClientPlistPath, spoolerClientLifecycleOptions.CurrentValue.MacOSClientLaunchctlTimeout))
+                .ToList()
                 .All(success => success);
         }
 
@@ -47,10 +48,11 @@ namespace Spooler.Client.Lifecycle.OSX
                 .ToList();
 
             logger.LogInformation("Stopping clients for {NumberOfLoggedInUsers} users", loggedInUserIDs.Count);
-            // As in StartClients, a failed bootout stops the loop, so later users keep their agent
-            // loaded.
+            // As in StartClients, a failed bootout does not stop the loop, so every user's agent
+            // is booted out.
             return loggedInUserIDs
                 .Select(userId => OSXProcessHelper.StartLaunchctlProcess(logger, "bootout", $"gui/{userId}", ClientPlistPath, spoolerClientLifecycleOptions.CurrentValue.MacOSClientLaunchctlTimeout))
+                .ToList()
                 .All(success => success);
         }
 
@@ -80,7 +82,11 @@ namespace Spooler.Client.Lifecycle.OSX
 
             // The output is read only after the wait. If the child fills the pipe buffer before
             // exiting, the wait can run until the timeout.
-            process.WaitForExit((int)spoolerClientLifecycleOptions.CurrentValue.MacOSSignedUserIDsTimeout.TotalMilliseconds);
+            if (!process.WaitForExit((int)spoolerClientLifecycleOptions.CurrentValue.MacOSSignedUserIDsTimeout.TotalMilliseconds))
+            {
+                logger.LogError($"`{command}` did not exit within the timeout.");
+                return Enumerable.Empty<string>();
+            }
 
             if (process.ExitCode != 0)
             {
