@@ -111,8 +111,8 @@ namespace LegacyParser
         [DllImport(libraryName, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
         private static extern void GetLibraryVersion(
             uint position,
-            [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "LegacyParser.Utf8Marshaler")] out StringBuilder library,
-            [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "LegacyParser.Utf8Marshaler")] out StringBuilder version);
+            [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "LegacyParser.Utf8Marshaler")] out string library,
+            [MarshalAs(UnmanagedType.CustomMarshaler, MarshalType = "LegacyParser.Utf8Marshaler")] out string version);
 
         [DllImport(libraryName, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
         public static extern void FreeStaticSharedData();
