@@ -1,6 +1,7 @@
 namespace LegacyParser
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Runtime.InteropServices;
     using System.Text;
 
@@ -11,6 +12,9 @@ namespace LegacyParser
     public class Utf8Marshaler : ICustomMarshaler
     {
         private static Utf8Marshaler instance;
+
+        // Only the buffers allocated here are freed; strings handed back by the native side stay its own.
+        private readonly ConcurrentDictionary<IntPtr, bool> allocatedBuffers = new ConcurrentDictionary<IntPtr, bool>();
 
         public IntPtr MarshalManagedToNative(object managed)
         {
@@ -30,6 +34,7 @@ namespace LegacyParser
 
             Marshal.Copy(utf8EncodedString, 0, pNativeData, utf8EncodedString.Length);
             Marshal.WriteByte(pNativeData + utf8EncodedString.Length, 0);
+            allocatedBuffers.TryAdd(pNativeData, true);
 
             return pNativeData;
         }
@@ -48,6 +53,10 @@ namespace LegacyParser
 
         public void CleanUpNativeData(IntPtr nativeUtf8String)
         {
+            if (allocatedBuffers.TryRemove(nativeUtf8String, out _))
+            {
+                Marshal.FreeHGlobal(nativeUtf8String);
+            }
         }
 
         public void CleanUpManagedData(object managedString)
