@@ -79,18 +79,18 @@ namespace Spooler.AutoUpdates.Internal
         {
             var wasSignatureValid = false;
             // RSA uses PKCS#1 v1.5 padding; a package signed with PSS would not verify.
-            if (IsRsaSignatureAlgorithm(certificate))
+            using var rsaPublicKey = certificate.GetRSAPublicKey();
+            using var ecdsaPublicKey = rsaPublicKey == null ? certificate.GetECDsaPublicKey() : null;
+            if ((IsRsaSignatureAlgorithm(certificate) || IsECDsaSignatureAlgorithm(certificate)) && rsaPublicKey != null)
             {
-                using var rsaPublicKey = certificate.GetRSAPublicKey();
                 // Reads the stream from its current position, so the caller must pass it
                 // positioned at the start of the file.
-                wasSignatureValid = rsaPublicKey!.VerifyData(fileStream, convertedSignature, hashingAlgorithmName,
+                wasSignatureValid = rsaPublicKey.VerifyData(fileStream, convertedSignature, hashingAlgorithmName,
                     RSASignaturePadding.Pkcs1);
             }
-            else if (IsECDsaSignatureAlgorithm(certificate))
+            else if ((IsRsaSignatureAlgorithm(certificate) || IsECDsaSignatureAlgorithm(certificate)) && ecdsaPublicKey != null)
             {
-                using var ecdsaPublicKey = certificate.GetECDsaPublicKey();
-                wasSignatureValid = ecdsaPublicKey!.VerifyData(fileStream, convertedSignature, hashingAlgorithmName);
+                wasSignatureValid = ecdsaPublicKey.VerifyData(fileStream, convertedSignature, hashingAlgorithmName);
             }
 
             // Stays false if neither key type matched, though the hash lookup above already limits
