@@ -87,7 +87,11 @@ internal class ClientService : IClientService
             return true;
         }
 
-        usernameToClientIdCache.TryGetValue(username, out var clientId);
+        if (!usernameToClientIdCache.TryGetValue(username, out var clientId))
+        {
+            logger.LogError("Error sending notification for user {User} to client.", username);
+            return false;
+        }
 
         if (await clientCommandService.SendCommandToClient(
                 clientId,
@@ -124,7 +128,11 @@ internal class ClientService : IClientService
             return true;
         }
 
-        usernameToClientIdCache.TryGetValue(username, out var clientId);
+        if (!usernameToClientIdCache.TryGetValue(username, out var clientId))
+        {
+            logger.LogError("Error sending undelivered print job for user for user {User} to client.", username);
+            return false;
+        }
 
         if (await clientCommandService.SendCommandToClient(
                 clientId,
@@ -187,6 +195,7 @@ internal class ClientService : IClientService
         if (!await requestAccessToken(clientId, nonce, clearCachedCredentials))
         {
             logger.LogError("Error requesting authentication for user {Username}", clientId);
+            nonceToTokenCache.TryRemove(nonce, out _);
             return null;
         }
 
