@@ -69,6 +69,17 @@ public sealed class DhcpDiscoveryTests : IDisposable
         Assert.Equal("5000", discovered["0:JobServicePort"]);
     }
 
+    [Fact]
+    public void PadOptionsBeforeTheLprServerOptionAreSkipped()
+    {
+        var packet = new byte[240].Concat(new byte[] { 0, 0, 9, 4, 10, 213, 7, 1, 255 }).ToArray();
+        new byte[] { 99, 130, 83, 99 }.CopyTo(packet, 236);
+
+        var options = DhcpPacket.Parse(packet).Options;
+
+        Assert.Equal(new DhcpOption(9, new byte[] { 10, 213, 7, 1 }), Assert.Single(options));
+    }
+
     public void Dispose()
     {
         if (dnsmasq is { HasExited: false })

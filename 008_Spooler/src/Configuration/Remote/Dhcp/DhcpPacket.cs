@@ -266,6 +266,12 @@ public sealed record DhcpPacket(
             {
                 break;
             }
+            // The pad option is a single code byte with no length or value.
+            if (option.Code == 0)
+            {
+                rawDhcpOptions = rawDhcpOptions.Slice(1);
+                continue;
+            }
 
             // Skips the code byte, the length byte and the value, so a 3-byte value advances 5
             // bytes. The end option breaks out before this and is never added to the list.
