@@ -87,7 +87,8 @@ public class WelsaRioConfigurationProvider : ConfigurationProvider
 
         var cachedConfigurationExists = source.FileProvider.GetFileInfo(source.CachePath).Exists;
 
-        var policyBuilder = Policy.HandleResult<PolicyResult<HttpResponseMessage>>(result => result is { Outcome: OutcomeType.Failure, ExceptionType: ExceptionType.HandledByThisPolicy });
+        var policyBuilder = Policy.HandleResult<PolicyResult<HttpResponseMessage>>(result => result is { Outcome: OutcomeType.Failure, ExceptionType: ExceptionType.HandledByThisPolicy }
+            || (result is { Outcome: OutcomeType.Failure, FaultType: FaultType.ResultHandledByThisPolicy } && !cachedConfigurationExists));
 
         var forever = policyBuilder
             .WaitAndRetryForever(_ =>
