@@ -273,7 +273,7 @@ namespace Spooler.JobDelivery.Ipp
                                                                      jobId,
                                                                      deliveryOptionsMonitor.CurrentValue.IppVersion);
 
-            ipppMessage.Serialize(sendingDocumentStream);
+            ipppMessage.Serialize(sendingDocumentStream).GetAwaiter().GetResult();
         }
 
         protected virtual void PrintJob(string userName,
@@ -293,7 +293,7 @@ namespace Spooler.JobDelivery.Ipp
 
             ApplyFinishingOptionsIfRequired(ippMessage, modification, ippPrinterAttributes);
 
-            ippMessage.Serialize(sendingDocumentStream);
+            ippMessage.Serialize(sendingDocumentStream).GetAwaiter().GetResult();
         }
 
         private void ApplyFinishingOptionsIfRequired(IppMessage ippMessage,
@@ -368,7 +368,7 @@ namespace Spooler.JobDelivery.Ipp
 
             try
             {
-                var response = await createJobRequest.GetResponseAsync();
+                using var response = await createJobRequest.GetResponseAsync();
                 var message = await IppMessage.Parse(response.GetResponseStream());
 
                 if(message.StatusCode is not null && message.StatusCode.Value.IsSuccessful())
