@@ -115,8 +115,15 @@ public class IppController : ControllerBase
         if (ippMessage.OperationId == OperationId.SendDocument)
         {
             // Send-Document replaces the freshly built job info with the one stored at Create-Job,
-            // then adds the document name as title and stores it again.
-            jobInfo = ippJobInfoRepository.Retrieve(ippJobId);
+            // then adds the document name as title and stores it again. Without a stored one, as
+            // for a closing request that the handler answers with no job id, nothing is stored.
+            var storedJobInfo = ippJobInfoRepository.Retrieve(ippJobId);
+            if (storedJobInfo == null)
+            {
+                return new ActionResult<IIppMessage>(response);
+            }
+
+            jobInfo = storedJobInfo;
             EnhanceJobInfoWithJobTitle(jobInfo, ippMessage);
             ippJobInfoRepository.Store(ippJobId, jobInfo);
         }
