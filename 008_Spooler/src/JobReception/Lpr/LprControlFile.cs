@@ -67,6 +67,14 @@ internal class LprControlFile
                 return;
             }
 
+            if (string.IsNullOrEmpty(split[JobReceivingOptions.ParseUserFromTitleIndex]))
+            {
+                logger.LogWarning(
+                    "Cannot extract username from title {JobTitle}. Part at user name index {UserNameIndexInJobTitle} is empty.",
+                    JobTitle, JobReceivingOptions.ParseUserFromTitleIndex);
+                return;
+            }
+
             UserName = split[JobReceivingOptions.ParseUserFromTitleIndex];
             logger.LogInformation("Username {Username} was parsed from job title {JobTitle}.", UserName, JobTitle);
 
