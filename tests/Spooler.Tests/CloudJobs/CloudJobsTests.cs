@@ -26,6 +26,38 @@ public class CloudJobsTests
     }
 
     [Fact]
+    public async Task LprJobWhoseDataEndsBeforeItsDeclaredSizeIsNotAcknowledged()
+    {
+        using var client = new System.Net.Sockets.TcpClient("127.0.0.1", host.LprPort);
+        var stream = client.GetStream();
+        async Task Send(string text)
+        {
+            await stream.WriteAsync(System.Text.Encoding.ASCII.GetBytes(text));
+            Assert.Equal(0, stream.ReadByte());
+        }
+        var control = "Hhost\nPalice\nJshort\nldfA001host\n";
+        await Send("\u0002secure\n");
+        await Send($"\u0002{control.Length} cfA001host\n");
+        await Send(control + "\0");
+        await Send("\u0003100 dfA001host\n");
+        // 14 of the 100 declared bytes, then the sender closes its side.
+        await stream.WriteAsync(System.Text.Encoding.ASCII.GetBytes("%!PS\nshowpage\n"));
+        client.Client.Shutdown(System.Net.Sockets.SocketShutdown.Send);
+
+        int read;
+        try
+        {
+            read = await stream.ReadAsync(new byte[1]).AsTask().WaitAsync(TimeSpan.FromSeconds(10));
+        }
+        catch (IOException)
+        {
+            read = 0;
+        }
+
+        Assert.Equal(0, read);
+    }
+
+    [Fact]
     public async Task LprJobEndsAsATicketAtTheJobService()
     {
         var jobId = await host.SendLprJob("alice");

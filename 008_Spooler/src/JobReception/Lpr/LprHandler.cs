@@ -453,6 +453,11 @@ internal class LprHandler : ILprHandler
             throw new LprException("Print job could not be stored");
         }
 
+        if (fileSize > 0 && lprStreamReading.Result < fileSize)
+        {
+            throw new LprException($"Received {lprStreamReading.Result} bytes, expected {fileSize}");
+        }
+
         return lprStreamReading.Result;
     }
 
@@ -485,6 +490,11 @@ internal class LprHandler : ILprHandler
                 cts.CancelAfter(this.ReceivingOptions.WaitForDataTimeout);
                 result = await lprStream.ReadAsync(cts.Token);
             }
+            catch (Exception ex)
+            {
+                await jobStreamWriter.CompleteAsync(ex);
+                throw;
+            }
             finally
             {
                 cts.Dispose();
@@ -515,6 +525,11 @@ internal class LprHandler : ILprHandler
             {
                 cts.CancelAfter(this.ReceivingOptions.WaitForDataTimeout);
                 await jobStreamWriter.WriteAsync(byteArray.SelfOrSubArray(readBytes), cts.Token);
+            }
+            catch (Exception ex)
+            {
+                await jobStreamWriter.CompleteAsync(ex);
+                throw;
             }
             finally
             {
