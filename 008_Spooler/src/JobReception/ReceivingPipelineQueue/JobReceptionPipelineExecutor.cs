@@ -97,6 +97,7 @@ public class JobReceptionPipelineExecutor : BackgroundService
                 logger.LogError("There was an error closing the response channel");
             }
             logger.LogError(ex, "Exception occured when processing the next work item");
+            SetIppJobState(false, ippJobId);
             // No pipeline error code is available on this path, so the undelivered-job
             // notification is sent with null.
             await HandleFailedProcessing(jobInfo, null, cancellationToken);
