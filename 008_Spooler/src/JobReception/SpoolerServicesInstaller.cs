@@ -111,7 +111,7 @@ public static class SpoolerServicesInstaller
 
     private static void AddRemoteJobStore(this IServiceCollection services)
     {
-        services.AddSingleton<AccessTokenHandler>();
+        services.AddTransient<AccessTokenHandler>();
         services
             .AddHttpClient<RemoteJobStoreClient>(
                 client =>

@@ -17,7 +17,7 @@ internal static class ServerSpoolerClientInstaller
 {
     public static IServiceCollection InstallServerSpoolerClient(this IServiceCollection serviceCollection)
     {
-        serviceCollection.AddSingleton<BaseSpoolerUriDelegatingHandler>();
+        serviceCollection.AddTransient<BaseSpoolerUriDelegatingHandler>();
 
         serviceCollection.AddHttpClient(nameof(ServerSpoolerClient), ConfigureClient)
             .ConfigurePrimaryHttpMessageHandler(ConfigureHttpMessageHandlerCallback)
