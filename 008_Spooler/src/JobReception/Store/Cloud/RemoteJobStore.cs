@@ -297,16 +297,16 @@ public class RemoteJobStore : IJobStore
         }
     }
 
-    public Task<bool> IsAvailable(CancellationToken cancellationToken)
+    public async Task<bool> IsAvailable(CancellationToken cancellationToken)
     {
         try
         {
-            return remoteJobStoreClient.IsAvailable(cancellationToken);
+            return await remoteJobStoreClient.IsAvailable(cancellationToken);
         }
         catch (Exception e)
         {
             logger.LogError(e, "There was an error when checking if remote job store is available");
-            return Task.FromResult(false);
+            return false;
         }
     }
 }
