@@ -35,6 +35,7 @@ public class RemoteJobStoreClient
             return await response.Content.ReadAsStreamAsync(cancellationToken);
         }
 
+        response.Dispose();
         return null;
     }
 
