@@ -11,6 +11,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Serialization;
 using Spooler.Domain;
 using Spooler.Options;
 using JsonSerializer = System.Text.Json.JsonSerializer;
@@ -42,6 +43,7 @@ namespace Spooler.JobReception.Store
             {
                 Formatting         = Formatting.Indented,
                 TypeNameHandling   = TypeNameHandling.All,
+                SerializationBinder = new JobInfoSerializationBinder(),
                 Converters         = { new StringEnumConverter() },
             };
 
@@ -480,6 +482,29 @@ namespace Spooler.JobReception.Store
             // Guids are lower-cased so the same job always maps to the same file name on
             // case-sensitive file systems.
             return fileSystem.Path.Combine(path, $"{jobId.ToString().ToLowerInvariant()}.{fileExtensions[type]}");
+        }
+
+        private sealed class JobInfoSerializationBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = base.BindToType(assemblyName, typeName);
+                if (!IsAllowed(type))
+                {
+                    throw new JsonSerializationException($"Type '{typeName}' is not permitted in job info.");
+                }
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray) return IsAllowed(type.GetElementType());
+                if (type.IsGenericType && !type.GetGenericArguments().All(IsAllowed)) return false;
+                string ns = type.Namespace ?? string.Empty;
+                if (ns == "Spooler" || ns.StartsWith("Spooler.", StringComparison.Ordinal)) return true;
+                if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(Nullable<>) || ns == "System.Collections.Generic" || ns == "System.Collections.ObjectModel")) return true;
+                return type.Assembly == typeof(object).Assembly && (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(Guid) || type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan));
+            }
         }
 
         private async Task WithAtomicDestination(string actualDestination, Func<Stream, Task> action)
