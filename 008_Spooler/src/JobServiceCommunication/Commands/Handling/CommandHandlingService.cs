@@ -36,7 +36,7 @@ internal class CommandHandlingService<T> : BackgroundService
                 var commandFromMainQueue = await commandHandlingQueue.DequeueCommandForProcessing(stoppingToken);
                 await HandleCommandFromMainQueue(commandFromMainQueue, stoppingToken);
             }
-            catch (Exception e) when (e is not OperationCanceledException)
+            catch (Exception e) when (e is not OperationCanceledException || !stoppingToken.IsCancellationRequested)
             {
                 logger.LogError(e, "There was an unexpected error while handling {CommandName}", typeof(T).Name);
             }
