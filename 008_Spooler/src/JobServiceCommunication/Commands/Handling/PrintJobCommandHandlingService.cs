@@ -61,13 +61,13 @@ internal class PrintJobCommandHandlingService : CommandHandlingService<PrintJobC
                 // This is the actual second-level queue for the devices
                 Channel<PrintJobCommand> deviceRelatedCommandChannel = Channel.CreateUnbounded<PrintJobCommand>();
                 // The monitoring task starts as soon as the queue is created and keeps running
-                // until the stopping token is cancelled. Each device ID is handled by exactly one
+                // until the queue is completed and drained. Each device ID is handled by exactly one
                 // reader, so a device's commands run one at a time in arrival order. GetOrAdd may
                 // call this factory more than once under a race, which could start a monitor for a
                 // queue that is then discarded.
                 return new PerDeviceQueue(
                     deviceRelatedCommandChannel,
-                    StartMonitoringChannel(deviceRelatedCommandChannel, stoppingToken)
+                    StartMonitoringChannel(deviceRelatedCommandChannel, CancellationToken.None)
                 );
             })
             .Channel.Writer.WriteAsync(command, stoppingToken);
@@ -79,9 +79,9 @@ internal class PrintJobCommandHandlingService : CommandHandlingService<PrintJobC
     private async Task StartMonitoringChannel(ChannelReader<PrintJobCommand> channel, CancellationToken cancellationToken)
     {
         // Once StopAsync completes the writer, ReadAsync throws ChannelClosedException when the
-        // queue is empty. The catch logs that, and the loop keeps running until the token is
-        // cancelled.
-        while (!cancellationToken.IsCancellationRequested)
+        // queue is empty. The catch logs that, and the loop ends once the queue is completed and
+        // drained, or the token is cancelled.
+        while (!cancellationToken.IsCancellationRequested && !channel.Completion.IsCompleted)
         {
             // Any failure is logged and the loop goes on to the next command. A single bad command
             // therefore never stops the device's queue.
