@@ -58,4 +58,15 @@ public class ModificationTests
             request.Printer.PrintQueue, request.Printer.Vendor));
         Assert.Equal("iso-8859-1", request.Printer.JobEncoding.WebName);
     }
+
+    [Fact]
+    public void AMonochromePrintTicketForcesBlackAndWhite()
+    {
+        var ticket = new Service.PrintTicket(Guid.NewGuid(), printColorMode: Service.PrintColorMode.Monochrome);
+
+        var request = ticket.ToPrintRequest(new JobInfo2D { Id = ticket.JobId, Title = "report" }, new Uri("lpr://127.0.0.1:5515/secure"),
+            Encoding.Latin1, Service.DeviceVendor.HP, new Service.User("alice", "Alice"));
+
+        Assert.True(request.PrintJob.FinishingOptions.ForceBw);
+    }
 }

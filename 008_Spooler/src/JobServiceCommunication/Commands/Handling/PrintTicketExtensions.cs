@@ -131,14 +131,14 @@ namespace Spooler.JobServiceCommunication.Commands.Handling
             };
 
         /// <summary>
-        /// Only Grayscale forces black-and-white output. MonoChrome maps to false just like Color,
+        /// Grayscale and MonoChrome force black-and-white output. Color maps to false,
         /// and an absent mode also maps to false.
         /// </summary>
         private static bool ForceBw(this PrintColorMode? printColorMode) =>
             printColorMode switch
             {
                 PrintColorMode.Color => false,
-                PrintColorMode.MonoChrome => false,
+                PrintColorMode.MonoChrome => true,
                 PrintColorMode.Grayscale => true,
                 null => false,
 
