@@ -134,6 +134,12 @@ internal class SignalRCommandReceivingService :
             }
 
             shouldLogConnectionError = false;
+            if (IsConnected)
+            {
+                await StopCurrentConnection(cancellationToken);
+                return;
+            }
+
             await clientService.SendServerConnectionStatusChanged(false);
             await siteServerProvider.InvalidateCurrent();
             await Task.Delay(siteServerOptions.Value.ConnectionRetryInterval, cancellationToken);
