@@ -134,10 +134,11 @@ namespace Spooler.JobServiceCommunication.StatusReporting.Internal
                 return false;
             }
 
-            // Only the exit code is checked, not the printed value, so any successful sysctl call
-            // counts as Arm, including one that is still running after the timeout and later exits
-            // with 0.
-            return process.HasExited && process.ExitCode == 0;
+            // The printed value is 1 only for a process translated on Arm hardware; a native Arm
+            // process prints 0, so the OS architecture is checked as well.
+            return (process.HasExited && process.ExitCode == 0
+                    && process.StandardOutput.ReadToEnd().Trim() == "1")
+                || RuntimeInformation.OSArchitecture == Architecture.Arm64;
         }
 
         private static Platform GetCurrentPlatform()
