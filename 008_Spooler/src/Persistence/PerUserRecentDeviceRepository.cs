@@ -57,9 +57,10 @@ namespace Spooler.Persistence
                     cachedRecentDevice.Timestamp = recentDevice.Timestamp.Value;
                 }
 
-                // This query hits the database only and misses devices added earlier in this loop
-                // but not yet saved, so a repeated new device would be added twice.
-                if (!cachedDevices.Any(d => d.Id == recentDevice.Device.Id))
+                // FindAsync also returns devices added earlier in this loop but not yet saved,
+                // so a repeated new device is added only once.
+                var cachedPersistedDevice = await cachedDevices.FindAsync(recentDevice.Device.Id);
+                if (cachedPersistedDevice == null)
                 {
                     cachedDevices.Add(recentDevice.Device.ToPersistedDevice());
                 }
@@ -67,11 +68,12 @@ namespace Spooler.Persistence
                 {
                     // Device data is overwritten only when the incoming timestamp is at least the
                     // newest one stored for that device by any user.
-                    var cachedDevice = await cachedRecentDevices.Where(rd => rd.DeviceId == recentDevice.Device.Id).OrderByDescending(rd => rd.Timestamp).FirstAsync();
+                    var cachedDevice = await cachedRecentDevices.Where(rd => rd.DeviceId == recentDevice.Device.Id).OrderByDescending(rd => rd.Timestamp).FirstOrDefaultAsync()
+                        ?? await cachedRecentDevices.FindAsync(username, recentDevice.Device.Id);
 
                     if (cachedDevice.Timestamp <= recentDevice.Timestamp)
                     {
-                        cachedDevices.Entry(cachedDevice.Device).CurrentValues.SetValues(recentDevice.Device.ToPersistedDevice());
+                        cachedDevices.Entry(cachedPersistedDevice).CurrentValues.SetValues(recentDevice.Device.ToPersistedDevice());
                     }
                 }
             }
