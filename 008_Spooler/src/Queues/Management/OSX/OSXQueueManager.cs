@@ -89,11 +89,13 @@ namespace Spooler.Queues.Management.OSX
                 return Enumerable.Empty<PrintQueueDescriptor>();
             }
 
-            // Each line is assumed to have at least two whitespace-separated words with the queue
-            // name second; an empty or shorter line makes the indexer throw.
+            // Each line is assumed to have the queue name as its second whitespace-separated word;
+            // empty or shorter lines are skipped.
             var deployedPrintQueues = output
                 .Split('\n')
-                .Select(line => line.Split()[1])
+                .Select(line => line.Split())
+                .Where(words => words.Length > 1)
+                .Select(words => words[1])
                 .Where(queueName => queueName.StartsWith(QueueNameHelpers.QueuePrefix(username)))
                 // trim prefix of the queue
                 .Select(queueName => queueName[QueueNameHelpers.QueuePrefix(username).Length..])
