@@ -77,12 +77,30 @@ internal class WindowsQueueManager : IQueueManager
     }
 
     /// <summary>
-    /// Only queueName is used. Existence is checked by resolving the display name through the
-    /// port's Queue property.
+    /// Existence is checked by resolving the display name through the user's port, which is named
+    /// after the prefixed queue name.
     /// </summary>
     public Task<bool> IsPrintQueueDeployed(string username, string queueName, CancellationToken cancellationToken)
     {
-        return Task.FromResult(windowsQueuesFinder.QueueExists(queueName));
+        return Task.FromResult(!string.IsNullOrEmpty(GetDisplayNameForPort(QueueNameHelpers.PrefixedQueueName(username, queueName))));
+    }
+
+    private string GetDisplayNameForPort(string portName)
+    {
+        try
+        {
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", $"SELECT Name FROM Win32_Printer WHERE PortName = '{WindowsQueuesFinder.EscapeWqlValue(portName)}'");
+            foreach (ManagementBaseObject printer in searcher.Get())
+            {
+                return printer["Name"] as string ?? string.Empty;
+            }
+        }
+        catch (Exception e)
+        {
+            logger.LogError(e, "Unable to get queue with port name {PortName}.", portName);
+        }
+
+        return string.Empty;
     }
 
     public Task<IEnumerable<PrintQueueDescriptor>> GetDeployedPrintQueues(string username, CancellationToken cancellationToken)
@@ -96,7 +114,8 @@ internal class WindowsQueueManager : IQueueManager
     /// </summary>
     public Task<bool> DeleteDeployedPrintQueue(string username, string queueName, CancellationToken cancellationToken)
     {
-        string displayName = windowsQueuesFinder.GetDisplayName(queueName);
+        string portName = QueueNameHelpers.PrefixedQueueName(username, queueName);
+        string displayName = GetDisplayNameForPort(portName);
 
         logger.LogInformation("Corresponding display name {DisplayName} found for queue {QueueName}", displayName, queueName);
 
@@ -106,7 +125,7 @@ internal class WindowsQueueManager : IQueueManager
             return Task.FromResult(false);
         }
 
-        if (!TryRemovePort(queueName))
+        if (!TryRemovePort(portName))
         {
             logger.LogWarning("Port for queue {QueueName} and display name {DisplayName} could not be deleted", queueName, displayName);
             // A leftover port still counts as success, since the queue itself is gone.
@@ -298,13 +317,13 @@ internal class WindowsQueueManager : IQueueManager
         return true;
     }
 
-    private bool TryRemovePort(string queueName)
+    private bool TryRemovePort(string portName)
     {
-        logger.LogDebug("Trying to remove corresponding port for queue {QueueName}", queueName);
+        logger.LogDebug("Trying to remove corresponding port for queue {QueueName}", portName);
 
         try
         {
-            using ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", $"SELECT * FROM Win32_TCPIPPrinterPort WHERE Queue = '{WindowsQueuesFinder.EscapeWqlValue(queueName)}'");
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher(@"root\CIMV2", $"SELECT * FROM Win32_TCPIPPrinterPort WHERE Name = '{WindowsQueuesFinder.EscapeWqlValue(portName)}'");
 
             foreach (ManagementBaseObject queue in searcher.Get())
             {
@@ -313,7 +332,7 @@ internal class WindowsQueueManager : IQueueManager
         }
         catch (Exception e)
         {
-            logger.LogError(e, "Unable to remove port for queue {QueueName}", queueName);
+            logger.LogError(e, "Unable to remove port for queue {QueueName}", portName);
             return false;
         }
 
