@@ -74,12 +74,14 @@ public class ReceivingPipelineTests : IDisposable
         Assert.Equal("alice", stored.ReceivedUserName);
     }
 
-    [Fact]
-    public async Task AJobWithAnUnknownHeaderGetsTheConfiguredDefaultLanguage()
+    [Theory]
+    [InlineData("just some text\n")]
+    [InlineData("")]
+    public async Task AJobWithAnUnknownHeaderGetsTheConfiguredDefaultLanguage(string job)
     {
         var jobInfo = new JobInfo2D { Id = Guid.NewGuid(), Title = "plain" };
 
-        var (pipeline, store) = await Receive(jobInfo, "just some text\n");
+        var (pipeline, store) = await Receive(jobInfo, job);
 
         Assert.True(pipeline.State.IsSuccessful());
         var stored = Assert.IsType<JobInfo2D>(await store.GetJobInfo(jobInfo.Id, CancellationToken.None));

@@ -30,17 +30,17 @@ internal class JobHeaderAnalyzer : IJobHeaderAnalyzer
 
         // Discard any leading empty space
         var emptySpaceOffset = 0;
-        while (buffer[emptySpaceOffset] == 0x00)
+        while (emptySpaceOffset < buffer.Length && buffer[emptySpaceOffset] == 0x00)
         {
             emptySpaceOffset++;
         }
         buffer = buffer.Slice(emptySpaceOffset);
 
-        if (buffer.IsCpcaJob())
+        if (buffer.Length >= 3 && buffer.IsCpcaJob())
         {
             languages.Add(JobLanguage.Cpca);
         }
-        else if (buffer.IsJobPlainText())
+        else if (buffer.Length >= 2 && buffer.IsJobPlainText())
         {
             var plainText = headerEncoding.GetString(buffer);
             if (plainText.StartsWith("%!PS"))
@@ -63,7 +63,7 @@ internal class JobHeaderAnalyzer : IJobHeaderAnalyzer
             DetectXcpt(languages, plainText);
         }
 
-        if (languages.Any() == false)
+        if (languages.Any() == false && header.Length >= sizeof(int))
         {
             var identifierAsInt = BitConverter.ToInt32(header.Span);
             // ... and check if it's a valid zip content identifier
