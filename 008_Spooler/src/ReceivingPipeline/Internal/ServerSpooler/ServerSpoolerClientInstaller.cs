@@ -67,6 +67,7 @@ internal static class ServerSpoolerClientInstaller
             .HandleResult<HttpResponseMessage>(message => !(message.IsSuccessStatusCode || message.StatusCode is HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden))
             .Or<HttpRequestException>()
             .Or<TaskCanceledException>()
+            .Or<Polly.Timeout.TimeoutRejectedException>()
             .WaitAndRetryForeverAsync(
                 sleepDurationProvider: ExponentialBackoff,
                 onRetry: OnRetry(provider)
