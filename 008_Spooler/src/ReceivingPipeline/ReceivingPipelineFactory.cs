@@ -228,10 +228,11 @@ namespace Spooler.ReceivingPipeline
             var pipeline = stepFactory.Create<SerialPipelineStepGroup>(
 
 
+                stepFactory.Create<GetAccessTokenStep>(),
+
                 stepFactory.Create<ParallelPipelineStepGroup>(
                         stepFactory.Create<Job3DAnalysisStep>(),
-                        stepFactory.Create<SendJobDataStep>(),
-                        stepFactory.Create<GetAccessTokenStep>()
+                        stepFactory.Create<SendJobDataStep>()
                     ),
 
                     stepFactory.Create<SendJobInfoStep>(),

@@ -47,6 +47,13 @@ public class SpoolerModeTests
         Assert.DoesNotContain("SaveEmergencyJobInfoStep", Chain(SpoolerMode.Server, connected: false, offlinePrint: true, new JobInfo2D()));
     }
 
+    [Fact]
+    public void TheClientChainGetsTheTokenBeforeItSendsThe3DJobData()
+    {
+        // Steps are recorded in creation order; SendJobDataStep needs the token in the context when it starts.
+        Assert.Equal("GetAccessTokenStep", Chain(SpoolerMode.ClientNonSpooling, connected: true, offlinePrint: true, new JobInfo3D())[0]);
+    }
+
     private static List<string> Chain(SpoolerMode mode, bool connected, bool offlinePrint, JobInfo job)
     {
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
