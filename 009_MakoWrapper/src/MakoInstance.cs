@@ -52,8 +52,13 @@ namespace Mako.Wrapper
         }
 
         public void Modify(FileFormat inputFileFormat, FileFormat outputFileFormat, ModificationOptions options) {
-            // The native return code is discarded, so a failed modification raises nothing here.
-            MakoDll.fnModifyJobStream(inputFileFormat, outputFileFormat, options);
+            // A non-zero native return code is raised as an exception, so callers never miss a failed modification.
+            var modifyResult = MakoDll.fnModifyJobStream(inputFileFormat, outputFileFormat, options);
+
+            if (modifyResult != 0)
+            {
+                throw new MakoDllException("Failed to modify job stream.", modifyResult);
+            }
         }
 
         public void Dispose()

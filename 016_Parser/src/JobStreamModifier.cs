@@ -17,8 +17,8 @@ namespace Parser
         }
         
         /// <summary>
-        /// Returns 0 when modification ran and 1 when none of the listed languages maps to a
-        /// supported format.
+        /// Returns 0 when modification ran and 1 when it failed or none of the listed languages maps
+        /// to a supported format.
         /// </summary>
         public int ModifyData(ICollection<JobLanguage> jobLanguages, ModificationOptions options)
         {
@@ -55,7 +55,15 @@ namespace Parser
                 logger.LogInformation("Starting job modification with input and output format {FileFormat}", fileFormat);
                 // Input and output formats are always the same, so the job is rewritten in its own
                 // format.
-                makoInstance.Modify(fileFormat, fileFormat, options);
+                try
+                {
+                    makoInstance.Modify(fileFormat, fileFormat, options);
+                }
+                catch (MakoDllException e)
+                {
+                    logger.LogError(e, "Job modification with format {FileFormat} failed", fileFormat);
+                    return 1;
+                }
                 logger.LogInformation("Finished job modification");
                 return 0;
             }
