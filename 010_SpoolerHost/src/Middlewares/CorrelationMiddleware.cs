@@ -13,8 +13,8 @@ namespace Spooler.Host.Middlewares
     public sealed class CorrelationMiddleware
     {
         /// <summary>
-        /// StartsWith without a comparison type is culture-sensitive and case-sensitive, so a
-        /// lowercase prefix does not match.
+        /// The prefix is matched ordinally and ignoring case, so a lowercase header name
+        /// also matches.
         /// </summary>
         private const string correlationHeaderPrefix = "X-Correlation-";
 
@@ -27,7 +27,7 @@ namespace Spooler.Host.Middlewares
 
         public async Task Invoke(HttpContext httpContext)
         {
-            var correlationHeaders = httpContext.Request?.Headers?.Where(header => header.Key.StartsWith(correlationHeaderPrefix))?.ToList();
+            var correlationHeaders = httpContext.Request?.Headers?.Where(header => header.Key.StartsWith(correlationHeaderPrefix, StringComparison.OrdinalIgnoreCase))?.ToList();
 
             Guid? correlationId = null;
             // A default KeyValuePair is never null, so HasValue is always true here; when no
