@@ -112,6 +112,7 @@ namespace Spooler.Host
                         services =>
                         {
                             services.AddSingleton(configurationLoadNotifier);
+                            services.AddSingleton(configurationLoadFailedNotifier);
                         })
                     .UseContentRoot(Directory.GetCurrentDirectory())
                     .ConfigureAppConfiguration((context, builder) =>
