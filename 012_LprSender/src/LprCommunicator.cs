@@ -35,7 +35,6 @@ namespace LprSender
             CancellationToken ct = cancellationTokenSource.Token;
             // dual buffering
             int activeBuffer = 0;
-            long totalBytesRead = 0L;
             var buffers = new[] { new byte[bufferSize], new byte[bufferSize] };
             Task writing = null;
             while (true)
@@ -52,15 +51,9 @@ namespace LprSender
                 }
                 var bytesRead = await reading.ConfigureAwait(false);
                 ct.ThrowIfCancellationRequested();
-                totalBytesRead += bytesRead;
-                // End of input before dataLength bytes makes the loop read again; without more
-                // input it runs until the timeout cancels it.
+                // End of input ends the copy, even before dataLength bytes have been read.
                 if (bytesRead == 0)
                 {
-                    if (totalBytesRead < dataLength)
-                    {
-                        continue;
-                    }
                     break;
                 }
                 writing = outputStream.WriteAsync(buffers[activeBuffer], 0, bytesRead, ct);
