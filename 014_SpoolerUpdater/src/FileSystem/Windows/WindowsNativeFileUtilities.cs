@@ -60,10 +60,12 @@ namespace SpoolerUpdater.FileSystem.Windows
 			var backupDirectory = fileSystem.Path.Combine(fileSystem.Path.GetDirectoryName(linkPath), linkName + "_backup");
 			// Exists is also true for a link to a directory. Moving renames the link itself, and a
 			// stale backup left from an earlier run would make this move fail.
+			bool backupMade = false;
 			if (fileSystem.Directory.Exists(linkPath))
 			{
 				//backup the junction before removing it.
 				fileSystem.Directory.Move(linkPath, backupDirectory);
+				backupMade = true;
 			}
 
 			if (WindowsNative.CreateSymbolicLink(linkPath, targetPath, WindowsNative.SymbolicLinkFlagDirectory) == 0)
@@ -71,7 +73,10 @@ namespace SpoolerUpdater.FileSystem.Windows
 				int errorCode = Marshal.GetLastWin32Error();
 				logger.LogError("Could not create symbolic link {SymbolicLink} for target path {TargetPath}. Operation ended with result code {ResultCode}. Restoring backup link.", linkPath, targetPath, errorCode);
 				//restore the previous link if the new symbolic link couldn't be created
-				fileSystem.Directory.Move(backupDirectory, linkPath);
+				if (backupMade)
+				{
+					fileSystem.Directory.Move(backupDirectory, linkPath);
+				}
 				return false;
 			}
 
