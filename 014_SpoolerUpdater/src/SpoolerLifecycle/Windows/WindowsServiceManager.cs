@@ -59,6 +59,11 @@ namespace SpoolerUpdater.SpoolerLifecycle.Windows
 				var timeout = spoolerUpdaterOptions.CurrentValue.SpoolerWindowsServiceStopTimeout;
 				var controller = new ServiceController(serviceName);
 
+				if (controller.Status == ServiceControllerStatus.Stopped)
+				{
+					return true;
+				}
+
 				// A service that does not accept STOP would make Stop throw, so it is reported
 				// here without attempting the kill.
 				if (!controller.CanStop)
