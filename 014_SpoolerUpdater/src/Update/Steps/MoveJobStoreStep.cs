@@ -46,6 +46,12 @@ namespace SpoolerUpdater.Update.Steps
                 return Task.FromResult(true);
             }
 
+            if (!fileSystem.Directory.Exists(previousJobStorePath))
+            {
+                logger.LogInformation("Job store {PreviousJobStorePath} does not exist, it will not be moved", previousJobStorePath);
+                return Task.FromResult(true);
+            }
+
             var jobStoreName = fileSystem.Path.GetFileName(previousJobStorePath);
             var rootPath = FindRootPath(previousJobStorePath);
 
