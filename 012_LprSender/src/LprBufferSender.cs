@@ -20,7 +20,7 @@ namespace LprSender
         /// expect an exact byte count.
         /// </summary>
         private const long defaultDataLength = 125899906843000L; // approximation of unknown length of lpr job
-        private readonly ILogger<LprBufferSender> loggerFactory;
+        private readonly ILogger<LprBufferSender> logger;
         private readonly int connectionLingerTimeout;
         private readonly IPAddress ipAddress;
         private readonly LprCommunicator lprCommunicator;
@@ -33,7 +33,7 @@ namespace LprSender
         public LprBufferSender(ILoggerFactory loggerFactory, string serverAddress, int portNumber = 515, Encoding encoding = null,
             TimeSpan? networkOperationTimeout = null, TimeSpan? connectionLingerTimeout = null, int sendBufferSize = 64 * 1024)
         {
-            this.loggerFactory = loggerFactory.CreateLogger<LprBufferSender>();
+            this.logger = loggerFactory.CreateLogger<LprBufferSender>();
             string localhostName;
             // A literal IP leaves the local machine name as the host sent in the control file; a
             // host name is resolved and reused as that host.
@@ -51,7 +51,7 @@ namespace LprSender
             // socket's default linger behaviour in place.
             this.connectionLingerTimeout = connectionLingerTimeout == null ? 0 : (int)connectionLingerTimeout.Value.TotalSeconds;
             encoding = encoding ?? Encoding.UTF8;
-            this.networkOperationTimeout = (TimeSpan)(networkOperationTimeout == null ? TimeSpan.FromSeconds(30) : networkOperationTimeout);
+            this.networkOperationTimeout = networkOperationTimeout ?? TimeSpan.FromSeconds(30);
             lprCommunicator = new LprCommunicator(localhostName, encoding, this.networkOperationTimeout,
                 sendBufferSize, loggerFactory.CreateLogger<LprCommunicator>());
         }
@@ -59,7 +59,7 @@ namespace LprSender
         public async Task Initialize(string userName, string queueName, string fileName, string title,
             CancellationToken cancellationToken, long length = 0)
         {
-            loggerFactory.LogDebug($"Initializing LPR connection, username = {userName}, queue = {queueName}, fileName = {fileName}");
+            logger.LogDebug($"Initializing LPR connection, username = {userName}, queue = {queueName}, fileName = {fileName}");
             cancellationToken.ThrowIfCancellationRequested();
             await Connect(cancellationToken).ConfigureAwait(false);
             // Linked source so the per-operation timeouts set with CancelAfter can cancel the job
@@ -69,7 +69,7 @@ namespace LprSender
             // instead of waiting for its own timeout.
             cts.Token.Register(() =>
             {
-                loggerFactory.LogWarning($"Closing network stream by force because cancellation of printing of job username = {userName}, queue = {queueName}, fileName = {fileName} is requested.");
+                logger.LogWarning($"Closing network stream by force because cancellation of printing of job username = {userName}, queue = {queueName}, fileName = {fileName} is requested.");
                 outputStream.Close();
             });
             // A length of 0 means unknown and is replaced by the large default value.
@@ -89,7 +89,7 @@ namespace LprSender
             // workaround for some printers, which reset connections immediately or cause large delay of Close
             if (connectionLingerTimeout > 0)
             {
-                loggerFactory.LogDebug($"Linger timeout set for LPR printing to {connectionLingerTimeout} s");
+                logger.LogDebug($"Linger timeout set for LPR printing to {connectionLingerTimeout} s");
                 // 0 - timeout defaults to timeout of TcpClient
                 tcpClient.LingerState = new LingerOption(true, connectionLingerTimeout);
             }
@@ -142,7 +142,7 @@ namespace LprSender
             outputStream?.Close();
             printJob?.CancellationSource?.Dispose();
             tcpClient?.Close();
-            loggerFactory.LogDebug($"Closing LPR connection username = {printJob?.UserName}, queue = {printJob?.QueueName}, fileName = {printJob?.FileName}");
+            logger.LogDebug($"Closing LPR connection username = {printJob?.UserName}, queue = {printJob?.QueueName}, fileName = {printJob?.FileName}");
         }
 
         /// <summary>
