@@ -16,10 +16,10 @@ namespace LprSender
         private readonly LprBufferSender lprBufferSender;
 
         public LprSender(ILoggerFactory loggerFactory, string serverAddress, int portNumber = 515, Encoding encoding = null,
-            TimeSpan? networkOperationTimeoutInSeconds = null, TimeSpan? connectionLingerTimeout = null, int sendBufferSize = 64 * 1024)
+            TimeSpan? networkOperationTimeout = null, TimeSpan? connectionLingerTimeout = null, int sendBufferSize = 64 * 1024)
         {
             lprBufferSender = new LprBufferSender(loggerFactory, serverAddress, portNumber, encoding,
-                 networkOperationTimeoutInSeconds, connectionLingerTimeout, sendBufferSize);
+                 networkOperationTimeout, connectionLingerTimeout, sendBufferSize);
         }
 
         public Task Send(string userName, string queueName, string fileName, string title, FileStream jobData)
