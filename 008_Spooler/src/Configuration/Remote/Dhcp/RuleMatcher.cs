@@ -20,7 +20,7 @@ public static class RuleMatcher
 			{
 				return true;
 			}
-			return (rule.Action == DhcpDiscoveryFilterRuleAction.Allow && MatchInterface(rule, nic, nicAddress)) ? true : false;
+			return rule.Action == DhcpDiscoveryFilterRuleAction.Allow && MatchInterface(rule, nic, nicAddress);
 		});
 	}
 
@@ -67,15 +67,15 @@ public static class RuleMatcher
 	/// </summary>
 	internal static bool MatchAddress(DhcpDiscoveryFilterRuleAddress rule, IPAddress address)
 	{
-		bool flag = rule.Address != null && rule.Address.Equals(address);
-		bool flag2 = false;
+		bool equalsAddress = rule.Address != null && rule.Address.Equals(address);
+		bool inRange = false;
 		if (rule.AddressFrom != null || rule.AddressTo != null)
 		{
-			bool flag3 = rule.AddressFrom == null || CompareIpAddress(rule.AddressFrom, address) <= 0;
-			bool flag4 = rule.AddressTo == null || CompareIpAddress(address, rule.AddressTo) <= 0;
-			flag2 = flag3 && flag4;
+			bool atOrAboveFrom = rule.AddressFrom == null || CompareIpAddress(rule.AddressFrom, address) <= 0;
+			bool atOrBelowTo = rule.AddressTo == null || CompareIpAddress(address, rule.AddressTo) <= 0;
+			inRange = atOrAboveFrom && atOrBelowTo;
 		}
-		return MatchesEverything(rule) || flag || flag2;
+		return MatchesEverything(rule) || equalsAddress || inRange;
 	}
 
 	internal static int CompareIpAddress(IPAddress a, IPAddress b)
