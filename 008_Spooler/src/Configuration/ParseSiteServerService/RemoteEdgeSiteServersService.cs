@@ -35,12 +35,12 @@ public class RemoteEdgeSiteServersService : IRemoteEdgeSiteServersService
 		request.Headers.Add(HeaderNames.Authorization, authorizationHeader);
 		using var response = await httpClient.SendAsync(request);
 		// The body is read before the status check so it can go into the exception message.
-		var readAsStringAsync = await response.Content.ReadAsStringAsync();
+		var responseBody = await response.Content.ReadAsStringAsync();
 		if (!response.IsSuccessStatusCode)
 		{
-			throw new ResscCommunicationException(response.StatusCode, readAsStringAsync);
+			throw new ResscCommunicationException(response.StatusCode, responseBody);
 		}
-		return ConvertToSiteServerList(readAsStringAsync);
+		return ConvertToSiteServerList(responseBody);
 	}
     
 	public void PersistRemoteEdgeSiteServers(ICollection<SiteServer> siteServers)
