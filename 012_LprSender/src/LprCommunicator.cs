@@ -137,14 +137,14 @@ namespace LprSender
 
         private string GetLprControlFile(string userName, string hostName, string fileName, string title)
         {
-            string msg1 = FormatLprCommand("H", hostName);
-            string msg2 = userName != null ? FormatLprCommand("P", userName) : string.Empty;
+            string hostLine = FormatLprCommand("H", hostName);
+            string userLine = userName != null ? FormatLprCommand("P", userName) : string.Empty;
             // The data file name here must match the one announced in BeginLprDataStream.
-            string msg3 = FormatLprCommand("f", "dfA" + jobSequence + hostName);
-            string msg4 = FormatLprCommand("U", "dfA" + jobSequence + hostName);
-            string msg5 = fileName != null ? FormatLprCommand("N", fileName) : string.Empty;
-            string msg6 = title != null ? FormatLprCommand("T", title) : string.Empty;
-            return msg1 + msg2 + msg3 + msg4 + msg5 + msg6;
+            string printLine = FormatLprCommand("f", "dfA" + jobSequence + hostName);
+            string unlinkLine = FormatLprCommand("U", "dfA" + jobSequence + hostName);
+            string fileNameLine = fileName != null ? FormatLprCommand("N", fileName) : string.Empty;
+            string titleLine = title != null ? FormatLprCommand("T", title) : string.Empty;
+            return hostLine + userLine + printLine + unlinkLine + fileNameLine + titleLine;
         }
 
         public async Task BeginLprDataStream(PrintJob printJob)
