@@ -23,14 +23,14 @@ namespace Spooler.Options
             set => ippPort = value;
         }
 
-        private int sqLprPrt = 515;
+        private int lprPort = 515;
         /// <summary>
         /// Same macOS shift as IppPort, so the default 515 is read as 5515 on macOS.
         /// </summary>
         public int SQLPRPrt
         {
-            get => IncrementIfMacOs(sqLprPrt);
-            set => sqLprPrt = value;
+            get => IncrementIfMacOs(lprPort);
+            set => lprPort = value;
         }
 
         public bool IppReceivingEnabled { get; set; } = true;
@@ -78,7 +78,7 @@ namespace Spooler.Options
 
             // Compares the backing fields rather than IppPort and SQLPRPrt, so the macOS shift
             // never affects equality.
-            return ippPort == other.ippPort && sqLprPrt == other.sqLprPrt && IppReceivingEnabled == other.IppReceivingEnabled &&
+            return ippPort == other.ippPort && lprPort == other.lprPort && IppReceivingEnabled == other.IppReceivingEnabled &&
                 LprReceivingEnabled == other.LprReceivingEnabled && UseIpps == other.UseIpps && CertificatePath == other.CertificatePath &&
                    CertificatePassword == other.CertificatePassword && ParseUserFromTitle == other.ParseUserFromTitle &&
                        ParseUserFromTitleDelimiter == other.ParseUserFromTitleDelimiter &&
@@ -120,7 +120,7 @@ namespace Spooler.Options
         {
             // Uses the same fields as Equals, with null strings and a null encoding counting as 0.
             // Enums are folded in as their int values.
-            return ((((((((((((((((((ippPort * 397 ^ sqLprPrt) * 397 ^ LprReceivingEnabled.GetHashCode()) * 397 ^
+            return ((((((((((((((((((ippPort * 397 ^ lprPort) * 397 ^ LprReceivingEnabled.GetHashCode()) * 397 ^
                                    IppReceivingEnabled.GetHashCode()) * 397 ^
                                    UseIpps.GetHashCode()) * 397 ^
                                    (CertificatePath != null ? CertificatePath.GetHashCode() : 0)) * 397 ^
