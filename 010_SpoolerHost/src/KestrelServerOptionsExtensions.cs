@@ -233,7 +233,7 @@ namespace Spooler.Host
         private static (X509Certificate2, X509Certificate2Collection) GenerateFallbackCertificates(ILogger logger)
         {
             logger.LogWarning("No valid certificate configuration was found. Store Name and Store Location or File Path and Password should be set. Spooler Service will now use a temporary self-signed certificate that is most definitely not intended for production use!");
-            var generatedCertificateChain = Cirrus.Certificates.Stuff.GenerateCertificate();
+            var generatedCertificateChain = Cirrus.Certificates.SelfSignedCertificateGenerator.GenerateCertificate();
             return generatedCertificateChain;
         }
 

@@ -4,7 +4,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace Cirrus.Certificates
 {
-    public static class Stuff
+    public static class SelfSignedCertificateGenerator
     {
         /// <summary>
         /// Server Authentication extended key usage, which TLS clients check on a server
