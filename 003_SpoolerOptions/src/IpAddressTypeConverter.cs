@@ -15,7 +15,7 @@ public class IpAddressTypeConverter : TypeConverter
     {
         return value is string stringValue && !string.IsNullOrEmpty(stringValue)
                    ? IPAddress.Parse(stringValue)
-                   : (IPAddress)default;
+                   : default;
     }
 
     public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)

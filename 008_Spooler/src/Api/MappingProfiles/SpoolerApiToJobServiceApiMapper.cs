@@ -37,25 +37,24 @@ namespace Spooler.Api.MappingProfiles
 				.ForMember(dest => dest.EmergencyPrint, opt => opt.Ignore())
 				.ForMember(dest => dest.Properties, opt => opt.MapFrom<WelsaRio.Api.JobService.Models.BaseJobProperties>((src, _, _, c) =>
 				{
-					// The source must be a spooler Job at runtime, or this cast throws. Properties
-					// are mapped by their runtime subtype, so each one keeps its 2D or 3D shape.
-					// Any other subtype throws.
-					return ((WelsaRio.Api.Spooler.Models.Job)src).Properties switch
+					// Properties are mapped by their runtime subtype, so each one keeps its 2D or 3D
+					// shape. Any other subtype throws.
+					return src.Properties switch
 					{
 						{ } x when x is WelsaRio.Api.Spooler.Models.JobProperties p => c.Mapper.Map<WelsaRio.Api.JobService.Models.JobProperties>(p),
 						{ } x when x is WelsaRio.Api.Spooler.Models.JobProperties3D p => c.Mapper.Map<WelsaRio.Api.JobService.Models.JobProperties3D>(p),
-						_ => throw new ArgumentOutOfRangeException("Properties", ((WelsaRio.Api.Spooler.Models.Job)src).Properties.GetType(), "Unrecognized job properties subtype"),
+						_ => throw new ArgumentOutOfRangeException("Properties", src.Properties.GetType(), "Unrecognized job properties subtype"),
 					};
 				}))
 				.ReverseMap()
 				.ForMember(dest => dest.ReceivingStarted, opt => opt.MapFrom(src => src.ReceivedOn))
 				.ForMember(dest => dest.Properties, opt => opt.MapFrom<WelsaRio.Api.Spooler.Models.BaseJobProperties>((src, _, _, c) =>
 				{
-					return ((WelsaRio.Api.JobService.Models.Job)src).Properties switch
+					return src.Properties switch
 					{
 						{ } x when x is WelsaRio.Api.JobService.Models.JobProperties p => c.Mapper.Map<WelsaRio.Api.Spooler.Models.JobProperties>(p),
 						{ } x when x is WelsaRio.Api.JobService.Models.JobProperties3D p => c.Mapper.Map<WelsaRio.Api.Spooler.Models.JobProperties3D>(p),
-						_ => throw new ArgumentOutOfRangeException("Properties", ((WelsaRio.Api.JobService.Models.Job)src).Properties.GetType(), "Unrecognized job properties subtype"),
+						_ => throw new ArgumentOutOfRangeException("Properties", src.Properties.GetType(), "Unrecognized job properties subtype"),
 					};
 				}))
 				;

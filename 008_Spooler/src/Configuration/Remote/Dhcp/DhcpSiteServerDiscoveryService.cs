@@ -148,13 +148,13 @@ public sealed class DhcpSiteServerDiscoveryService : ISiteServerDiscoveryService
 	{
 		// Only SocketException, including one wrapped as an inner exception, is retried. The delay
 		// doubles from RetryBackoff: with a 1 s backoff, attempts 1, 2, 3 wait 1 s, 2 s, 4 s.
-		AsyncRetryPolicy first = Policy.HandleInner<SocketException>().WaitAndRetryAsync(dhcpDiscoveryOptions.MaxNumRetries, (int attempt) => (double)(1 << attempt - 1) * dhcpDiscoveryOptions.RetryBackoff, delegate(Exception ex, TimeSpan delay, int attempt, Context _)
+		AsyncRetryPolicy first = Policy.HandleInner<SocketException>().WaitAndRetryAsync(dhcpDiscoveryOptions.MaxNumRetries, (int attempt) => (1 << attempt - 1) * dhcpDiscoveryOptions.RetryBackoff, delegate(Exception ex, TimeSpan delay, int attempt, Context _)
 		{
 			logger.LogInformation(ex, "Attempt {Attempt} to discover LPR server addresses on {NetworkInterface} on {LocalIpAddress} failed, will retry in {Delay}", attempt, nic.Name, nicAddress, delay);
 		});
 		// The timeout is the inner policy, so it limits each attempt separately and a timed-out
 		// attempt is not retried.
-		return first.WrapAsync((IAsyncPolicy)Policy.TimeoutAsync(dhcpDiscoveryOptions.Timeout));
+		return first.WrapAsync(Policy.TimeoutAsync(dhcpDiscoveryOptions.Timeout));
 	}
 
 	private IEnumerable<IPAddress> GetResultsInternal(NetworkInterface nic, IPAddress nicAddress, DhcpClientDiscoverLprServersResult result)
