@@ -32,8 +32,7 @@ internal class IppEverywherePrinterRepository : IPrinterRepository
     public IppGroup GetAllPrinterAttributes(string printerDnssdName)
     {
         var printer = GetPrinter();
-        var attributes = GetPrinterIppGroup(printer);
-        return attributes;
+        return GetPrinterIppGroup(printer);
     }
 
     public IppGroup GetRequestedAttributes(IEnumerable<string> attributesNames)

@@ -122,7 +122,7 @@ internal class LprHandler : ILprHandler
     /// </summary>
     private async Task<byte> ReadByte()
     {
-        byte[] readBytes = new byte[1];
+        byte[] readBytes;
 
         using CancellationTokenSource cts = new();
 

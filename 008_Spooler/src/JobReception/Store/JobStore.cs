@@ -283,8 +283,7 @@ namespace Spooler.JobReception.Store
         public async Task<IEnumerable<Guid>> GetFilteredJobIds(IEnumerable<Guid> requestedJobIds, CancellationToken cancellationToken)
         {
             var availableIds = await GetAllJobIds(cancellationToken);
-            var filteredIds  = availableIds.Intersect(requestedJobIds);
-            return filteredIds;
+            return availableIds.Intersect(requestedJobIds);
         }
 
         public async Task<bool> SaveJobData(Guid jobGuid, Stream jobData, CancellationToken cancellationToken)
