@@ -27,9 +27,9 @@ public class JobModifier3D : IJobModifier
             // smaller array then caps every later read at that size.
             if (buffer.Length != readBytes)
             {
-                var tmp = buffer;
+                var readBuffer = buffer;
                 buffer = new byte[readBytes];
-                Array.Copy(tmp, buffer, readBytes);
+                Array.Copy(readBuffer, buffer, readBytes);
             }
 
             // The same array is reused for the next read, so the callback must use or copy the

@@ -288,8 +288,8 @@ namespace Spooler.JobReception.Store
 
         public async Task<bool> SaveJobData(Guid jobGuid, Stream jobData, CancellationToken cancellationToken)
         {
-            long resultCount = await ((IJobReceptionCache) this).SaveJobData(jobGuid, jobData, cancellationToken);
-            return resultCount > -1;
+            long jobDataSize = await ((IJobReceptionCache) this).SaveJobData(jobGuid, jobData, cancellationToken);
+            return jobDataSize > -1;
         }
 
         /// <summary>
