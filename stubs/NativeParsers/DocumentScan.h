@@ -1,6 +1,6 @@
 // Shared part of the two native stand-ins in this folder: libMakoWrapper (for the commercial
-// document SDK behind 009_MakoWrapper) and libJobParser (for the job parser library behind
-// 006_LegacyParser). Neither real library can be had; this code reads what a job plainly states,
+// document SDK behind Mako.Wrapper) and libJobParser (for the job parser library behind
+// LegacyParser). Neither real library can be had; this code reads what a job plainly states,
 // rewrites the page size and orientation it states, and does no rendering.
 #pragma once
 

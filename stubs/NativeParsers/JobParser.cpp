@@ -1,4 +1,4 @@
-// Stand-in for libJobParser, the native job parser and renderer behind 006_LegacyParser (and the
+// Stand-in for libJobParser, the native job parser and renderer behind LegacyParser (and the
 // spooler's PclXpsJobModifier), which cannot be had here. It exports the entry points those
 // callers use. Parsing reports what the job plainly states (DocumentScan.cpp: PJL, PCL 5 and the
 // formats it may carry); rendering writes a blank white PNG of the first page's size (A4 when
@@ -15,7 +15,7 @@
 
 namespace
 {
-    // ParserReturnCode values of 006_LegacyParser.
+    // ParserReturnCode values of LegacyParser.
     constexpr int32_t Continue = 1;
     constexpr int32_t NoError = 2;
     constexpr int32_t CannotWriteToOutputFileError = -7;

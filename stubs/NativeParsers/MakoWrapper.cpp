@@ -1,6 +1,6 @@
 // Stand-in for libMakoWrapper, the native bridge to a commercial document SDK (a renderer and
 // document analyser) that cannot be had here. It exports exactly the entry points that
-// 009_MakoWrapper's MakoDll imports. It opens PDF, PostScript/EPS, XPS, PCL XL and PCL 5 jobs and
+// Mako.Wrapper's MakoDll imports. It opens PDF, PostScript/EPS, XPS, PCL XL and PCL 5 jobs and
 // reports what they plainly state (DocumentScan.cpp); it does not render: a thumbnail is a blank
 // white PNG of the page's size. A modified job stream gets the page size and orientation asked
 // for in PDF, PostScript and PCL 5 (in its own format: the output format is not converted to);
@@ -38,7 +38,7 @@ namespace
         bool skipColorAnalysis;
     };
 
-    // The FileFormat values of 009_MakoWrapper: PDF, XPS, PS, EPS, SVG, PCL5, PCLXL, IJPDS, PPML, OXPS.
+    // The FileFormat values of Mako.Wrapper: PDF, XPS, PS, EPS, SVG, PCL5, PCLXL, IJPDS, PPML, OXPS.
     scan::Kind KindOf(int32_t format)
     {
         switch (format)

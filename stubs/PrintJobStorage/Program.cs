@@ -1,6 +1,7 @@
 // STAND-IN: the cloud print-job storage service, which this repository does not hold. It serves on
-// 127.0.0.1 the paths that the spooler's remote job store and 015's print-job clients spell, and
-// keeps everything in memory: per tenant and job, the "data", "metadata" and "preview" contents.
+// 127.0.0.1 the paths that the spooler's remote job store and the print-job clients of
+// WelsaRio.Api.PrintJobStorage spell, and keeps everything in memory: per tenant and job, the "data",
+// "metadata" and "preview" contents.
 // A request needs a bearer token signed with a key that the job service (the job-service stand-in at
 // --Authority) publishes at the time, else it is refused with 401; a tenant other than the token's
 // tenant_id is refused with 403. GET /received lists what is stored.
@@ -55,7 +56,7 @@ public static class PrintJobStorageStandIn
         jobs.MapGet("/ids", (string tenantId) => Ids(tenantId));
         jobs.MapPost("/ids", async (string tenantId, HttpRequest request) =>
         {
-            // The spooler writes the filter in Pascal case, 015's client in camel case.
+            // The spooler writes the filter in Pascal case, WelsaRio.Api.PrintJobStorage's client in camel case.
             var filter = await JsonDocument.ParseAsync(request.Body);
             var requested = filter.RootElement.EnumerateObject()
                 .Where(property => property.Name.Equals("printJobIds", StringComparison.OrdinalIgnoreCase))

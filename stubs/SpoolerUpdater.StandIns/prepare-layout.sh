@@ -36,7 +36,7 @@ cat > "$old/configuration/local.json" <<'JSON'
 JSON
 echo '{ "SpoolerOptions": { "Guid": "6c1f7a52-3f0e-4d0c-9d1e-2d4c5a8b9e10" } }' > "$old/configuration/static.json"
 echo job > "$old/JobStore/1.job"; echo '// rule' > "$old/event-engine/rule.js"
-dotnet publish "$repo/002_SpoolerUpdaterHost/002_SpoolerUpdaterHost.csproj" -p:StandIns=true \
+dotnet publish "$repo/SpoolerUpdater.Host/SpoolerUpdater.Host.csproj" -p:StandIns=true \
   --artifacts-path "$root/build" -o "$new" >/dev/null
 ln -sfn "$old" "$root/versions/latest"
 (cd "$old" && exec ./Spooler.Host >"$root/spooler-1.0.0.70.log" 2>&1) &

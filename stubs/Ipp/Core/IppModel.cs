@@ -1,5 +1,5 @@
 // Stand-in for the outside IPP library that this repository does not hold: the IPP message model
-// (RFC 8010 / RFC 8011) with only the members that 004_IppServer and 008_Spooler call.
+// (RFC 8010 / RFC 8011) with only the members that Ipp.Server and Spooler call.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for the outside IPP library that this repository does not hold: printer attribute
-// values and tables (RFC 8011, PWG 5100.x) for the printer that 004_IppServer presents.
+// values and tables (RFC 8011, PWG 5100.x) for the printer that Ipp.Server presents.
 using System;
 using System.Collections.Generic;
 using System.Linq;
