@@ -266,6 +266,7 @@ public sealed record DhcpPacket(
             {
                 break;
             }
+
             // The pad option is a single code byte with no length or value.
             if (option.Code == 0)
             {
