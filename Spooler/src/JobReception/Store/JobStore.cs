@@ -483,7 +483,7 @@ namespace Spooler.JobReception.Store
             return fileSystem.Path.Combine(path, $"{jobId.ToString().ToLowerInvariant()}.{fileExtensions[type]}");
         }
 
-        private sealed class JobInfoSerializationBinder : DefaultSerializationBinder
+        internal sealed class JobInfoSerializationBinder : DefaultSerializationBinder
         {
             public override Type BindToType(string assemblyName, string typeName)
             {

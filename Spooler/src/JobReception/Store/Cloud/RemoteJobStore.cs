@@ -32,6 +32,7 @@ public class RemoteJobStore : IJobStore
         serializer = new JsonSerializer
         {
             TypeNameHandling = TypeNameHandling.All,
+            SerializationBinder = new JobStore.JobInfoSerializationBinder(),
         };
         serializer.Converters.Add(new Newtonsoft.Json.Converters.StringEnumConverter());
     }
