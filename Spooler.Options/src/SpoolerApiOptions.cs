@@ -18,5 +18,5 @@ public sealed record SpoolerApiOptions
     /// service's request with the Site Server. The token is issued by the Client and remains valid
     /// for a certain amount of time. The timeout should be long enough to print thousands of jobs.
     /// </remarks>
-    public TimeSpan JobDataTemporaryTokenExpirationTimeout { get; set; } = TimeSpan.FromSeconds(30);
+    public TimeSpan JobDataTemporaryTokenExpirationTimeout { get; set; } = TimeSpan.FromHours(2);
 }
