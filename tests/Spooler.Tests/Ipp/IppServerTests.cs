@@ -12,8 +12,12 @@ namespace Spooler.Tests.Ipp;
 
 public class IppServerTests
 {
-    [Fact]
-    public void RequestOfAnUnsupportedVersionIsRefused()
+    [Theory]
+    [InlineData(OperationId.GetPrinterAttributes)]
+    [InlineData(OperationId.GetJobs)]
+    [InlineData(OperationId.CreateJob)]
+    [InlineData(OperationId.CancelJob)]
+    public void RequestOfAnUnsupportedVersionIsRefused(OperationId operation)
     {
         // The handler and the printer repository as the spooler's startup registers them, over a default Printer.
         var services = new ServiceCollection();
@@ -24,7 +28,7 @@ public class IppServerTests
         services.InstallIppMiddlewareService();
         var handler = services.BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<IIppHandler>();
 
-        var response = handler.HandleIpp(new IppMessage { VersionMajor = 3, RequestId = 1, OperationId = OperationId.GetPrinterAttributes });
+        var response = handler.HandleIpp(new IppMessage { VersionMajor = 3, RequestId = 1, OperationId = operation });
 
         Assert.Equal(StatusCode.ServerErrorVersionNotSupported, response.StatusCode);
     }

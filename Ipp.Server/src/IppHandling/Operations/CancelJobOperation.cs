@@ -26,6 +26,10 @@ namespace Ipp.Server.IppHandling.Operations
         public override IIppMessage Execute(IIppMessage requestMessage)
         {
             var ippMessage = base.Execute(requestMessage);
+            if (ippMessage.StatusCode != StatusCode.SuccessfulOk)
+            {
+                return ippMessage;
+            }
 
             if (!requestMessage.OperationAttributes.Attributes.Any(x => x.Name == JobAttributes.JobId))
             {

@@ -25,7 +25,10 @@ namespace Ipp.Server.IppHandling.Operations
         public override IIppMessage Execute(IIppMessage requestMessage)
         {
             IIppMessage ippMessage = base.Execute(requestMessage);
-            ippMessage.StatusCode = StatusCode.SuccessfulOk;
+            if (ippMessage.StatusCode != StatusCode.SuccessfulOk)
+            {
+                return ippMessage;
+            }
 
             var username = ParseStringAttribute(requestMessage.OperationAttributes, OperationAttributes.RequestingUserName);
             var whichJobs = ParseStringAttribute(requestMessage.OperationAttributes, OperationAttributes.WhichJobs);
