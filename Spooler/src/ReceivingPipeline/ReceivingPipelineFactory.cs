@@ -32,16 +32,16 @@ namespace Spooler.ReceivingPipeline
 
         public Pipeline.Pipeline Create(IPipelineContext context)
         {
-            // Emergency mode is checked before the job info is read, so an offline client gets the
-            // emergency chain whether the job is 2D or 3D.
-            if (IsEmergencyPrintMode())
-            {
-                return CreateEmergencyPrintPipeline();
-            }
-
             // The result of the lookup is ignored; if the key is missing or of another type,
             // jobInfo matches neither 2D nor 3D and the switch ends in the exception below.
             context.TryGetKeyAndCheckType("JobInfo", out JobInfo jobInfo);
+
+            // An offline client gets the emergency chain whether the job is 2D or 3D; only the
+            // analysis steps follow the job's kind.
+            if (IsEmergencyPrintMode())
+            {
+                return CreateEmergencyPrintPipeline(jobInfo is JobInfo3D);
+            }
 
             switch (spoolerOptionsMonitor.CurrentValue.Mode)
             {
@@ -243,13 +243,16 @@ namespace Spooler.ReceivingPipeline
             return new Pipeline.Pipeline(Guid.NewGuid(), pipeline);
         }
 
-        private Pipeline.Pipeline CreateEmergencyPrintPipeline()
+        private Pipeline.Pipeline CreateEmergencyPrintPipeline(bool is3DJob)
         {
             // Strictly serial with no token or send step, because the client is offline; the job
             // info is saved locally and the user is told.
             var pipeline = stepFactory.Create<SerialPipelineStepGroup>(
-                stepFactory.Create<JobHeaderAnalysisStep>(),
-                stepFactory.Create<JobAnalysisStep>(),
+                is3DJob
+                    ? stepFactory.Create<Job3DAnalysisStep>()
+                    : stepFactory.Create<SerialPipelineStepGroup>(
+                        stepFactory.Create<JobHeaderAnalysisStep>(),
+                        stepFactory.Create<JobAnalysisStep>()),
                 stepFactory.Create<SaveEmergencyJobInfoStep>(),
                 stepFactory.Create<NotifyUserAboutEmergencyPrintStep>()
                 );

@@ -43,6 +43,9 @@ public class SpoolerModeTests
     public void OnlyAnOfflineClientWithOfflinePrintingGetsTheEmergencyChain()
     {
         Assert.Contains("SaveEmergencyJobInfoStep", Chain(SpoolerMode.Multiuser, connected: false, offlinePrint: true, new JobInfo2D()));
+        // A 3D archive is analysed as one, not by the header and 2D analysis steps.
+        Assert.Equal(new[] { "Job3DAnalysisStep", "SaveEmergencyJobInfoStep", "NotifyUserAboutEmergencyPrintStep", "SerialPipelineStepGroup" },
+            Chain(SpoolerMode.Multiuser, connected: false, offlinePrint: true, new JobInfo3D()));
         Assert.DoesNotContain("SaveEmergencyJobInfoStep", Chain(SpoolerMode.Multiuser, connected: false, offlinePrint: false, new JobInfo2D()));
         Assert.DoesNotContain("SaveEmergencyJobInfoStep", Chain(SpoolerMode.Server, connected: false, offlinePrint: true, new JobInfo2D()));
     }
