@@ -47,6 +47,16 @@ public static class TestHelpers
         }
     }
 
+    public static string Run(string command, string arguments)
+    {
+        using var process = Process.Start(new ProcessStartInfo(command, arguments) { RedirectStandardOutput = true, RedirectStandardError = true })!;
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return output;
+    }
+
+    public static bool CupsRunning() => File.Exists("/usr/sbin/lpadmin") && Run("lpstat", "-r").StartsWith("scheduler is running");
+
     /// <summary>
     /// Waits until CUPS has made the deployed queue's PPD, which it does in a thread of its own: a queue
     /// deleted before that can crash cupsd.

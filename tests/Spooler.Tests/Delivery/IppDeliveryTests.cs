@@ -86,4 +86,33 @@ public class IppDeliveryTests : IClassFixture<IppPrinterFixture>
         Assert.Equal(ResultCode.Success, result.ResultCode);
         Assert.Contains(Directory.GetFiles(printer.Folder, "*.ps"), file => File.ReadAllText(file) == document);
     }
+
+    [SkippableFact]
+    public async Task APrinterThatKeepsRefusingJobsIsGivenUpAfterTheMonitoringTimeout()
+    {
+        Skip.IfNot(CupsRunning(), "CUPS (Debian package cups) is not running");
+        // A CUPS queue that rejects jobs stays idle and answers printer-is-accepting-jobs false.
+        var queue = "Refusing" + Guid.NewGuid().ToString("N")[..6];
+        Run("lpadmin", $"-p {queue} -v ipp://127.0.0.1:{printer.Port}/ipp/print -E");
+        Run("cupsreject", queue);
+        try
+        {
+            await using var services = JobTestHost.Services(("JobDeliveryOptions:IppPrintMonitoringInterval", "00:00:00.1"),
+                ("JobDeliveryOptions:IppPrintMonitoringTimeout", "00:00:01"));
+            var info = new JobInfo2D { Id = Guid.NewGuid(), Title = "report" };
+            var request = new PrintRequest(new PrintJob("8", info.Id, "report", Guid.NewGuid(), new FinishingOptions()), new User("alice", null),
+                new Printer("localhost", 631, PrinterVendor.HP, DeliveryMethod.Ipp, false, "utf-8", $"printers/{queue}", Array.Empty<Tag>()));
+
+            var attempt = await services.GetRequiredService<IJobDeliverer>().Print(request, new Job(info, new MemoryStream(Encoding.ASCII.GetBytes("%!PS\nshowpage\n"))))
+                .WaitAsync(TimeSpan.FromSeconds(30));
+
+            Assert.False(attempt.IsPrinterAvailable);
+            Assert.Equal(ResultCode.TryAgain, (await attempt.Printing).ResultCode);
+        }
+        finally
+        {
+            Run("lpadmin", $"-x {queue}");
+        }
+    }
+
 }

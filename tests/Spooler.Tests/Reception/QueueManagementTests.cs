@@ -1,9 +1,9 @@
-using System.Diagnostics;
 using System.Text.Json.Nodes;
 using Microsoft.Extensions.DependencyInjection;
 using Spooler.Queues.Management;
 using Spooler.Tests.Spooler;
 using Xunit;
+using static Spooler.Tests.TestHelpers;
 
 namespace Spooler.Tests.Reception;
 
@@ -18,7 +18,7 @@ public class QueueManagementTests
     [SkippableFact]
     public async Task DeployedQueueIsListedByCupsAndGoneAfterDeletion()
     {
-        Skip.IfNot(File.Exists("/usr/sbin/lpadmin") && Run("lpstat", "-r").StartsWith("scheduler is running"), "CUPS (Debian package cups) is not running");
+        Skip.IfNot(CupsRunning(), "CUPS (Debian package cups) is not running");
         var queues = host.Services.GetRequiredService<IQueueManager>();
         var user = "recept" + Guid.NewGuid().ToString("N")[..6];
         var ippPort = (int)JsonNode.Parse(File.ReadAllText(Path.Combine(host.Folder, "configuration", "local.json")))!["JobReceivingOptions"]!["IppPort"]!;
@@ -31,13 +31,5 @@ public class QueueManagementTests
         await TestHelpers.CupsQueueMade($"Q-{user}-secure");
         Assert.True(await queues.DeleteDeployedPrintQueue(user, "secure", default));
         Assert.False(await queues.IsPrintQueueDeployed(user, "secure", default));
-    }
-
-    private static string Run(string command, string arguments)
-    {
-        using var process = Process.Start(new ProcessStartInfo(command, arguments) { RedirectStandardOutput = true, RedirectStandardError = true })!;
-        var output = process.StandardOutput.ReadToEnd();
-        process.WaitForExit();
-        return output;
     }
 }

@@ -412,11 +412,13 @@ namespace Spooler.JobDelivery.Ipp
                                                                          string printerUri)
         {
             var retries = 1;
+            var waitStarted = DateTime.UtcNow;
 
             var state = this.GetPrinterState(ippPrinterAttributes);
 
             logger.LogDebug("Checking printer {printerUri} state, {attempt}", printerUri, retries);
-            while(state == PrinterJobReceptionMood.ThereIsStillHope)
+            while(state == PrinterJobReceptionMood.ThereIsStillHope
+                  && DateTime.UtcNow - waitStarted < deliveryOptionsMonitor.CurrentValue.IppPrintMonitoringTimeout)
             {
                 await Task.Delay(deliveryOptionsMonitor.CurrentValue.IppPrintMonitoringInterval);
                 retries++;
@@ -438,7 +440,7 @@ namespace Spooler.JobDelivery.Ipp
                 }
             }
 
-            if(state == PrinterJobReceptionMood.NoWay)
+            if(state != PrinterJobReceptionMood.GiveMeSomeJobs)
             {
                 logger.LogWarning("Printer {printerUri} is not ready to print job.", printerUri);
 
