@@ -77,7 +77,7 @@ internal static class ServerSpoolerClientInstaller
 
     private static TimeSpan ExponentialBackoff(int retryAttempt)
     {
-        return TimeSpan.FromSeconds(Math.Pow(2, retryAttempt));
+        return TimeSpan.FromSeconds(Math.Min(Math.Pow(2, retryAttempt), 100));
     }
 
     private static Action<DelegateResult<HttpResponseMessage>, TimeSpan> OnRetry(IServiceProvider provider)
