@@ -114,5 +114,4 @@ public class IppDeliveryTests : IClassFixture<IppPrinterFixture>
             Run("lpadmin", $"-x {queue}");
         }
     }
-
 }
